@@ -1,0 +1,26 @@
+using OMN2.Utils;
+using OMN2.Logging;
+using CALROREX.Mac;
+using Foundation;
+using AppKit;
+using ObjCRuntime;
+
+namespace OMN2.CoreWindows
+{
+	public class ModalStatusHelper : IModalStatus
+	{
+		private ModalStatusWindowController _modalStatusWindowController;
+
+		public void Show(string aTitle, string aMessage, bool aEnableOk)
+		{
+		}
+
+		public void Close()
+		{
+		}
+
+		public void Refresh(string aTitle, string aMessage, bool aEnableOk)
+		{
+		}
+	}
+}

@@ -1,0 +1,4 @@
+namespace OMN2.Grids
+{
+	public enum CornerCentre { BottomLeft, TopRight, Centre }
+}

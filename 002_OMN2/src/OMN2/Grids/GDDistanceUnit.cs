@@ -1,0 +1,15 @@
+namespace OMN2.Grids
+{
+	public enum GDDistanceUnit
+	{
+		Metres,
+		MetresL,
+		Km,
+		KmL,
+		Feet,
+		FeetL,
+		Miles,
+		MilesL,
+		Cm
+	}
+}

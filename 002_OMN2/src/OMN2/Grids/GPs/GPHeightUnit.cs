@@ -1,0 +1,10 @@
+namespace OMN2.Grids.GPs
+{
+	public enum GPHeightUnit
+	{
+		Metres,
+		MetresL,
+		Feet,
+		FeetL
+	}
+}

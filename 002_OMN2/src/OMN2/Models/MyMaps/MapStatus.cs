@@ -1,0 +1,10 @@
+namespace OMN2.Models.MyMaps
+{
+	public enum MapStatus
+	{
+		Downloadable,
+		Installed,
+		Partial,
+		UnKnown
+	}
+}

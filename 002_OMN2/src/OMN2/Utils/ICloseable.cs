@@ -1,0 +1,8 @@
+using System;
+namespace OMN2.Utils
+{
+	internal interface ICloseable
+	{
+		event EventHandler<EventArgs> RequestClose;
+	}
+}

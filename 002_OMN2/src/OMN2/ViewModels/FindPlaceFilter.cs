@@ -1,0 +1,10 @@
+namespace OMN2.ViewModels
+{
+	public enum FindPlaceFilter
+	{
+		Places,
+		Roads,
+		Postcodes,
+		Grid
+	}
+}

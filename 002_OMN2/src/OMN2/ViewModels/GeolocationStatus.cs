@@ -1,0 +1,11 @@
+namespace OMN2.ViewModels
+{
+	public enum GeolocationStatus
+	{
+		Off,
+		OnCentred,
+		OnDelayedCentred,
+		OnNotCentred,
+		OnDelayedNotCentred
+	}
+}

@@ -1,0 +1,9 @@
+namespace OMN2.ViewModels
+{
+	public enum TracklogStatus
+	{
+		Stopped,
+		Paused,
+		Recording
+	}
+}

@@ -1,0 +1,23 @@
+using System;
+using Microsoft.WindowsAzure.MobileServices;
+using Newtonsoft.Json;
+
+namespace OMN2Core.DataObject
+{
+	public class PkgDateGbd
+	{
+		[JsonProperty(PropertyName = "id")]
+		public string Id { get; set; }
+		[Version]
+		[JsonProperty(PropertyName = "version")]
+		public string Version { get; set; }
+		//For updating gadd
+		//MapsDateGbTime fields
+		public int MapTypeId { get; set; }
+		public DateTime Date { get; set; }
+		public byte[] Gbd { get; set; }
+
+
+
+	}
+}

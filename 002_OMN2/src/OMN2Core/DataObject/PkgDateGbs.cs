@@ -1,0 +1,21 @@
+using System;
+using Microsoft.WindowsAzure.MobileServices;
+using Newtonsoft.Json;
+
+namespace OMN2Core.DataObject
+{
+    public class PkgDateGbs
+    {
+        [JsonProperty(PropertyName = "id")]
+        public string Id { get; set; }
+        [Version]
+        [JsonProperty(PropertyName = "version")]
+        public string Version { get; set; }
+        //For updating gadd
+        //MapsDateGbTime fields
+        public int MapTypeId { get; set; }
+        public DateTime Date { get; set; }
+        public byte[] Gbs { get; set; }
+
+	}
+}

@@ -1,0 +1,21 @@
+using System;
+using Microsoft.WindowsAzure.MobileServices;
+using Newtonsoft.Json;
+
+namespace OMN2Core.DataObject
+{	
+	public class UMapGbd
+	{
+		[JsonProperty(PropertyName = "id")]
+		public string Id { get; set; }
+		[Version]
+		[JsonProperty(PropertyName = "version")]
+		public string Version { get; set; }
+		//MapsGBD fields
+		public int UserId { get; set; }
+		public int MapId { get; set; }
+		public int MapTypeId { get; set; }
+		public byte[] Gbd { get; set; }
+
+	}
+}

@@ -1,0 +1,7 @@
+namespace OMN2Core.GPX.GPX11
+{
+	internal interface IStatistics
+	{
+		double CalculateDistance();
+	}
+}

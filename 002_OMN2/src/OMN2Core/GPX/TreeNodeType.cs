@@ -1,0 +1,12 @@
+namespace OMN2Core.GPX
+{
+    public enum TreeNodeType
+    {
+        Nothing,
+        Root,
+        Waypoints,
+        Route,
+        Track,
+        TrackSeg
+    }
+}

@@ -1,0 +1,19 @@
+namespace SeltaTor.DataObject
+{
+    using System;
+    using Microsoft.WindowsAzure.MobileServices;
+    using Newtonsoft.Json;
+
+    public class AccountUpdateProgress
+    {
+        [JsonProperty(PropertyName = "id")]
+        public string Id { get; set; }
+
+        [Version]
+        [JsonProperty(PropertyName = "version")]
+        public string Version { get; set; }
+        public int UserId { get; set; }
+        public float Percent { get; set; }
+        public string Status { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace SeltaTor.DataObject
+{
+    public class LoginResult
+    {
+        public string Token { get; set; }
+        public int UserId { get; set; }
+    }
+}
