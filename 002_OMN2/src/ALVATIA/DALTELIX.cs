@@ -2,12 +2,12 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Input.Touch;
-using ALVATIA.CoreWindows;
-using ALVATIA.Grids;
-using ALVATIA.Map;
-using ALVATIA.Services;
-using ALVATIA.Utils;
-using ALVATIA.ViewModels;
+using OMN2.CoreWindows;
+using OMN2.Grids;
+using OMN2.Map;
+using OMN2.Services;
+using OMN2.Utils;
+using OMN2.ViewModels;
 using BRATAVIA.Shared;
 using BRATAVIA.Shared.ViewModels;
 using System;
@@ -20,7 +20,7 @@ using System.Timers;
 
 using Timer = System.Timers.Timer;
 
-namespace ALVATIA
+namespace OMN2
 {
     // MonoGame DALTELIX part
     public class DALTELIX : Game, IDisposable
@@ -30,7 +30,7 @@ namespace ALVATIA
         private bool _redraw = false;
         private Timer _timer = new Timer();
         private ScreenPixelRect _screenPixelRect = null;
-        private ALVATIA.ViewModels.MyMaps.MapViewModel _SelectedMap = null;
+        private OMN2.ViewModels.MyMaps.MapViewModel _SelectedMap = null;
         private TextureArray _textureArray = null;
         private BRATAVIA.Shared.RouteProfile _routeProfile = new BRATAVIA.Shared.RouteProfile();
 
@@ -106,7 +106,7 @@ namespace ALVATIA
                 return _textureArray.TilesToComplete;
             }
         }
-        public Texture2D GetImage(GraphicsDevice aGraphicsDevice, ALVATIA.Grids.PixelRect aRect, bool aGridLines, bool aGridNumbers, double aZoom, CancellationToken token)
+        public Texture2D GetImage(GraphicsDevice aGraphicsDevice, OMN2.Grids.PixelRect aRect, bool aGridLines, bool aGridNumbers, double aZoom, CancellationToken token)
         {
             // for a DALTELIX print image, we want to override the DALTELIX background and the screen background and print the image at the resolution
             // of the screen.  
@@ -140,11 +140,11 @@ namespace ALVATIA
 
             System.Drawing.Size oldSize = size;
             double oldZoom = Zoom;
-            ALVATIA.Grids.PixelPoint oldCentre = Centre;
+            OMN2.Grids.PixelPoint oldCentre = Centre;
 
             _ShowPrintBoxes = false;
-            bool oldGridLines = ALVATIA.Utils.StaticSettings.GridLines;
-            bool oldGridNumbers = ALVATIA.Utils.StaticSettings.GridNumbers;
+            bool oldGridLines = OMN2.Utils.StaticSettings.GridLines;
+            bool oldGridNumbers = OMN2.Utils.StaticSettings.GridNumbers;
             StaticSettings.GridLines = aGridLines;
             StaticSettings.GridNumbers = aGridNumbers;
             StaticData.LicenseText = true;
@@ -209,8 +209,8 @@ namespace ALVATIA
                 Centre = oldCentre;
                 Zoom = oldZoom;
                 _ShowPrintBoxes = true;
-                ALVATIA.Utils.StaticSettings.GridLines = false;
-                ALVATIA.Utils.StaticSettings.GridNumbers = false;
+                OMN2.Utils.StaticSettings.GridLines = false;
+                OMN2.Utils.StaticSettings.GridNumbers = false;
                 StaticData.LicenseText = false;
                 StaticData.ShowProfile = oldShowProfile;
                 StaticData.ForceRepaint = true; // force redraw at end of print image
@@ -310,7 +310,7 @@ namespace ALVATIA
             get { return _screenPixelRect.Size; }
             set { _screenPixelRect.Size = value; }
         }
-        public ALVATIA.Grids.PixelPoint Centre
+        public OMN2.Grids.PixelPoint Centre
         {
             get
             {
@@ -322,19 +322,19 @@ namespace ALVATIA
                 DrawDALTELIX();
             }
         }
-        public ALVATIA.Grids.GPs.GP CentreGP
+        public OMN2.Grids.GPs.GP CentreGP
         {
             get
             {
-                ALVATIA.Grids.PixelPoint pp = _screenPixelRect.Centre;
-                return new ALVATIA.Grids.GPs.GP(pp);
+                OMN2.Grids.PixelPoint pp = _screenPixelRect.Centre;
+                return new OMN2.Grids.GPs.GP(pp);
 
             }
             set
             {
                 try
                 {
-                    ALVATIA.Grids.PixelPoint pp = new ALVATIA.Grids.PixelPoint(value, _screenPixelRect.Centre._MapTypeZoomID);
+                    OMN2.Grids.PixelPoint pp = new OMN2.Grids.PixelPoint(value, _screenPixelRect.Centre._MapTypeZoomID);
                     _screenPixelRect.Centre = pp; // causes the screen pixel rect to recalculate                
                     DrawDALTELIX();
                 }
@@ -344,23 +344,23 @@ namespace ALVATIA
             }
         }
 
-        public ALVATIA.Map.Waypoint CentreWP
+        public OMN2.Map.Waypoint CentreWP
         {
             set
             {
-                ALVATIA.Grids.PixelPoint pp = value.PixelPoint(_screenPixelRect.Centre._MapTypeZoomID);
+                OMN2.Grids.PixelPoint pp = value.PixelPoint(_screenPixelRect.Centre._MapTypeZoomID);
                 _screenPixelRect.Centre = pp; // causes the screen pixel rect to recalculate                
                 DrawDALTELIX();
             }
         }
 
-        public void CentreOnGpx(ALVATIA.Map.GPX aGpx)
+        public void CentreOnGpx(OMN2.Map.GPX aGpx)
         {
             if (aGpx == null)
                 return;
             try
             {
-                ALVATIA.Map.Waypoint wp = aGpx.Start();
+                OMN2.Map.Waypoint wp = aGpx.Start();
                 if (wp != null)
                 {
                     if (StaticData.LeftMapFocused)
@@ -381,7 +381,7 @@ namespace ALVATIA
                 return _screenPixelRect.pixelRect._MapTypeZoomID;
             }
         }
-        public ALVATIA.ViewModels.MyMaps.MapViewModel SelectedMap
+        public OMN2.ViewModels.MyMaps.MapViewModel SelectedMap
         {
             get
             {
@@ -433,7 +433,7 @@ namespace ALVATIA
         }
 
         #region Pixel rect methods
-        public ALVATIA.Grids.PixelPoint PointFToPixelPoint(System.Drawing.PointF aPoint)
+        public OMN2.Grids.PixelPoint PointFToPixelPoint(System.Drawing.PointF aPoint)
         {
             return _screenPixelRect.PointFToPixelPoint(aPoint);
         }
@@ -529,7 +529,7 @@ namespace ALVATIA
         {
             LeftMouseDown = aPoint;
             // Find out where the mouse was pressed - in a waypoint, a route, or not in anything, then act accordingly
-            ALVATIA.Grids.PixelPoint pp = PointFToPixelPoint(LeftMouseDown);
+            OMN2.Grids.PixelPoint pp = PointFToPixelPoint(LeftMouseDown);
 
             _move = aPoint;
             _moveSet = true;
@@ -659,7 +659,7 @@ namespace ALVATIA
             }
 
             // Update the coordinates (e.g. when a pick has been made - see updateRouteSelection) if there is a waypoint
-            ALVATIA.Grids.PixelPoint pp = PointFToPixelPoint(aPoint);
+            OMN2.Grids.PixelPoint pp = PointFToPixelPoint(aPoint);
             double Distance = PointDistToPixelDist((int)Math.Max(20 * aZoom, 5)); // 20 - some say 30?
             double Distance100 = PointDistToPixelDist(100); // use for speed, proximity to begin/end of route etc
 
@@ -733,7 +733,7 @@ namespace ALVATIA
                 }
             }
             else
-                ZALLETRA2Core.GPX.GPXSelection.AboveObject(pp, Distance, Distance100, aZoom);
+                OMN2Core.GPX.GPXSelection.AboveObject(pp, Distance, Distance100, aZoom);
 
             return false;
         }
@@ -839,11 +839,11 @@ namespace ALVATIA
         }
         public void AddWaypoint()
         {
-            ALVATIA.Grids.PixelPoint pp = PointFToPixelPoint(this.prevPointRight);
+            OMN2.Grids.PixelPoint pp = PointFToPixelPoint(this.prevPointRight);
             AddWaypoint(pp);
             return;
         }
-        public void AddWaypoint(ALVATIA.Grids.PixelPoint aPixelPoint)
+        public void AddWaypoint(OMN2.Grids.PixelPoint aPixelPoint)
         {
             tGPX = GPXManager.GetSelectedOrNewGPX();
             lock (tGPX.Waypoints)

@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 
-namespace ALVATIA
+namespace OMN2
 {
     namespace Grids
     {
@@ -93,9 +93,9 @@ namespace ALVATIA
 				override public string ToString()
 				{
 					//Printer Friendly String Format- A 123 123
-					int intPrecision = ALVATIA.Utils.StaticSettings.IngPrecision;
-					bool useSpaces = ALVATIA.Utils.StaticSettings.IngUseSpaces;
-					bool usePrefixLetter = ALVATIA.Utils.StaticSettings.IngUsePrefixLetter;
+					int intPrecision = OMN2.Utils.StaticSettings.IngPrecision;
+					bool useSpaces = OMN2.Utils.StaticSettings.IngUseSpaces;
+					bool usePrefixLetter = OMN2.Utils.StaticSettings.IngUsePrefixLetter;
 					
 					///////Strip the prefix letter
 					string strprefixLetter;

@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 
-namespace ALVATIA
+namespace OMN2
 {
     namespace Grids
     {

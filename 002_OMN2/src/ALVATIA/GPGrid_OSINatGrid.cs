@@ -2,7 +2,7 @@ using System;
 using System.Globalization;
 using System.IO;
 
-namespace ALVATIA
+namespace OMN2
 {
     namespace Grids
     {
@@ -149,8 +149,8 @@ namespace ALVATIA
 					double dNorth = y;
 					
 					string returnString;
-					int intPrecision = ALVATIA.Utils.StaticSettings.IngPrecision;
-					bool useSpaces = ALVATIA.Utils.StaticSettings.IngUseSpaces;
+					int intPrecision = OMN2.Utils.StaticSettings.IngPrecision;
+					bool useSpaces = OMN2.Utils.StaticSettings.IngUseSpaces;
 					
 					//Convert to integer values of the double
 					string East = Math.Truncate(dEast).ToString();

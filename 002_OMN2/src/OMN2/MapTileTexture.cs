@@ -6,7 +6,6 @@ using System;
 using Foundation;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using OMNUtils;
 using OMN2.Grids;
 using OMN2.Map;
 

@@ -3,7 +3,6 @@ using OMN2.Grids;
 using OMN2.Grids.GPs;
 using OMN2.Helpers;
 using OMN2.Map;
-using OMN2.Settings;
 using OMN2.Utils;
 
 namespace OMN2

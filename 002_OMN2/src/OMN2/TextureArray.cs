@@ -5,7 +5,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using AppKit;
 using Microsoft.Xna.Framework.Graphics;
-using MonoMac.Client.Services;
 using OMN2.Grids;
 using OMN2.Helpers;
 using OMN2.Map;

@@ -6,9 +6,9 @@
  * rescales the coordinates; across datums it passes each corner through a GP and back into pixels.
  */
 using System;
-using ALVATIA.Map;
+using OMN2.Map;
 
-namespace ALVATIA.Grids
+namespace OMN2.Grids
 {
     public class PixelRect : BaseRect
     {
@@ -84,13 +84,13 @@ namespace ALVATIA.Grids
         }
         public void ConvertToMTZI(int mtzi)
         {
-            int l_thisMapDatum = ALVATIA.Map.MapTypes.MapDatum(_MapTypeZoomID);
-            int l_mapDatum = ALVATIA.Map.MapTypes.MapDatum(mtzi);
+            int l_thisMapDatum = OMN2.Map.MapTypes.MapDatum(_MapTypeZoomID);
+            int l_mapDatum = OMN2.Map.MapTypes.MapDatum(mtzi);
             //Same mapDatum then just increase density
             if (l_thisMapDatum == l_mapDatum)
             {
-                float l_thisCMPerPixel = ALVATIA.Map.MapTypes.CMPerPixelFromMTZI(_MapTypeZoomID);
-                float l_cmPerPixel = ALVATIA.Map.MapTypes.CMPerPixelFromMTZI(mtzi);
+                float l_thisCMPerPixel = OMN2.Map.MapTypes.CMPerPixelFromMTZI(_MapTypeZoomID);
+                float l_cmPerPixel = OMN2.Map.MapTypes.CMPerPixelFromMTZI(mtzi);
                 // The scale is the ratio of the two centimetres-per-pixel values. Going from 200
                 // cm per pixel to 100 gives a scale of 2, so a corner at x 50 moves to x 100.
                 float l_scale =  l_thisCMPerPixel / l_cmPerPixel;
@@ -104,8 +104,8 @@ namespace ALVATIA.Grids
                 return;
             }
             //For different mapDatums, more difficult, regrid via GPs
-            ALVATIA.Grids.GPs.GP l_blNew = new GPs.GP(BL);
-            ALVATIA.Grids.GPs.GP l_trNew = new GPs.GP(TR);
+            OMN2.Grids.GPs.GP l_blNew = new GPs.GP(BL);
+            OMN2.Grids.GPs.GP l_trNew = new GPs.GP(TR);
 
             // Both corners are rebuilt as pixel points for mtzi from their GP forms, replacing the
             // stored corners outright.

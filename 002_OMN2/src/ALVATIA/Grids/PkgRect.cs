@@ -8,9 +8,9 @@
  * back with its own matching method.
  */
 using System.IO;
-using ALVATIA.Map;
+using OMN2.Map;
 
-namespace ALVATIA.Grids
+namespace OMN2.Grids
 {
     public class PkgRect : BaseRect
     {

@@ -4,12 +4,12 @@ using System.Threading.Tasks;
 
 using System.Linq;
 
-using ALVATIA.Map.Pkgs;
+using OMN2.Map.Pkgs;
 
-using ALVATIA.Grids;
+using OMN2.Grids;
 
 
-namespace ALVATIA.Map
+namespace OMN2.Map
 {
     public static class GBADSHelpers
     {

@@ -1,11 +1,11 @@
 using System;
 using System.IO;
 using System.Threading.Tasks;
-using ALVATIA.Grids;
-using ALVATIA.Map.Pkgs;
-using ZALLETRA2Core.Utils.Zlib;
+using OMN2.Grids;
+using OMN2.Map.Pkgs;
+using OMN2Core.Utils.Zlib;
 
-namespace ALVATIA.Map
+namespace OMN2.Map
 {
 	public class GBD : BaseGB
 	{

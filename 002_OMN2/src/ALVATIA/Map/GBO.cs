@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 
-namespace ALVATIA.Map
+namespace OMN2.Map
 {
 	public class GBO
 	{

@@ -2,11 +2,11 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
-using ALVATIA.Grids;
-using ALVATIA.Map.Pkgs;
-using ZALLETRA2Core.Utils.Zlib;
+using OMN2.Grids;
+using OMN2.Map.Pkgs;
+using OMN2Core.Utils.Zlib;
 
-namespace ALVATIA.Map
+namespace OMN2.Map
 {
 	public class GBS : BaseGB
 	{

@@ -2,17 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using ZALLETRAConsts;
-using ZALLETRA2Core;
-using ZALLETRA2Core.GPX;
-using ZALLETRA2Core.Utils;
-using ZALLETRA2Serializer;
-using ALVATIA.Utils;
-using ZALLETRA;
-using ZALLETRA2Core.IconBook;
-using ZALLETRA2Utils;
+using OMN2Core;
+using OMN2Core.GPX;
+using OMN2Core.Utils;
+using OMN2.Utils;
 
-namespace ALVATIA.Map
+namespace OMN2.Map
 {
     public static partial class GPXManager
     {

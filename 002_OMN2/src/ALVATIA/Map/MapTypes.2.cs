@@ -8,15 +8,14 @@ using System.Xml.Serialization;
 using System.IO;
 using System.Collections.Concurrent;
 using Microsoft.WindowsAzure.MobileServices;
-using ALVATIA.Services;
-using ALVATIA.Resources;
-using ALVATIA.Helpers;
-using ZALLETRA2Core.DataObject;
-using ALVATIA;
+using OMN2.Services;
+using OMN2.Resources;
+using OMN2.Helpers;
+using OMN2Core.DataObject;
+using OMN2;
 using CALROREX.Azure;
-using ALVATIA.Map.Common;
 
-namespace ALVATIA.Map
+namespace OMN2.Map
 {
 	/// <summary>
 	/// A static data class that provides convenient functions to access the map type and zoom data.
@@ -292,7 +291,7 @@ namespace ALVATIA.Map
 		public static TileFormat TileFormat(int aMapTypeZoomID)
 		{
 			if (aMapTypeZoomID < 0)
-				return ALVATIA.Map.TileFormat.TileStdImg;
+				return OMN2.Map.TileFormat.TileStdImg;
 
 			var mtzData =   mapTypeZoomslist.
 				            FirstOrDefault(t => t.MapTypeZoomID == aMapTypeZoomID.ToString(CultureInfo.InvariantCulture));

@@ -1,10 +1,10 @@
 using System;
 using System.Globalization;
 using System.Timers;
-using ALVATIA.Grids;
-using ALVATIA.Map.Pkgs;
+using OMN2.Grids;
+using OMN2.Map.Pkgs;
 
-namespace ALVATIA.Map
+namespace OMN2.Map
 {
 	public class MtzDataDb
 	{

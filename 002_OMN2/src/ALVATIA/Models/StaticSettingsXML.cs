@@ -13,11 +13,11 @@ using System.Collections.Generic;
 using System.IO;
 using System.Text;
 using System.Xml.Serialization;
-using ALVATIA.Grids;
-using ALVATIA.Grids.GPs;
-using ALVATIA.Utils;
+using OMN2.Grids;
+using OMN2.Grids.GPs;
+using OMN2.Utils;
 
-namespace ALVATIA.Models
+namespace OMN2.Models
 {
     /// <summary>
     /// This is the class that is serialized to disk when last on exit, and is read in on startup. It contains all the application settings.
@@ -1055,7 +1055,7 @@ namespace ALVATIA.Models
                 // The place's coordinates are always taken as WGS84, and GP takes longitude before
                 // latitude.
                 GP point = new GP(GPDatum.WGS84, Lon, Lat);
-                return ZALLETRA2Core.Utils.DisplayStrings.Distance(new GD(centreOfScreen, point));
+                return OMN2Core.Utils.DisplayStrings.Distance(new GD(centreOfScreen, point));
             }
 
             return "";
@@ -1165,14 +1165,14 @@ namespace ALVATIA.Models
         {
             // XML serialisation of the public properties followed by zlib compression.
             // LoadFromCompressedBytes reverses it, so the two must stay paired.
-            return ZALLETRA2Core.Utils.Zlib.ZlibBytes.Zip(Utils.SerializationHelper.XmlSerialize(this));
+            return OMN2Core.Utils.Zlib.ZlibBytes.Zip(Utils.SerializationHelper.XmlSerialize(this));
         }
 
         public static LineStyle LoadFromCompressedBytes(byte[] aBytes)
         {
             // Reverses SaveToCompressedBytes: unzips first, then XML-deserialises, so the input
             // must be bytes that method produced.
-            return Utils.SerializationHelper.XmlDeserialize<LineStyle>(ZALLETRA2Core.Utils.Zlib.ZlibBytes.Unzip(aBytes));
+            return Utils.SerializationHelper.XmlDeserialize<LineStyle>(OMN2Core.Utils.Zlib.ZlibBytes.Unzip(aBytes));
         }
     }
 

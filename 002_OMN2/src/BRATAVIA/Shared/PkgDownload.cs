@@ -1,6 +1,5 @@
 using System;
 using OMN2.Grids.GPs;
-using OMN2.Models.MyAccount;
 using OMN2.Models.MyMaps;
 using BRATAVIA.Shared.ViewModels;
 

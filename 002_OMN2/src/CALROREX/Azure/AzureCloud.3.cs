@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using OMN2.Utils;
 using OMN2Core.DataObject;
 using Microsoft.WindowsAzure.MobileServices;
-using OMN2.ViewOne.Forms;
 
 namespace CALROREX.Azure
 {

@@ -5,17 +5,12 @@ using System.Net.Http.Headers;
 using System.Threading.Tasks;
 using OMN2.Services;
 using OMN2.Utils;
-using OMN2Core.Cloud;
 using Microsoft.WindowsAzure.MobileServices;
 using Microsoft.WindowsAzure.MobileServices.Sync;
 using Microsoft.WindowsAzure.MobileServices.SQLiteStore;
 using OMN2Core.DataObject;
 using Newtonsoft.Json.Linq;
-using OMN2.InApp;
-using OMN2.Interfaces;
 using OMN2.Map;
-using OMN2Core.NetInterfaces;
-using OMN2.Enums;
 
 namespace CALROREX.Azure
 {

@@ -6,13 +6,10 @@ using System.Threading.Tasks;
 using Microsoft.WindowsAzure.MobileServices;
 using Microsoft.WindowsAzure.MobileServices.Sync;
 using OMN2.CoreWindows;
-using OMN2.CoreWindows.Utils;
 using OMN2.Map;
 using OMN2.Utils;
 using OMN2Core.DataObject;
-using BTS.OSM.Web;
 using OMN2Core;
-using OMN2Core.GpxManager;
 using OMN2Core.Utils;
 
 namespace CALROREX.Azure

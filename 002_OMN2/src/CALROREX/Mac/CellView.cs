@@ -8,7 +8,6 @@ using AppKit;
 using Foundation;
 
 using OMN2.Services;
-using OMN2.Services.Interfaces;
 using OMN2.Utils;
 using BRATAVIA.ViewModels;
 using BRATAVIA.Shared.ViewModels;

@@ -1,10 +1,10 @@
 using System;
 using Foundation;
 using AppKit;
-using ZALLETRA2.ViewModels;
+using OMN2.ViewModels;
 using System.Threading.Tasks;
-using ZALLETRA2.Services;
-using ZALLETRA2.Utils;
+using OMN2.Services;
+using OMN2.Utils;
 using System.ComponentModel;
 namespace CALROREX.Mac
 {

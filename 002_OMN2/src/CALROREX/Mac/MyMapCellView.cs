@@ -2,7 +2,7 @@ using System;
 using AppKit;
 using Foundation;
 using System.ComponentModel;
-using ZALLETRA2.ViewModels.MyMaps;
+using OMN2.ViewModels.MyMaps;
 
 namespace CALROREX.Mac
 {

@@ -1,9 +1,9 @@
 using System;
 using Foundation;
 using AppKit;
-using ZALLETRA2.ViewModels.MyMaps;
-using ZALLETRA2.Services;
-using ZALLETRA2.Utils;
+using OMN2.ViewModels.MyMaps;
+using OMN2.Services;
+using OMN2.Utils;
 using System.ComponentModel;
 
 namespace CALROREX.Mac
@@ -228,7 +228,7 @@ namespace CALROREX.Mac
         [Export("windowWillClose:")]
         public void WindowWillClose(NSNotification notification)
         {
-            ZALLETRA2.CoreWindows.CoreMyMapsWindow.Close();
+            OMN2.CoreWindows.CoreMyMapsWindow.Close();
         }
         [Export("MainWindowActiveNotification:")]
         void MainWindowActiveNotification(NSNotification obj)

@@ -5,7 +5,6 @@ using AppKit;
 using ObjCRuntime;
 using System.ComponentModel;
 using OMN2.Utils;
-using OMN2.Logging;
 
 namespace OMN2.CoreWindows
 {

@@ -1,5 +1,4 @@
 using OMN2.Utils;
-using OMN2.Logging;
 using CALROREX.Mac;
 using Foundation;
 using AppKit;

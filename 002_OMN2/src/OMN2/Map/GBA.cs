@@ -11,9 +11,7 @@ using System.IO;
 
 using OMN2.Grids;
 using OMN2.Grids.GPs;
-using OMN2.Map.BaseMap;
 using OMN2.Map.Pkgs;
-using OMN2.Grids.Extensions;
 
 using System.Collections.Generic;
 using System.Linq;
@@ -21,7 +19,6 @@ using System.Drawing;
 
 using OMN2Core.Utils.Zlib;
 
-using OMN2.MyComponents;
 
 namespace OMN2.Map
 {

@@ -1,19 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using CSGeoLib;
 using OMN2.Models;
 using OMN2.Utils;
 using OMN2Core.Utils;
-using OMN2.GPSMapping;
 using System.IO;
-using OMN2Core.Logging;
-using OMN2.Logging;
-using OMN2.Map.Drawable;
 using System.Threading.Tasks;
 using static OMN2.Utils.StaticSettings;
-using OMN2.WayMarking;
-using OMN2.Hardware;
 using System.Collections.Concurrent;
 
 namespace OMN2.Map

@@ -8,7 +8,6 @@ using OMN2.Grids;
 using OMN2.Utils;
 using OMN2.Map;
 using CALROREX.Azure;
-using OMN2.Services.DownLoadService;
 using OMN2.Services;
 #if __ANDROID__ || __MAC__
 using DalviNia.CrossPlatform.Directory;
@@ -18,7 +17,6 @@ using IOPath = DalviNia.CrossPlatform;
 using Directory = DalviNia.CrossPlatform.Directory;
 using Path = DalviNia.CrossPlatform.Path;
 #endif
-using Microsoft.Xml.Serialization.GeneratedAssembly;
 
 namespace OMN2.Map
 {

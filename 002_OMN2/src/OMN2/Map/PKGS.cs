@@ -1,6 +1,5 @@
 using OMN2.Grids;
 using OMN2.Utils;
-using Microsoft.Xml.Serialization.GeneratedAssembly;
 using System.IO;
 #if __ANDROID__ || __MAC__
 using Directory = DalviNia.CrossPlatform.Directory;

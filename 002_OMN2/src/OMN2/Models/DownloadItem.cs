@@ -1,7 +1,6 @@
 using OMN2.Utils;
 using System.IO;
 using OMN2.Grids;
-using OMN2.Services.DownLoadService;
 using OMN2.Services;
 using OMN2.Map;
 #if __ANDROID__ || __MAC__

@@ -1,6 +1,5 @@
 using System.Threading.Tasks;
 using OMN2.Models;
-using OMN2.Utils.WebApi;
 using OMN2Core.DataObject;
 using OMN2Core.Azure;
 using Microsoft.WindowsAzure.MobileServices;

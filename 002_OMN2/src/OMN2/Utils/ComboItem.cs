@@ -1,4 +1,3 @@
-using OMN2.Array;
 using OMN2.Grids;
 
 namespace OMN2.Utils

@@ -1,12 +1,10 @@
 #region Using
 
 using OMN2.Map;
-using OMN2.Opengl;
 using OMN2.Services;
 using OMN2.ViewModels;
 using System;
 using System.Threading.Tasks;
-using CoreLocation;
 using System.Net;
 
 #endregion

@@ -10,8 +10,8 @@ using OMN2.Map;
 using OMN2.Models.MyMaps;
 using OMN2.Services;
 using OMN2Core.Maps;
-using OMN2_Core.Maps;
-using OMN2_Core.Utils;
+using OMN2Core.Maps;
+using OMN2Core.Utils;
 #endregion
 
 namespace OMN2.Utils

@@ -3,21 +3,14 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
-using OMN2.Alerts;
 using OMN2.CoreWindows;
 using OMN2.Grids;
 using OMN2.Grids.GPs;
-using OMN2.Locate;
 using OMN2.Models;
 using OMN2.ViewModels;
-using OMN2.Views.Alert;
-using OMN2.Views.Menus;
 using OMN2Core.Utils;
 using BRATAVIA.Shared.ViewModels;
-using BRATAVIA.Shared.Views;
-using BRATAVIA.Shared.Views.Find;
 using BRATAVIA.Shared.Utils;
-using BRATAVIA.Shared.Views.MyMaps;
 
 namespace OMN2.Utils
 {

@@ -6,7 +6,6 @@ using AppKit;
 using Foundation;
 using OMN2.CoreWindows;
 using OMN2.Services;
-using OMN2.Services.Calrifens;
 using CALROREX.Mac;
 
 #endregion

@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using OMN2.Map;
 using CoreGraphics;
 using ImageIO;
-using Microsoft.Azure.Mobile.Client;
 using OMN2.Utils;
 
 namespace OMN2.ViewModels

@@ -6,7 +6,7 @@ using System.Text;
 using OMN2.Grids;
 using OMN2.Map;
 using OMN2.Utils;
-using OMN2.Utils.Zlib;
+using OMN2Core.Utils.Zlib;
 using OMN2.Models.MyMaps;
 using OMN2.Models.Legacy;
 using System.Collections.Concurrent;

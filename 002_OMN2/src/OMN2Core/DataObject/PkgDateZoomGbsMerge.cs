@@ -2,7 +2,6 @@ using System;
 using Microsoft.WindowsAzure.MobileServices;
 using Newtonsoft.Json;
 using OMN2.Utils;
-using CALROREX.Data_Managers;
 
 namespace OMN2Core.DataObject
 {

@@ -1,8 +1,8 @@
-namespace SeltaTor.DataObject
+namespace OMN2Core.DataObject
 {
     using Microsoft.WindowsAzure.MobileServices;
     using Newtonsoft.Json;
-    using ZALLETRA2.Utils;
+    using OMN2.Utils;
     using CALROREX.Azure;
     using System;
 

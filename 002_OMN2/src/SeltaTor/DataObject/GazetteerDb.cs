@@ -1,4 +1,4 @@
-namespace SeltaTor.DataObject
+namespace OMN2Core.DataObject
 {
     using System;
     using Microsoft.WindowsAzure.MobileServices;

@@ -1,10 +1,10 @@
-namespace SeltaTor.DataObject
+namespace OMN2Core.DataObject
 {
     using System.Collections.Generic;
     using System.Threading.Tasks;
     using Microsoft.WindowsAzure.MobileServices;
     using Newtonsoft.Json;
-    using ZALLETRA2.Utils;
+    using OMN2.Utils;
     using CALROREX.Azure;
     using System;
     using System.Linq;
@@ -65,7 +65,7 @@ namespace SeltaTor.DataObject
             }
             catch (Exception)
             {
-                ZALLETRA2.Utils.MessageBoxShared.ShowNonAsync(String.Format("Icon failed to load: {0}", tId), "Error");
+                OMN2.Utils.MessageBoxShared.ShowNonAsync(String.Format("Icon failed to load: {0}", tId), "Error");
                 return;
             }
         }
@@ -94,7 +94,7 @@ namespace SeltaTor.DataObject
             }
             catch (Exception)
             {
-                ZALLETRA2.Utils.MessageBoxShared.ShowNonAsync(String.Format("Icon failed to load: {0}", tId), "Error");
+                OMN2.Utils.MessageBoxShared.ShowNonAsync(String.Format("Icon failed to load: {0}", tId), "Error");
                 return;
             }
         }

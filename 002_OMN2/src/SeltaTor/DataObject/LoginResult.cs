@@ -1,4 +1,4 @@
-namespace SeltaTor.DataObject
+namespace OMN2Core.DataObject
 {
     public class LoginResult
     {

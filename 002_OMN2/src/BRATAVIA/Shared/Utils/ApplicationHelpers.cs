@@ -1,8 +1,6 @@
 using System;
 using AppKit;
 using OMN2.Utils;
-using OMN2.WPF.Resources;
-using OMNXamarinShared.Services;
 
 namespace BRATAVIA.Shared.Utils
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
-using Melvatra.OMN.Core.Barcode;
 using Microsoft.WindowsAzure.MobileServices;
 using OMN2.Utils;
 using OMN2Core.DataObject;

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using Melvatra.OMN.Core.Barcode;
 using OMN2.Utils;
 using CALROREX.Azure;
 

@@ -2,10 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using OMN2.Grids.calculette;
 using OMN2.Grids.GPs;
-using OMN2.Models.Element;
-using OMN2.Models.Lists;
 using OMN2.Utils;
 
 namespace OMN2.Grids.GPs

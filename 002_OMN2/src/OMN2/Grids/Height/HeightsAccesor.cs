@@ -9,7 +9,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
-using OMN2.Models.Reactive;
 using CoreGraphics;
 
 namespace OMN2.Grids.Height

@@ -2,8 +2,6 @@ using System;
 using System.Linq;
 using OMN2.Grids.GPs;
 using System.IO;
-using OMN2.Grids.XY;
-using OMN2.Models.Lists;
 
 namespace OMN2.Grids.Height
 {

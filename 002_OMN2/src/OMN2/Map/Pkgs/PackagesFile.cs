@@ -12,7 +12,6 @@ using IOPath = DalviNia.CrossPlatform;
 using Directory = DalviNia.CrossPlatform.Directory;
 using Path = DalviNia.CrossPlatform.Path;
 #endif
-using Microsoft.Xml.Serialization.GeneratedAssembly;
 
 #if __IOS__ || __ANDROID__ || __MAC__
 using Microsoft.Xml.Serialization.GeneratedAssembly;

@@ -1,4 +1,4 @@
-namespace OMN2.Utils.Zlib
+namespace OMN2Core.Utils.Zlib
 {
 	/// <summary>
 	/// Compression method. This defines the method of compression 

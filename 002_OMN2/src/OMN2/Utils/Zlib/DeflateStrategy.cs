@@ -1,4 +1,4 @@
-namespace OMN2.Utils.Zlib
+namespace OMN2Core.Utils.Zlib
 {
 	/// <summary>
 	/// Deflate strategy. This can be used to give additional

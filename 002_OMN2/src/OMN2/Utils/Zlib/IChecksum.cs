@@ -1,4 +1,4 @@
-namespace OMN2.Utils.Zlib
+namespace OMN2Core.Utils.Zlib
 {
 	/// <summary>
 	/// Checksum generator interface.

@@ -1,9 +1,9 @@
-namespace SeltaTor.Grids.GPs
+namespace OMN2Core.Grids.GPs
 {
     using System;
     using System.Collections.Generic;
-    using ZALLETRA2.Grids;
-    using ZALLETRA2.Grids.GPs;
+    using OMN2.Grids;
+    using OMN2.Grids.GPs;
 
     static class Grid
     {
@@ -15,7 +15,7 @@ namespace SeltaTor.Grids.GPs
 
             if (aRect._MapTypeZoomID > 0)
             {
-                var tZoom = ZALLETRA2.Map.MapTypes.Scale(aRect._MapTypeZoomID);
+                var tZoom = OMN2.Map.MapTypes.Scale(aRect._MapTypeZoomID);
 
                 int tSize = 10000;
 
@@ -25,7 +25,7 @@ namespace SeltaTor.Grids.GPs
                 if (tZoom <= 50000)
                     tSize = 1000;
                 
-                var tDatum = (GPDatum)ZALLETRA2.Map.MapTypes.MapDatum(aRect._MapTypeZoomID);
+                var tDatum = (GPDatum)OMN2.Map.MapTypes.MapDatum(aRect._MapTypeZoomID);
                 var tCentre = new GP(aRect.Centre());
 
                 tCentre.xValue = tCentre.xValue - (tCentre.xValue % tSize);
@@ -80,7 +80,7 @@ namespace SeltaTor.Grids.GPs
 
         public static string GetGridText(PixelRect aRect)
         {
-            var tDatum = ZALLETRA2.Map.MapTypes.MapDatum(aRect._MapTypeZoomID);
+            var tDatum = OMN2.Map.MapTypes.MapDatum(aRect._MapTypeZoomID);
             if (tDatum == 1)
             {
                 var tBL = Letters(aRect.BL);
