@@ -390,6 +390,7 @@ namespace OMN2.Map
             aPkgsToDownload = 0;
             aMbOnDisk = 0;
             aMbToDownload = 0;
+            long tBytesOnDisk = 0, tBytesToDownload = 0;
 
             for (int c = 0; c < allTypes.Count; c++) {
                 gbaDisk[c] = MasterPkgsManager.GetPkgsGBA(shortName, allTypes[c])?.resize(aPkgRect);
@@ -404,12 +405,12 @@ namespace OMN2.Map
                 aPkgsOnDisk += (gbaDisk[c] == null) ? 0 : gbaDisk[c].GetCount();
 
                 var gbs = MasterPkgsManager.GetDownloadGBS(shortName, allTypes[c]);
-                aMbOnDisk += (int)GBADSHelpers.sizeOfGBA(gbaDisk[c], gbs);
-                aMbToDownload += (int)GBADSHelpers.sizeOfGBA(gbaToDownload[c], gbs);
+                tBytesOnDisk += GBADSHelpers.sizeOfGBA(gbaDisk[c], gbs);
+                tBytesToDownload += GBADSHelpers.sizeOfGBA(gbaToDownload[c], gbs);
             }
 
-            aMbOnDisk /= 1024 * 1024;
-            aMbToDownload /= 1024 * 1024;
+            aMbOnDisk = (int)(tBytesOnDisk / (1024 * 1024));
+            aMbToDownload = (int)(tBytesToDownload / (1024 * 1024));
         }
 
 

@@ -179,7 +179,7 @@ namespace OMN2.Map
 
 		public override void Create(string directory)
 		{
-			var gba = new GBA(directory);
+			var gba = new GBA(); gba.Create(directory);
 			var date = PkgHelper.GetMapDate(directory);
 			Create(gba, date);
 		}

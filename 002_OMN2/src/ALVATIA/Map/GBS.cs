@@ -189,7 +189,7 @@ namespace OMN2.Map
 
 		public GBS Union(GBS previousGBS)
 		{
-			return GBADSHelpers.Combine(EmptyClone(), previousGBS);
+			return GBADSHelpers.Combine(Clone(), previousGBS);
 		}
 
 

@@ -369,7 +369,7 @@ namespace OMN2.Map
                             foreach (var wp in trkSeg.TrackPoints)
                             {
                                 if (wp.IsSelected || aGetAll)
-                                    if (track.WpStyle != null)
+                                    if (wp.WpStyle != null)
                                         wpStyles.Add(wp.WpStyle.Name.ToLowerInvariant());
                             }
                         }

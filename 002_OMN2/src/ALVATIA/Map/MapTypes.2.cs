@@ -596,7 +596,7 @@ namespace OMN2.Map
 		// ================================================================================
 		public static float[] GetMapTypeZooms(string mapType)
 		{
-            return mapTypeZoomslist.Where(mType => mType.ShortName == mapType).OrderBy(mType => mType.Zoom)
+            return mapTypeZoomslist.Where(mType => mType.ShortName == mapType).OrderBy(mType => Convert.ToSingle(mType.Zoom, CultureInfo.InvariantCulture))
 																		   .Select(mType => Convert.ToSingle(mType.Zoom, CultureInfo.InvariantCulture))
 																		   .ToArray();
         }
@@ -624,7 +624,7 @@ namespace OMN2.Map
 		// ================================================================================
 		public static int[] GetMapTypeZoomIDs(string mapType)
 		{
-			return mapTypeZoomslist.Where(mType => mType.ShortName == mapType).OrderByDescending(mType => mType.MapTypeZoomID)
+			return mapTypeZoomslist.Where(mType => mType.ShortName == mapType).OrderByDescending(mType => Convert.ToInt32(mType.MapTypeZoomID, CultureInfo.InvariantCulture))
                                                                    .Select(mType => Convert.ToInt32(mType.MapTypeZoomID, CultureInfo.InvariantCulture))
                                                                    .ToArray();
 

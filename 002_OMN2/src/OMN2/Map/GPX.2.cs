@@ -771,7 +771,7 @@ namespace OMN2.Map
 							"<gpx xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\"  xsi:schemaLocation=\"http://www.topografix.com/GPX/1/1 http://www.topografix.com/GPX/1/1/gpx.xsd\" version=\"1.1\" xmlns=\"http://www.topografix.com/GPX/1/1\">");
 				if (fileText.Contains("<GPX>"))
 					fileText =
-						fileText.Replace("<gpx>",
+						fileText.Replace("<GPX>",
 							"<gpx xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\"  xsi:schemaLocation=\"http://www.topografix.com/GPX/1/1 http://www.topografix.com/GPX/1/1/gpx.xsd\" version=\"1.1\" xmlns=\"http://www.topografix.com/GPX/1/1\">");
 				try
 				{
@@ -810,14 +810,14 @@ namespace OMN2.Map
 
 		public void CleanMelvatraStyles()
 		{
-			WpStyle defaultWpStyle = null;
+			WpStyle defaultWpStyle = WpStyle;
 			if (WpStyle == null || !MelvatraStyleManager.WpStyles.ContainsKey(WpStyle.Name.ToLowerInvariant()))
 			{
 				defaultWpStyle =
 					MelvatraStyleManager.GetWpStyle(StaticSettings.DefaultWpIconStyle);
 				WpStyle = defaultWpStyle;
 			}
-			LineStyle defaultLineStyle = null;
+			LineStyle defaultLineStyle = LineStyle;
 			if (LineStyle == null || !MelvatraStyleManager.LineStyles.ContainsKey(LineStyle.Name.ToLowerInvariant()))
 			{
 				defaultLineStyle = MelvatraStyleManager.GetLineStyle(StaticSettings.DefaultRtLineStyle);

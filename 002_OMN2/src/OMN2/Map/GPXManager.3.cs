@@ -450,7 +450,7 @@ namespace OMN2.Map
 		{
 			foreach (GPX g in GPXS) 
 			{
-				if (-g.Id.Id == aId.Id)
+				if (-g.Id.Id == aId.Id || g.Id == aId)
 				{
 					return g.Waypoints;
 				}

@@ -192,7 +192,7 @@ namespace OMN2.Map
 
                 wp.Parent = destDirtyCollection;
                 destDirtyCollection.Add(wp);
-                wp.ParentType = GPX.TreeNodeType.Nothing;
+                wp.ParentType = OMN2Core.GPX.TreeNodeType.Nothing;
                 wp.ResetStatsAfterUpdate();
             }
         }
@@ -213,7 +213,7 @@ namespace OMN2.Map
             {
                 wp.Parent = destDirtyCollection;
                 destDirtyCollection.Add(wp);
-                wp.ParentType = GPX.TreeNodeType.Nothing;
+                wp.ParentType = OMN2Core.GPX.TreeNodeType.Nothing;
                 wp.ResetStatsAfterUpdate();
             }
 
@@ -718,19 +718,21 @@ namespace OMN2.Map
 
                     if (trks.trkseg != null)
                     {
-                        List<GPX1_0Waypoint> trkseg = new List<GPX1_0Waypoint>();
+                        List<GPX1_0TrackSegment> trkseg = new List<GPX1_0TrackSegment>();
                         foreach (var seg in trks.trkseg)
                         {
                             if (seg.TrackPoints != null)
                             {
+                                List<GPX1_0Waypoint> trkpts = new List<GPX1_0Waypoint>();
                                 lock(seg.TrackPoints)
                                 {
                                     foreach (var trkspts in seg.TrackPoints)
                                     {
                                         GPX1_0Waypoint trkpt = Create1_0Waypoint(trkspts);
-                                        trkseg.Add(trkpt);
+                                        trkpts.Add(trkpt);
                                     }                                    
                                 }
+                                trkseg.Add(new GPX1_0TrackSegment { trkpt = trkpts.ToArray() });
                             }
                         }
                         gpxTrack.trkseg = trkseg.ToArray();
@@ -786,7 +788,7 @@ namespace OMN2.Map
             return gpx;
         }
 
-        private static GPX1_0Waypoint Create1_0Waypoint(OMN2Core.Waypoint wp)
+        private static GPX1_0Waypoint Create1_0Waypoint(Waypoint wp)
         {
             GPX1_0Waypoint gpxw = new GPX1_0Waypoint();
 

@@ -100,17 +100,20 @@ namespace OMN2.Map
 
                     if (objGPX1_0Track.trkseg != null)
                     {
+                        tTrack.trkseg = new DirtyCollection<trkseg>();
+                        foreach (var objGPX1_0TrackSeg in objGPX1_0Track.trkseg)
+                        {
                         var tws = new DirtyCollection<Waypoint>();
                         var tTrackSeg = new trkseg();
-                        foreach (var objGPX1_0Waypoint in objGPX1_0Track.trkseg)
+                        foreach (var objGPX1_0Waypoint in objGPX1_0TrackSeg.trkpt ?? new GPX1_0Waypoint[0])
                         {
                             var tW = CreateWaypoint(objGPX1_0Waypoint);
                             tws.Add(tW);
                         }
 
                         tTrackSeg.TrackPoints = tws;
-                        tTrack.trkseg = new DirtyCollection<trkseg>();
                         tTrack.trkseg.Add(tTrackSeg);
+                        }
                     }
 
                     tTracks.Add(tTrack);
@@ -646,7 +649,7 @@ namespace OMN2.Map
                 Task.Run(
                     async () =>
                     {
-                        gpxs = await MobileService.Client.GetTable<GpxDb>()
+                        gpxs = await CALROREX.Azure.AzureCloud.MobileService.GetTable<GpxDb>()
                             .Where(g => g.Id == gpx.DatabaseID)
                             .Take(1)
                             .Select(g => new GpxDb {Version = g.Version}).ToCollectionAsync();
@@ -677,10 +680,17 @@ namespace OMN2.Map
             {
                 tGpx.PropertyChanged += PropertyUpdate;
                 GPXS.Add(tGpx);
+                ResetParentsOnAllWaypoints();
                 GPXSelectionEventUpdate?.Invoke();
             }
 
             return tGpx;
+        }
+
+        private static void PropertyUpdate(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == "IsDirty" || e.PropertyName == "name")
+                GPXSelectionEventUpdate?.Invoke();
         }
         #endregion
 

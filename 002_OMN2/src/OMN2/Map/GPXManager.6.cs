@@ -53,7 +53,7 @@ namespace OMN2.Map
                     foreach (var t1 in StaticData.TracklogGpx?.Tracks)
                     {
                         tTrackCount++;
-                        if (t1.Id == StaticData.TracklogTrk.Id)
+                        if (t1.Id == StaticData.TracklogTrk?.Id)
                         {
                             break;
                         }

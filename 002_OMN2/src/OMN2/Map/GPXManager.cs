@@ -197,7 +197,7 @@ namespace OMN2.Map
             }
 
             //loop through showing waypoints
-            if (selectedgpx.Id.Id == -_lastSelectedCollection.Id)
+            if (selectedgpx != null && selectedgpx.Id.Id == -_lastSelectedCollection.Id)
             {
                 lock (selectedgpx.Waypoints)
                 {
@@ -292,15 +292,9 @@ namespace OMN2.Map
         public static bool IsTrackPoint = false;
         public static bool DeletedSelectedWaypoints = false;
 
-        public delegate void GPXSelectedItemUpdatedWpStyle(WpStyle aStyle);
-
         public static event GPXSelectedItemUpdatedWpStyle GPXSelectedItemUpdatedEventWpStyle;
 
-        public delegate void GPXSelectedItemUpdatedLineStyle(LineStyle aStyle);
-
         public static event GPXSelectedItemUpdatedLineStyle GPXSelectedItemUpdatedEventLineStyle;
-
-        public delegate void GPXSelectionUpdate();
 
         public static event GPXSelectionUpdate GPXSelectionEventUpdate;
 
@@ -619,6 +613,17 @@ namespace OMN2.Map
             newgpx.SetMelvatraStylesFromExtensions();
             newgpx.SetAdjustedTimes();
             return newgpx;
+        }
+
+        /// <summary>
+        /// The names, without extension, of the files of one extension in a folder; none when the
+        /// folder does not exist.
+        /// </summary>
+        public static Task<List<string>> FilesListFromPathAsync(string aPath, string aExtension)
+        {
+            if (!Directory.Exists(aPath))
+                return Task.FromResult(new List<string>());
+            return Task.FromResult(Directory.GetFiles(aPath, "*" + aExtension).Select(Path.GetFileNameWithoutExtension).ToList());
         }
 
         public static async Task<GPX> LoadGPXFile(string aFileName)

@@ -404,7 +404,7 @@ namespace OMN2.Map
         public void AddWaypoint(Waypoint waypoint)
         {
             waypoint.WpStyle = this.WpStyle ?? MelvatraStyleManager.GetWpStyle(StaticSettings.DefaultWpIconStyle);
-            waypoint.LineStyle = this.LineStyle ?? MelvatraStyleManager.GetLineStyle(StaticSettings.DefaultWpIconStyle);
+            waypoint.LineStyle = this.LineStyle ?? MelvatraStyleManager.GetLineStyle(StaticSettings.DefaultRtLineStyle);
             lock (this.RoutePoints)
                 this.RoutePoints.Add(waypoint);
             waypoint.Parent = this.RoutePoints;

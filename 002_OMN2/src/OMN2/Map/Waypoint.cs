@@ -76,7 +76,7 @@ namespace OMN2.Map
 		{
 			get
 			{
-				if (this._parentType == TreeNodeType.Unknown)
+				if (this._parentType == TreeNodeType.Nothing)
 				{
 					this._parentType = GPXManager.GetTreeNodeType(this.Id);
 					this.StatsPropertyChanged();

@@ -259,10 +259,12 @@ namespace OMN2.Models
             if (extensions?.Any != null)
             {
                 XmlElement styleElement = null;
+                bool styleFound = false;
                 foreach (XmlElement element in extensions.Any)
                 {
                     if (element.Name == "q:style")
                     {
+                        styleFound = true;
                         string sLine = GetLineStyleExtension(element.InnerText);;
                         if (string.IsNullOrEmpty(sLine) && string.IsNullOrEmpty(aWpStyle)) styleElement = element;
                         else if(aWpStyle != null)
@@ -271,6 +273,8 @@ namespace OMN2.Models
                         }
                     }
                 }
+                if (!styleFound && !string.IsNullOrEmpty(aWpStyle))
+                    extensions.addStyleExtension(aWpStyle);
                 if (styleElement != null)
                 {
                     List<XmlElement> anyCollection = new List<XmlElement>(extensions.Any);
@@ -299,10 +303,12 @@ namespace OMN2.Models
             if (extensions?.Any != null)
             {
                 XmlElement styleElement = null;
+                bool styleFound = false;
                 foreach (XmlElement element in extensions.Any)
                 {
                     if (element.Name == "q:style")
                     {
+                        styleFound = true;
                         string sWp =  GetWpStyleExtension(element.InnerText);
                         if (string.IsNullOrEmpty(sWp) && string.IsNullOrEmpty(aLineStyle)) styleElement = element;
                         else if (sWp != null)
@@ -311,6 +317,8 @@ namespace OMN2.Models
                         }
                     }
                 }
+                if (!styleFound && !string.IsNullOrEmpty(aLineStyle))
+                    extensions.addStyleExtension("$" + aLineStyle);
                 if (styleElement != null)
                 {
                     List<XmlElement> anyCollection = new List<XmlElement>(extensions.Any);

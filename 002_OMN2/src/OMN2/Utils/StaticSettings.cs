@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
@@ -237,13 +238,13 @@ namespace OMN2.Utils
         public static bool UnitsDistanceImperial
         {
             get => _staticSettingsXml.DistanceUnit == GDDistanceUnit.Miles;
-            set => _staticSettingsXml.DistanceUnit = value ? GDDistanceUnit.Miles : GDDistanceUnit.Kilometres;
+            set => _staticSettingsXml.DistanceUnit = value ? GDDistanceUnit.Miles : GDDistanceUnit.Km;
         }
 
         public static bool UnitsDistanceImperialInverted
         {
             get => !(_staticSettingsXml.DistanceUnit == GDDistanceUnit.Miles);
-            set => _staticSettingsXml.DistanceUnit = !value ? GDDistanceUnit.Miles : GDDistanceUnit.Kilometres;
+            set => _staticSettingsXml.DistanceUnit = !value ? GDDistanceUnit.Miles : GDDistanceUnit.Km;
         }
 
         public static bool UnitsHeightImperial
@@ -831,6 +832,29 @@ namespace OMN2.Utils
         }
 
         public static string OMNDir { get; set; }
+
+        /// <summary>
+        /// The folder of the program's own data files (map and subscription files, map KMLs).
+        /// </summary>
+        public static string AppDataPath => GetConfigPath();
+
+        /// <summary>
+        /// The root of the local GPX folders, ending in a separator so that a folder name can be
+        /// appended.
+        /// </summary>
+        public static string OMNRootGeoData => _staticSettingsXml.UserSyncFolder + Path.DirectorySeparatorChar;
+
+        /// <summary>
+        /// Adds to aList the path of the master packages file aFileName (a full path, or a name in
+        /// the packages folder) when that file exists and is not listed yet.
+        /// </summary>
+        public static Task<List<string>> GetMasterPkgsList(List<string> aList, string aFileName)
+        {
+            var tPath = Path.IsPathRooted(aFileName) ? aFileName : Path.Combine(PackagesFolder, aFileName);
+            if (File.Exists(tPath) && !aList.Contains(tPath))
+                aList.Add(tPath);
+            return Task.FromResult(aList);
+        }
 
         public static string ServerFolder { get; set; }
 

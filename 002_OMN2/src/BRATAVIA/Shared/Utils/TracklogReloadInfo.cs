@@ -81,10 +81,10 @@ namespace BRATAVIA.Shared.Utils
           {
             StaticData.TracklogGpx = gpx;
 
-            if (gpx.Tracks.Count < TrackCount) return;
+            if (gpx.Tracks.Count <= TrackCount) return;
             StaticData.TracklogTrk = gpx.Tracks[TrackCount];
 
-            if (gpx.Tracks[TrackCount].trkseg.Count < TrackSegCount) return;
+            if (gpx.Tracks[TrackCount].trkseg.Count <= TrackSegCount) return;
             StaticData.TracklogTrkseg = gpx.Tracks[TrackCount].trkseg[TrackSegCount];
           }
         }
@@ -129,7 +129,7 @@ namespace BRATAVIA.Shared.Utils
             foreach (var track in StaticData.TracklogGpx?.Tracks)
             {
               TrackCount++;
-              if (track.Id == StaticData.TracklogTrk.Id) break;
+              if (track.Id == StaticData.TracklogTrk?.Id) break;
             }
           }
 
