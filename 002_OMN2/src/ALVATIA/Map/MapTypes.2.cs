@@ -9,7 +9,6 @@ using System.IO;
 using System.Collections.Concurrent;
 using Microsoft.WindowsAzure.MobileServices;
 using OMN2.Services;
-using OMN2.Resources;
 using OMN2.Helpers;
 using OMN2Core.DataObject;
 using OMN2;

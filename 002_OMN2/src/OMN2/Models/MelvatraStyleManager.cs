@@ -11,10 +11,7 @@ using Android.Graphics;
 #else
 #if __UNIFIED__
 using UIKit;
-#else
-using MonoTouch.UIKit;
 #endif
-using CoreGraphics;
 #endif
 
 
