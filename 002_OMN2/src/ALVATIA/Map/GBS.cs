@@ -244,7 +244,7 @@ namespace OMN2.Map
 			var pkgNames = Directory.GetFiles(aDirectory, "*.pkg", SearchOption.AllDirectories);
 
 			//set zoom id
-			var tMapTypeZoomIDt = pkgNames.FirstOrDefault().MapTypeZoomIDFromPkgName();
+			var tMapTypeZoomIDt = PkgHelper.MapTypeZoomIDFromPkgName(pkgNames.FirstOrDefault());
 			PkgSize = MapTypes.PkgSize(tMapTypeZoomIDt);
 
 			PkgPoint tPkgPoint;
@@ -252,7 +252,7 @@ namespace OMN2.Map
 			//set bounds
 			foreach (var pkgName in pkgNames)
 			{
-				if (Path.GetFileName(pkgName).toXY(out tPkgPoint, tMapTypeZoomIDt))
+				if (PkgHelper.toXY(Path.GetFileName(pkgName), out tPkgPoint, tMapTypeZoomIDt))
 				{
 					pkgRect = pkgRect.union(tPkgPoint);
 				}
@@ -263,7 +263,7 @@ namespace OMN2.Map
 
 			foreach (var pkgName in pkgNames)
 			{
-				if (Path.GetFileName(pkgName).toXY(out tPkgPoint, tMapTypeZoomIDt))
+				if (PkgHelper.toXY(Path.GetFileName(pkgName), out tPkgPoint, tMapTypeZoomIDt))
 				{
 					var f = new FileInfo(pkgName);
 					gbs[pkgRect.ArrayX(tPkgPoint), pkgRect.ArrayY(tPkgPoint)] = (int)f.Length;

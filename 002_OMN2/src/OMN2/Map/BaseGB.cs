@@ -1,6 +1,7 @@
 using System.IO;
 using OMN2.Grids;
 using OMN2.Utils;
+using OMN2Core.Utils.Zlib;
 
 namespace OMN2.Map
 {
@@ -33,6 +34,7 @@ namespace OMN2.Map
                         using (var tW = new BinaryWriter(tMemoryStream))
                         {
                             Save(tW);
+                            tMemoryStream.Position = 0;
 
                             using (var tFileStream = new FileStream(fileName, FileMode.Create))
                             {

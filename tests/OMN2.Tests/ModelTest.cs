@@ -1,0 +1,62 @@
+/*
+ * Base of the tests that drive the model. The test host runs with HOME set to a folder of its
+ * own (see the project file: Mono reads HOME once per process); each test starts with that
+ * folder emptied, so with fresh settings, and with no open GPX files, the built-in styles and
+ * travel-time profiles, and a folder of its own for GPX files. The tests share static state, so
+ * they run one at a time.
+ */
+using System;
+using System.IO;
+using BRATAVIA.Shared.ViewModels;
+using OMN2.Map;
+using OMN2.Models;
+using OMN2.Utils;
+using OMN2Core.Utils;
+using Xunit;
+
+namespace OMN2.Tests
+{
+    [CollectionDefinition("Model", DisableParallelization = true)]
+    public class ModelCollection
+    {
+    }
+
+    [Collection("Model")]
+    public abstract class ModelTest : IDisposable
+    {
+        protected readonly string Home;
+
+        protected ModelTest()
+        {
+            var testHome = Environment.GetEnvironmentVariable("HOME");
+            if (testHome == null || Path.GetFileName(testHome.TrimEnd('/')) != "testhome")
+                throw new InvalidOperationException("Run the tests through dotnet test, which sets HOME to a test folder.");
+            foreach (var entry in Directory.GetFileSystemEntries(testHome))
+            {
+                if (Directory.Exists(entry)) Directory.Delete(entry, true); else File.Delete(entry);
+            }
+            Home = Path.Combine(testHome, "files");
+            Directory.CreateDirectory(Home);
+
+            StaticData.Init();
+            StaticSettings.Initialize().GetAwaiter().GetResult();
+            GPXManager.GPXS = new DirtyCollection<GPX>();
+            MelvatraStyleManager.Clear();
+            MelvatraStyleManager.Load().GetAwaiter().GetResult();
+            EstimatedTimeViewModel.Clear();
+            EstimatedTimeViewModel.Load().GetAwaiter().GetResult();
+        }
+
+        protected string WriteFile(string aName, string aText)
+        {
+            var path = Path.Combine(Home, aName);
+            File.WriteAllText(path, aText);
+            return path;
+        }
+
+        public void Dispose()
+        {
+            GPXManager.GPXS = new DirtyCollection<GPX>();
+        }
+    }
+}
