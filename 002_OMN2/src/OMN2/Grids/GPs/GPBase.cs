@@ -67,6 +67,11 @@ namespace OMN2.Grids.GPs
             return "";
         }
 
+        public virtual string ToString(int aPrecision, bool aSpaces = true)
+        {
+            return ToString();
+        }
+
         protected void CopyTo(ref GPBase gp)
         {
         }
