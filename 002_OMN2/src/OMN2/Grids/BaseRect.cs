@@ -144,10 +144,10 @@ namespace OMN2.Grids
         /// </summary>
         public void saveOld(BinaryWriter w)
         {
-            w.Write(bl.x);
-            w.Write(tr.x);
-            w.Write(bl.y);
-            w.Write(tr.y);
+            w.Write((Int32)bl.x);
+            w.Write((Int32)tr.x);
+            w.Write((Int32)bl.y);
+            w.Write((Int32)tr.y);
         }
         public void loadOld(BinaryReader r)
         {

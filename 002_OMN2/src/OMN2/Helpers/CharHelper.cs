@@ -56,7 +56,7 @@ namespace OMN2.Helpers
             specialDictionary.Add("Ã¢", "a");
             specialDictionary.Add("Ã‚", "a");
             specialDictionary.Add("ÇŽ", "a");
-            specialDictionary.Add("Ç", "a");
+            specialDictionary.Add("Ç\u008D", "a");
             specialDictionary.Add("Ã¤", "a");
             specialDictionary.Add("Ã„", "a");
             specialDictionary.Add("Ã£", "a");

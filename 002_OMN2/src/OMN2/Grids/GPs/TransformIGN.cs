@@ -71,7 +71,7 @@ namespace OMN2.Grids.GPs
 			f = (lambda - lambda0Utm) * cos(phi);
 			b = 1.0 / sqrt(1 - sq(e * sin(phi)));
 			d = ComputeS(phi);
-			East = east + k0 * a * b * (f + (1 - g - h) * pow3(f) / 6 + (5 - 18 * g + sq(g)) * pow5(f) / 120);
+			East = east + k0 * a * b * (f + (1 - g + h) * pow3(f) / 6 + (5 - 18 * g + sq(g)) * pow5(f) / 120);
 			North = north + k0 * a * (d + b * tan(phi) * (sq(f) / 2 + (5 - g + 9 * h + 4 * sq(h)) * pow4(f) / 24 + (61 - 58 * g + sq(g)) * pow6(f) / 720));
 		}
 

@@ -96,7 +96,7 @@ namespace OMN2.Grids.GPs
             double c = CalcM(b, a);
 
             long j = 0;
-            while (north - NGN0 - c >= MM && j++ < 10000)
+            while (Math.Abs(north - NGN0 - c) >= MM && j++ < 10000)
             {
                 c = CalcM(b, a);
                 var d = b;
