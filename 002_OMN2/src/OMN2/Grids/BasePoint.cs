@@ -38,6 +38,19 @@ namespace OMN2.Grids
 		{
 			return string.Format("x:{0} y:{1} mtzi:{2}", x, y, _MapTypeZoomID);  
 		}
+		/// <summary>
+		/// Points of the same kind are equal when x, y and the map-type/zoom identifier match, so
+		/// pixel, package and tile points can key dictionaries and be found in lists.
+		/// </summary>
+		public override bool Equals(object obj)
+		{
+			var lPoint = obj as BasePoint;
+			return lPoint != null && lPoint.GetType() == GetType() && lPoint.x == x && lPoint.y == y && lPoint._MapTypeZoomID == _MapTypeZoomID;
+		}
+		public override int GetHashCode()
+		{
+			return x.GetHashCode() ^ (y.GetHashCode() * 397) ^ _MapTypeZoomID;
+		}
         /// <summary>
         /// Writes Version first and _MapTypeZoomID second, so Load can decide how wide the
         /// coordinates are before reading them.
