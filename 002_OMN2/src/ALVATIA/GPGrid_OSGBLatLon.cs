@@ -271,6 +271,18 @@ namespace OMN2
 				}
 				return returnString;
 			}
+			public string ToString(int aPrecision, bool aSpaces = true)
+			{
+				return ToString();
+			}
+			public string Easting(bool aConvert = true)
+			{
+				return longitude.ToString(System.Globalization.CultureInfo.InvariantCulture);
+			}
+			public string Northing(bool aConvert = true)
+			{
+				return latitude.ToString(System.Globalization.CultureInfo.InvariantCulture);
+			}
 			public IGP ConvertToGeneric(ref IGP targetPoint)
 			{
 				if(targetPoint is GPGrid_NatGridUK)

@@ -92,9 +92,13 @@ namespace OMN2
 
 				override public string ToString()
 				{
+					return ToString(OMN2.Utils.StaticSettings.IngPrecision, OMN2.Utils.StaticSettings.IngUseSpaces);
+				}
+				public string ToString(int aPrecision, bool aSpaces = true)
+				{
 					//Printer Friendly String Format- A 123 123
-					int intPrecision = OMN2.Utils.StaticSettings.IngPrecision;
-					bool useSpaces = OMN2.Utils.StaticSettings.IngUseSpaces;
+					int intPrecision = aPrecision;
+					bool useSpaces = aSpaces;
 					bool usePrefixLetter = OMN2.Utils.StaticSettings.IngUsePrefixLetter;
 					
 					///////Strip the prefix letter
@@ -122,6 +126,14 @@ namespace OMN2
 					}
 					return strgridRef;
 			   }
+				public string Easting(bool aConvert = true)
+				{
+					return (xValue / 1000.0).ToString(System.Globalization.CultureInfo.InvariantCulture).PadLeft(2, '0');
+				}
+				public string Northing(bool aConvert = true)
+				{
+					return (yValue / 1000.0).ToString(System.Globalization.CultureInfo.InvariantCulture).PadLeft(2, '0');
+				}
 				public string ToStringUnit()
 				{
 					return "National Grid";

@@ -89,6 +89,14 @@ namespace OMN2
 					height = heightValue;
 				}
 				
+				public string Easting(bool aConvert = true)
+				{
+					return (xValue / 1000.0).ToString(CultureInfo.InvariantCulture).PadLeft(2, '0');
+				}
+				public string Northing(bool aConvert = true)
+				{
+					return (yValue / 1000.0).ToString(CultureInfo.InvariantCulture).PadLeft(2, '0');
+				}
 				public string ToStringUnit()
 				{
 					return "National Grid";
@@ -144,13 +152,17 @@ namespace OMN2
 			   
 			   override public string ToString()
 				{
+					return ToString(OMN2.Utils.StaticSettings.IngPrecision, OMN2.Utils.StaticSettings.IngUseSpaces);
+				}
+				public string ToString(int aPrecision, bool aSpaces = true)
+				{
 					//Printer Friendly String Format- 123 123
 					double dEast = x;
 					double dNorth = y;
 					
 					string returnString;
-					int intPrecision = OMN2.Utils.StaticSettings.IngPrecision;
-					bool useSpaces = OMN2.Utils.StaticSettings.IngUseSpaces;
+					int intPrecision = aPrecision;
+					bool useSpaces = aSpaces;
 					
 					//Convert to integer values of the double
 					string East = Math.Truncate(dEast).ToString();

@@ -59,12 +59,12 @@ namespace OMN2.Grids.GPs
 
         public string Easting(bool aConvert = true)
         {
-            return "";
+            return (x / 1000.0).ToString(System.Globalization.CultureInfo.InvariantCulture).PadLeft(2, '0');
         }
 
         public string Northing(bool aConvert = true)
         {
-            return "";
+            return (y / 1000.0).ToString(System.Globalization.CultureInfo.InvariantCulture).PadLeft(2, '0');
         }
 
         public virtual string ToString(int aPrecision, bool aSpaces = true)

@@ -432,6 +432,21 @@ namespace OMN2.Grids.GPs
             }
         }
 
+        public string ToString(int aPrecision, bool aSpaces = true)
+        {
+            return ToString();
+        }
+
+        public string Easting(bool aConvert = true)
+        {
+            return longitude.ToString(System.Globalization.CultureInfo.InvariantCulture);
+        }
+
+        public string Northing(bool aConvert = true)
+        {
+            return latitude.ToString(System.Globalization.CultureInfo.InvariantCulture);
+        }
+
 
         public IGP ConvertToGeneric()
         {
