@@ -45,7 +45,7 @@ namespace OMN2
 				public GPGrid_OSGBLatLon(double latDegree, double latMin, double latSec, double longDegree, double longMin, double longSec)
 				{
 					latitude = Math.Sign(latDegree) * (Math.Abs(latDegree) + ((latMin * 60) + latSec) / 3600);
-					longitude = Math.Sign(longDegree) * (Math.Abs(longDegree) + ((longMin * 60) + longSec) / 3600);
+					longitude = Math.Sign(1 / longDegree) * (Math.Abs(longDegree) + ((longMin * 60) + longSec) / 3600);
 				}
 			    public GPGrid_OSGBLatLon(double latDegree, double latMin, double latSec, double longDegree, double longMin, double longSec, double heightValue)
 				{

@@ -269,7 +269,7 @@ namespace OMN2
 					GPGrid_WGS84 targetSpecificPoint = (GPGrid_WGS84)targetPoint;
 					return ConvertToSpecific(targetSpecificPoint);
 				}		
-				return targetPoint;
+				return ConvertToSpecific(new GPGrid_WGS84()).ConvertToGeneric(ref targetPoint);
 			}
 			
 			private IGP ConvertToSpecific(GPGrid_WGS84 targetCoordinate)

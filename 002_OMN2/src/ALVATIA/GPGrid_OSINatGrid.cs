@@ -270,13 +270,13 @@ namespace OMN2
 						GPGrid_WGS84 targetSpecificPoint = (GPGrid_WGS84)targetPoint;
 						return ConvertToSpecific(targetSpecificPoint);
 					}		
-					return targetPoint;
+					return ConvertToSpecific(new GPGrid_WGS84()).ConvertToGeneric(ref targetPoint);
 				}
 				private IGP ConvertToSpecific(GPGrid_WGS84 targetCoordinate)
 				{
 					double latWGS84;
 					double lonWGS84;
-					TransformIrish.IrishGridToWsg84(out latWGS84, out lonWGS84, xValue, yValue);
+					TransformOSI.OSINatGridToWGS84(out latWGS84, out lonWGS84, out _, xValue, yValue, heightValue);
 					targetCoordinate.latitudeValue = latWGS84;
 					targetCoordinate.longitudeValue = lonWGS84;
 					return targetCoordinate;

@@ -40,10 +40,9 @@ namespace OMN2.Grids.GPs
         }
 
         /// <summary>
-        /// this() first creates a point in the current datum. The pixel position is written into
-        /// it, and it is then converted to the map's own datum.
+        /// The point is created in the map's own datum and the pixel position is written into it.
         /// </summary>
-        public GP(PixelPoint pixelPoint) : this()
+        public GP(PixelPoint pixelPoint) : this((GPDatum)MapTypes.MapDatum(pixelPoint._MapTypeZoomID))
         {
             // scale / tileSide is centimetres per pixel, and the / 100.0 below turns it into
             // metres. Example: a 100000 cm tile that is 250 pixels wide, at pixel x = 500, gives

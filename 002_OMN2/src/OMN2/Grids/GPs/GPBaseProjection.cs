@@ -51,7 +51,7 @@ namespace OMN2.Grids.GPs
         /// <returns>Returns value which tells if the give gp , x , y , height matches those of the instance.</returns>
         public override bool Equals(IGP gp)
         {
-            return (this.Equals(this.x, this.y, this.height));
+            return gp.Equals(this.x, this.y, this.height);
         }
 
         public override void CustomLoadFromStream(BinaryReader aReader)

@@ -116,6 +116,7 @@ namespace OMN2.Grids.GPs
             float Level = (float)System.Math.Pow(2, MoveDetailLevel);
             result.x = result.x * Level;
             result.y = result.y * Level;
+            result.DetailLevel = LevelOfDetail;
             return new GP(result);
         }
 

@@ -569,7 +569,7 @@ namespace OMN2.Grids.GPs
             double E;
             double N;
 
-            TransformIrish.Wsg84ToIrishGrid(out E, out N, this.latitudeValue, this.longitudeValue);
+            TransformOSI.WGS84ToOSINatGrid(out E, out N, out _, this.latitudeValue, this.longitudeValue, this.heightValue);
             targetCoordinate.xValue = E;
             targetCoordinate.yValue = N;
             return targetCoordinate;
