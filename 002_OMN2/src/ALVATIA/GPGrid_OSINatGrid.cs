@@ -89,6 +89,14 @@ namespace OMN2
 					height = heightValue;
 				}
 				
+				public string Easting(bool aConvert = true)
+				{
+					return (xValue / 1000.0).ToString(CultureInfo.InvariantCulture).PadLeft(2, '0');
+				}
+				public string Northing(bool aConvert = true)
+				{
+					return (yValue / 1000.0).ToString(CultureInfo.InvariantCulture).PadLeft(2, '0');
+				}
 				public string ToStringUnit()
 				{
 					return "National Grid";
@@ -144,13 +152,17 @@ namespace OMN2
 			   
 			   override public string ToString()
 				{
+					return ToString(OMN2.Utils.StaticSettings.IngPrecision, OMN2.Utils.StaticSettings.IngUseSpaces);
+				}
+				public string ToString(int aPrecision, bool aSpaces = true)
+				{
 					//Printer Friendly String Format- 123 123
 					double dEast = x;
 					double dNorth = y;
 					
 					string returnString;
-					int intPrecision = OMN2.Utils.StaticSettings.IngPrecision;
-					bool useSpaces = OMN2.Utils.StaticSettings.IngUseSpaces;
+					int intPrecision = aPrecision;
+					bool useSpaces = aSpaces;
 					
 					//Convert to integer values of the double
 					string East = Math.Truncate(dEast).ToString();
@@ -258,13 +270,13 @@ namespace OMN2
 						GPGrid_WGS84 targetSpecificPoint = (GPGrid_WGS84)targetPoint;
 						return ConvertToSpecific(targetSpecificPoint);
 					}		
-					return targetPoint;
+					return ConvertToSpecific(new GPGrid_WGS84()).ConvertToGeneric(ref targetPoint);
 				}
 				private IGP ConvertToSpecific(GPGrid_WGS84 targetCoordinate)
 				{
 					double latWGS84;
 					double lonWGS84;
-					TransformIrish.IrishGridToWsg84(out latWGS84, out lonWGS84, xValue, yValue);
+					TransformOSI.OSINatGridToWGS84(out latWGS84, out lonWGS84, out _, xValue, yValue, heightValue);
 					targetCoordinate.latitudeValue = latWGS84;
 					targetCoordinate.longitudeValue = lonWGS84;
 					return targetCoordinate;

@@ -432,6 +432,21 @@ namespace OMN2.Grids.GPs
             }
         }
 
+        public string ToString(int aPrecision, bool aSpaces = true)
+        {
+            return ToString();
+        }
+
+        public string Easting(bool aConvert = true)
+        {
+            return longitude.ToString(System.Globalization.CultureInfo.InvariantCulture);
+        }
+
+        public string Northing(bool aConvert = true)
+        {
+            return latitude.ToString(System.Globalization.CultureInfo.InvariantCulture);
+        }
+
 
         public IGP ConvertToGeneric()
         {
@@ -554,7 +569,7 @@ namespace OMN2.Grids.GPs
             double E;
             double N;
 
-            TransformIrish.Wsg84ToIrishGrid(out E, out N, this.latitudeValue, this.longitudeValue);
+            TransformOSI.WGS84ToOSINatGrid(out E, out N, out _, this.latitudeValue, this.longitudeValue, this.heightValue);
             targetCoordinate.xValue = E;
             targetCoordinate.yValue = N;
             return targetCoordinate;
