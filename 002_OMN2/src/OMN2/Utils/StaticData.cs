@@ -67,6 +67,8 @@ namespace OMN2.Utils
 
         public static bool LoggedIn { get; set; }
 
+        public static GpxDatabase GpxDatabase { get; } = new GpxDatabase();
+
         /// <summary>
         /// The user whose maps and files make up the demo data, also the user of a skipped login.
         /// </summary>
