@@ -53,7 +53,7 @@ namespace OMN2Core.Grids.Height
 			}
 			
 			double distanceOfSample = dist3d/oSampNumber;
-			float? lH1 = HeightsAccesor.GetHeight(gp);
+			double? lH1 = HeightsAccesor.GetHeight(gp);
 
 			if (lH1 == null) return null;
 			double lastHeight = (double)lH1;
@@ -64,7 +64,7 @@ namespace OMN2Core.Grids.Height
 			for (int i = 0; i < oSampNumber; ++i) 
 			{
 				GP tmp = Vincenty.destinationPointByVincenty(runningPoint.yValue, runningPoint.xValue, g1az1rad, distanceOfSample);
-				float? nullH = HeightsAccesor.GetHeight(tmp);
+				double? nullH = HeightsAccesor.GetHeight(tmp);
 				// if null then just use the previous one
 				double tmpH = (nullH == null) ? Double.NegativeInfinity : (double)nullH;
 				
