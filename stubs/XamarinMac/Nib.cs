@@ -44,6 +44,19 @@ namespace AppKit
             ["GotoGridWindowController.TabView"] = new[] { "National Grid", "Latitude/Longitude", "UTM" },
         };
 
+        // Columns of tables, by identifier: the waypoint list's.
+        static readonly Dictionary<string, string[]> columns = new Dictionary<string, string[]>
+        {
+            ["DEWindowController.TableView"] = new[]
+            {
+                "name", "wgs84", "GridPosition", "Distance", "CumulativeDistance", "HiddenDistanceFormatted",
+                "CumulativeHiddenDistanceFormatted", "Bearing", "AdjustedTime", "EleFormatted", "MinHeightFormatted",
+                "MaxHeightFormatted", "AscentFormatted", "DescentFormatted", "TotalAscentFormatted", "TotalDescentFormatted",
+                "EstimatedTimeFormatted", "TotalEstimatedTimeFormatted", "magvar", "cmt", "dsc", "src", "sym", "type",
+                "wpstyle", "linestyle"
+            },
+        };
+
         static readonly ConcurrentDictionary<string, Type> found = new ConcurrentDictionary<string, Type>();
 
         // The class registered under a name ([Register]), or else of that name, among the loaded assemblies.
@@ -130,6 +143,7 @@ namespace AppKit
             {
                 case NSView view:
                     view.window = window;
+                    view.NextResponder = window;
                     break;
                 case NSMenuItem item:
                     item.Submenu = new NSMenu();
@@ -146,6 +160,9 @@ namespace AppKit
             {
                 table.WeakDataSource = owner;
                 table.WeakDelegate = owner;
+                if (columns.TryGetValue(outlet, out string[] identifiers))
+                    foreach (var identifier in identifiers)
+                        table.AddColumn(new NSTableColumn(identifier));
             }
             if (value is NSTabView tabView)
             {
