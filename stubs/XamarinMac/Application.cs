@@ -44,6 +44,7 @@ namespace AppKit
         public NSWindow KeyWindow { get; private set; }
         public NSWindow MainWindow { get; internal set; }
 
+        // The windows on screen.
         public NSWindow[] Windows
         {
             get { lock (windows) return windows.ToArray(); }
@@ -69,6 +70,7 @@ namespace AppKit
         }
 
         // Asks the delegate, tells it the program ends, and makes Main return.
+        [Export("terminate:")]
         public void Terminate(NSObject sender)
         {
             if (Delegate != null && Delegate.ApplicationShouldTerminate(this) != NSApplicationTerminateReply.Now)
@@ -269,6 +271,7 @@ namespace AppKit
         public void UpdateConstraintsIfNeeded() { }
 
         // The close button: closes unless the delegate's windowShouldClose: says no.
+        [Export("performClose:")]
         public void PerformClose(NSObject sender)
         {
             if (!Messaging.Send(WeakDelegate, "windowShouldClose:", out object result, this) || result is bool ok && ok)

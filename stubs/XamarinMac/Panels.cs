@@ -3,9 +3,9 @@
 // Answers: NSAlert, NSOpenPanel, NSSavePanel and NSPageLayout take their answer from ModalAnswers.Queue, in the
 // order they come up; each question and its answer is written to the console. With the queue empty they answer
 // Cancel. An answer is a string:
-//   NSAlert        the title of the button to press (with no answer: the button titled "Cancel", else the last one);
-//                  a second line, if any, goes into the accessory view first (a text field's text, or "On"/"Off"
-//                  for a check box).
+//   NSAlert        the title of the button to press (a title it lacks presses the first, default, button; with no
+//                  answer: the button titled "Cancel", else the last one); a second line, if any, goes into the
+//                  accessory view first (a text field's text, or "On"/"Off" for a check box).
 //   NSOpenPanel    the chosen paths, one a line;  NSSavePanel  the path to save to.
 //   NSPageLayout   "OK", or "Portrait" / "Landscape" to choose that orientation; anything else cancels.
 // Fill it with ModalAnswers.Enqueue("OK", "/tmp/a.gpx") (a test) or from a console.
