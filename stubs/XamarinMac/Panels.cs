@@ -8,7 +8,7 @@
 //                  accessory view first (a text field's text, or "On"/"Off" for a check box).
 //   NSOpenPanel    the chosen paths, one a line;  NSSavePanel  the path to save to.
 //   NSPageLayout   "OK", or "Portrait" / "Landscape" to choose that orientation; anything else cancels.
-// Fill it with ModalAnswers.Enqueue("OK", "/tmp/a.gpx") (a test) or from a console.
+// Fill it before the question comes up, e.g. ModalAnswers.Enqueue("OK", "route.gpx").
 //
 // Printing: the printer stands for a folder. NSPrintOperation.RunOperation writes the images of the printed view's
 // image views, top to bottom, as PNG files page-1.png, page-2.png, ... into the folder named by the environment

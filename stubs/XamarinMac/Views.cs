@@ -122,9 +122,6 @@ namespace AppKit
 
     public class NSTextField : NSControl
     {
-        public NSTextField() { }
-        public NSTextField(CGRect frameRect) : base(frameRect) { }
-
         public event EventHandler Changed;
 
         public NSColor TextColor { get; set; } = NSColor.Black;
