@@ -1,5 +1,6 @@
 // Plain stand-in for MonoGame for Mac: the graphics device and textures. Textures keep their pixels (RGBA bytes, as
-// SurfaceFormat.Color); PNG/JPEG are decoded with System.Drawing. Clear fills the render target; nothing else is drawn.
+// SurfaceFormat.Color); PNG/JPEG (and an NSImage's TIFF data) are decoded with System.Drawing.
+// Clear fills the render target; nothing else is drawn.
 using System;
 using System.Drawing.Imaging;
 using System.IO;
@@ -91,6 +92,13 @@ namespace Microsoft.Xna.Framework.Graphics
         {
             using (var bitmap = new System.Drawing.Bitmap(stream))
                 return FromBitmap(graphicsDevice, bitmap);
+        }
+
+        // The Mac-only overload: the image's pixels (an image with none gives no texture).
+        public static Texture2D FromStream(GraphicsDevice graphicsDevice, AppKit.NSImage image)
+        {
+            var tiff = image?.AsTiff();
+            return tiff == null ? null : FromStream(graphicsDevice, new MemoryStream(tiff.ToArray()));
         }
 
         static Texture2D FromBitmap(GraphicsDevice graphicsDevice, System.Drawing.Bitmap bitmap)
