@@ -3,7 +3,6 @@ using System.IO;
 using AppKit;
 using CoreGraphics;
 using Foundation;
-using ImageIO;
 using System.Drawing;
 using System.Drawing.Imaging;
 

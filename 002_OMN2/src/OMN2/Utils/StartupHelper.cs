@@ -1,0 +1,40 @@
+/*
+ * The program's start, between the splash window and the main window: the settings, the device
+ * services, the local cloud store and the data kept in it, a login when no account is stored, and
+ * the queued map tiles. Once the main window is up the cloud data is synced in the background.
+ */
+using System.Threading.Tasks;
+using BRATAVIA.Shared;
+using CALROREX.Azure;
+using OMN2.CoreWindows;
+using OMN2.Helpers;
+
+namespace OMN2.Utils
+{
+    public static class StartupHelper
+    {
+        /// <summary>
+        /// aSilent: start without asking for a login.
+        /// </summary>
+        public static async Task PerformStartupSteps(bool aSilent)
+        {
+            await StaticSettings.Initialize();
+
+            StaticData.DeviceServices = new CoreDeviceServices(new DeviceServices());
+            StaticData.OMNRemovableDrivePath = RemovableDriveHelper.GetOMNRemovableDrive();
+
+            await AzureCloud.OpenOrCreateLocalDb();
+            await AzureCloud.LoadData();
+            if (!aSilent && !StaticSettings.IsLoggedIn)
+                await CoreLoginWindow.Show();
+
+            MapTileLoader.StartLoads();
+            StaticData.StartupComplete = true;
+        }
+
+        public static async Task BackgroundTasksOnceStarted()
+        {
+            await AzureCloud.FullSyncBackgroundTask();
+        }
+    }
+}
