@@ -4,7 +4,6 @@ using System.Linq;
 using Microsoft.WindowsAzure.MobileServices;
 using System.Threading.Tasks;
 using Microsoft.WindowsAzure.MobileServices.Sync;
-using Microsoft.WindowsAzure.MobileServices.Eventing;
 using System.Net;
 using System.Net.Http;
 using System.Threading;
@@ -27,7 +26,7 @@ public static partial class AzureCloud
 
             string name = StaticData.UHost + "/Estimates/Gbs/" + mapType + "-" + ((int)zoom).ToString() + ".gbs";
 
-            if (Global.UserId == StaticData.DemoUserId)         // include unencrypted .gpx and json data with the demo data
+            if (StaticSettings.UserId == StaticData.DemoUserId)         // include unencrypted .gpx and json data with the demo data
             {
 
                 if (!await LoginIfNotLoggedIn ())
@@ -58,11 +57,11 @@ public static partial class AzureCloud
                 HttpResponseMessage response = await tClient.GetAsync(tUri);
 
 
-                if (response != null)
+                if (response.IsSuccessStatusCode)
                 {
 
                     result = await response.Content.ReadAsStringAsync();
-                    return new GBS(result);
+                    return new GBS(await response.Content.ReadAsByteArrayAsync());
 
                 }
                 else
@@ -123,11 +122,11 @@ public static partial class AzureCloud
                 HttpResponseMessage response = await tClient.GetAsync(tUri);
 
 
-                if (response != null)
+                if (response.IsSuccessStatusCode)
                 {
 
                     result = await response.Content.ReadAsStringAsync();
-                    return new GBA(result);
+                    return new GBA(await response.Content.ReadAsByteArrayAsync());
 
                 }
                 else
@@ -171,7 +170,7 @@ public static partial class AzureCloud
 
             string name = StaticData.UHost + "/Cartographers/Text/" + aMtzi.ToString() + ".rtfx";
 
-            if (Global.UserId == StaticData.DemoUserId)         // include unencrypted .gpx and json data with the demo data
+            if (StaticSettings.UserId == StaticData.DemoUserId)         // include unencrypted .gpx and json data with the demo data
             {
                 if (!await LoginIfNotLoggedIn ())
                     return null;
@@ -199,7 +198,7 @@ public static partial class AzureCloud
                 HttpResponseMessage response = await tClient.GetAsync(tUri);
 
 
-                if (response != null)
+                if (response.IsSuccessStatusCode)
                 {
 
                     result = await response.Content.ReadAsStringAsync();
@@ -241,7 +240,7 @@ public static partial class AzureCloud
 
             string name = StaticData.UHost + "/Cartographers/Logos/" + aMtzi.ToString() + ".jpg";
 
-            if (Global.UserId == StaticData.DemoUserId)         // include unencrypted .gpx and json data with the demo data
+            if (StaticSettings.UserId == StaticData.DemoUserId)         // include unencrypted .gpx and json data with the demo data
             {
                 if (!await LoginIfNotLoggedIn ())
                     return null;
@@ -269,7 +268,7 @@ public static partial class AzureCloud
                 HttpResponseMessage response = await tClient.GetAsync(tUri);
 
 
-                if (response != null)
+                if (response.IsSuccessStatusCode)
                 {
 
                     result = await response.Content.ReadAsByteArrayAsync();
@@ -362,7 +361,7 @@ public static partial class AzureCloud
                     if (!await Login(StaticSettings.Credentials))
                         return null;
 
-                    SyncDb();
+                    await WebLinksTable.PullAsync("WebLinks" + StaticSettings.GUID, WebLinksTable.CreateQuery());
 
                     var query2 = WebLinksTable.Where(u => u.Id == id);
 

@@ -85,7 +85,7 @@ namespace CALROREX.Azure
                 await SyncIcons(aSilent);
             } 
 
-            Notify(aSilent, 100, "Sync Finished");
+            Notify(aSilent, 1, "Sync Finished");
             return true;
 
         }

@@ -104,8 +104,8 @@ namespace CALROREX.Azure
 
 		public static async Task<GBS> GetGBSFromAzureWithTypeAsync(string mapType, float zoom)
 		{
-			var x = MapTypes.MapTypeIDFromShortName(mapType);
-			var gbs = await UGbsTable.Where(u => (u.MapTypeId == x) && (u.Zoom == zoom)).ToListAsync();
+			var x = MapTypes.MapTypeZoomID(mapType, zoom, false);
+			var gbs = await UGbsTable.Where(u => u.MapTypeZoomId == x).ToListAsync();
 
 			if (!gbs.Any())
 				return null;

@@ -51,11 +51,14 @@ namespace CALROREX.Azure
                 if (tList.Count == 0)
                     await GpxTable.InsertAsync(aGpx);
                 else
+                {
+                    aGpx.Id = tList[0];
                     await GpxTable.UpdateAsync(aGpx);
+                }
             }
             catch (Exception lException)
             {
-                LogService.Leg("UpdateGpx", lException);
+                await StaticData.Log(lException);
             }
         }
 

@@ -176,7 +176,7 @@ namespace CALROREX.Azure
 
         public static async Task<string> GetWebLink(string id)
         {
-            return string.Empty;
+            return (await WebLinksTable.Where(u => u.Id == id).ToListAsync()).FirstOrDefault()?.Url ?? string.Empty;
 
         }
 
@@ -433,7 +433,7 @@ namespace CALROREX.Azure
             {
                 try
                 {
-                    _MobileService.Dispose();
+                    _MobileService?.Dispose();
                     StaticData.LoggedIn = false;
                 }
                 catch
@@ -543,7 +543,7 @@ namespace CALROREX.Azure
                 if (await GetMapTypesDb(StaticSettings.UserId))
                 {
                     Notify(aSilent, 0.8, "MapTypes synced");
-                    await OMN2.Map.MapTypes.Load();
+                    await OMN2.Map.MapTypes.LoadLocalDb();
                 }
 
                 Notify(aSilent, 0.8, "Done loading map types.");
@@ -559,6 +559,17 @@ namespace CALROREX.Azure
             }
         }
 
+
+        private static async Task<bool> GetMapTypesDb(long aUserId)
+        {
+            await UMapTypesDbTable.PullAsync("MapTypesDb" + StaticSettings.GUID, UMapTypesDbTable.CreateQuery());
+            return true;
+        }
+
+        private static int toInt(bool aValue)
+        {
+            return aValue ? 1 : 0;
+        }
 
         public static async Task<List<SubscriptionObject>> GetSubs(int aUserId)
         {
@@ -691,7 +702,7 @@ namespace CALROREX.Azure
             bool tKeep = false;
             int tKeepRatio = 10;
             List<int> tCurDups;
-            var tDdups = new List<int>();
+            var tDdups = new List<string>();
 
             List<StyleLineDb> tLines1 = await AzureCloud.StyleLineTable.Where(a => a.UserId == StaticSettings.UserId).ToListAsync();
             
@@ -709,7 +720,7 @@ namespace CALROREX.Azure
                     if (t2 >= tLines.Count)
                         break;
                     var t3 = tLines[t2];
-                    if (t1.LineStyleType == t3.LineStyleType && t1.Width == t3.Width && t1.Colour.ToLower().Trim() == t3.Colour.ToLower().Trim())
+                    if (t1.StyleLineBytes.SequenceEqual(t3.StyleLineBytes))
                         tCurDups.Add(j);
                 }
                 foreach (var tInt in tCurDups)
@@ -723,7 +734,7 @@ namespace CALROREX.Azure
                 tKeep = !tKeep;
             }
 
-            foreach (var tCur in tLines1.GroupBy(a=> new { a.Colour ,a.LineStyleType,a.Width}))
+            foreach (var tCur in tLines1.GroupBy(a=> Convert.ToBase64String(a.StyleLineBytes)))
             {
                 foreach (var tLine in tCur.Skip(1))
                 {
@@ -734,7 +745,7 @@ namespace CALROREX.Azure
             tDdups = tDdups.Distinct().ToList();
             foreach (var tDDup in tDdups)
             {
-                await AzureCloud.StyleLineTable.PurgeAsync(new MobileServiceTableQueryDescription() { Table = "StyleLineDb", QueryString = "$filter=id eq " + tDDup });
+                await AzureCloud.StyleLineTable.PurgeAsync(new MobileServiceTableQueryDescription() { Table = "StyleLineDb", QueryString = "$filter=id eq '" + tDDup + "'" });
             }
 
         }
@@ -743,12 +754,12 @@ namespace CALROREX.Azure
         {
             await OpenOrCreateLocalDb();
 
-            var tDups = new List<int>();
+            var tDups = new List<string>();
 
             List<StyleWpDb> tWps1 = await AzureCloud.StyleWpTable.Where(a => a.UserId == StaticSettings.UserId).ToListAsync();
            
 
-            foreach (var tCur in tWps1.GroupBy(a => new { a.MelvatraStyle, a.BackgroundColour, a.ForegroundColour, a.Width, a.Height, a.IsUserDrawnPinStyle, }))
+            foreach (var tCur in tWps1.GroupBy(a => Convert.ToBase64String(a.StyleWpBytes)))
             {
                 foreach (var tLine in tCur.Skip(1))
                 {
@@ -757,7 +768,7 @@ namespace CALROREX.Azure
             }
             foreach (var tDup in tDups)
             {
-                await AzureCloud.StyleWpTable.PurgeAsync(new MobileServiceTableQueryDescription() { Table = "StyleWpDb", QueryString = "$filter=id eq " + tDup });
+                await AzureCloud.StyleWpTable.PurgeAsync(new MobileServiceTableQueryDescription() { Table = "StyleWpDb", QueryString = "$filter=id eq '" + tDup + "'" });
             }
         }
 
@@ -771,7 +782,7 @@ namespace CALROREX.Azure
             while (true)
             {
 
-                tAdos = await AzureCloud.IconTable.CreateQuery().Skip(i * 5).Take(500).ToListAsync();
+                tAdos = await AzureCloud.IconTable.CreateQuery().Skip(i * 500).Take(500).ToListAsync();
                 if (tAdos.Count == 0)
                     break;
 
@@ -782,7 +793,7 @@ namespace CALROREX.Azure
 
                     var tIsMod = false;
 
-                    if ("Path.png,,Path 2.png,,Path 3.png,,Path@.png,,Path®.png".Contains(tCurAdo.Name))
+                    if ("Path.png,,Path 2.png,,Path 3.png,,Path@.png,,Path®.png".Split(new[] { ",," }, StringSplitOptions.None).Contains(tCurAdo.Name))
                     {
                         if (tCurAdo.Name.Contains("@"))
                         {
@@ -837,7 +848,7 @@ namespace CALROREX.Azure
 
                         if (tIsMod)
                         {
-                            await AzureCloud.IconTable.ExecuteQueryAsync("update IconDb set name=@name where id=" + tCurAdo.Id, new Dictionary<string, Object>() { { "@name", tCurAdo.Name } });
+                            await AzureCloud.IconTable.ExecuteQueryAsync("update IconDb set name=@name where id=@id", new Dictionary<string, Object>() { { "@name", tCurAdo.Name }, { "@id", tCurAdo.Id } });
                         }
                     }
 
@@ -860,78 +871,16 @@ namespace CALROREX.Azure
 
         public static async Task<OMN2.Map.GBA> GetUGba(string id)
         {
-            var tRes = (await UGbaTable.Where(a => a.Id == id).ToListAsync());
-            if (tRes.Count == 0)
-                return null;
-
-            OMN2.Map.GBA tRetVal = new OMN2.Map.GBA()
-            {
-                Id = id,
-                Name = tRes[0].Name,
-                Description = tRes[0].Description,
-                Public = tRes[0].Public,
-                CreatorId = tRes[0].CreatorId,
-                Version = tRes[0].Version,
-                Latitude = tRes[0].Latitude,
-                Longitude = tRes[0].Longitude,
-                Gba = null,
-                Gbd = new List<OMN2.Map.GBD>()
-            };
-
-
-
-
-            var tDatas = (await UGbdTable.Where(a => a.GbaId == id).ToListAsync());
-            foreach (var tCur in tDatas)
-            {
-                tRetVal.Gbd.Add(await GetUGbd(tCur.GbdId));
-            }
-            return tRetVal;
+            return await GetGBAFromAzureWithID(id);
         }
 
         public static async Task<OMN2.Map.GBD> GetUGbd(string id)
         {
-            var tRes = (await UGbdTable.Where(a => a.Id == id).ToListAsync());
-            if (tRes.Count == 0)
-                return null;
-
-            OMN2.Map.GBD tRetVal = new OMN2.Map.GBD()
-            {
-                Id = id,
-                Name = tRes[0].Name,
-                Description = tRes[0].Description,
-                Link = tRes[0].Link,
-
-                Latitude = tRes[0].Latitude,
-                Longitude = tRes[0].Longitude,
-                Level = tRes[0].Level,
-                Gbdd = new List<OMN2.Map.GBD>()
-            };
-
-            var tDatas = (await UGbddTable.Where(a => a.GbdId == id).ToListAsync());
-            foreach (var tCur in tDatas)
-            {
-                tRetVal.Gbdd.Add(await GetUGbdd(tCur.GbddId));
-            }
-            return tRetVal;
+            return await GetGbdFromAzureWithID(id);
         }
         public static async Task<OMN2.Map.GBD> GetUGbdd(string id)
         {
-            var tRes = await UGbddTable.LookupAsync(id);
-            if (tRes == null)
-                return null;
-
-            var tRetVal = new OMN2.Map.GBD()
-            {
-                Id = id,
-                Name = tRes.Name,
-                Description = tRes.Description,
-                Link = tRes.Link,
-                Latitude = tRes.Latitude,
-                Longitude = tRes.Longitude,
-                Level = tRes.Level,
-            };
-            return tRetVal;
+            return await GetGbddFromAzureWithID(id);
         }
     }
 }

@@ -81,18 +81,6 @@ namespace CALROREX.Azure
             await GPXManager.LoadChanges();
         }
 
-        public static async Task SyncStyles(bool aSilent)
-        {
-            await CoreSMLineWindow.Save();
-
-            await MobileService.SyncContext.PushAsync();
-
-            Notify(aSilent, 0.85, "Synching Line Styles");
-            await StyleLineTable.PullAsync("LineStyle" + StaticSettings.GUID,
-                 StyleLineTable.Where(u => u.UserId == StaticSettings.UserId));
-            await RemoveStyleLineDuplicates();
-        }
-
         public static async Task SyncStylesWayPoint(bool aSilent)
         {
             await CoreSMWpWindow.Save();

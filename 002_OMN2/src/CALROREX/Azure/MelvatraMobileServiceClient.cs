@@ -21,6 +21,7 @@ namespace CALROREX.Azure
 				await AzureCloud.Login();
 			});
 			t2.GetAwaiter().GetResult();
+			CurrentUser = AzureCloud.MobileService.CurrentUser;
 		}
 
 		public new Task<JToken> InvokeApiAsync(string apiName, CancellationToken cancellationToken = default(CancellationToken))

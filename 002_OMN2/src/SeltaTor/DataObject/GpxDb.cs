@@ -57,5 +57,18 @@ namespace OMN2Core.DataObject
         {
             this.Version = version;
         }
+
+        /// <summary>
+        /// A GPX file published on a web host, as a row: the id is the file's name, the bytes are
+        /// compressed as the table keeps them.
+        /// </summary>
+        public static async System.Threading.Tasks.Task<GpxDb> Download(string url)
+        {
+            using (var tClient = new System.Net.Http.HttpClient())
+            {
+                var tBytes = await tClient.GetByteArrayAsync(url);
+                return new GpxDb { _id = System.IO.Path.GetFileNameWithoutExtension(url), FileName = System.IO.Path.GetFileName(url), GpxBytes = OMN2Core.Utils.Zlib.ZlibBytes.Compress(tBytes) };
+            }
+        }
     }
 }
