@@ -21,6 +21,7 @@ namespace CALROREX.Mac
 	public class AppDelegate : NSApplicationDelegate
 	{
         public static ServiceLocator serviceLocator;
+        public static CALROREX.Azure.LocalStore Store { get; } = new CALROREX.Azure.LocalStore();
         GotoGridWindowController _gotoGridRefWindowController;
 		IconManagerViewModel _iconVM;
 		OpenViewModel _OpenVM;

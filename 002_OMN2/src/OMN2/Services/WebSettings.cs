@@ -1,7 +1,7 @@
 /*
  * Reads an optional Web.config next to the running assembly into an XML document, once, through a
- * lazily created single instance. GetSettings returns the service address from
- * OMN2Core.Azure.MobileServiceUrl.
+ * lazily created single instance. GetSettings returns the value of an appSettings key
+ * (<add key="..." value="..."/>), or null; MobileServiceUrl is the service address.
  */
 using System.Xml;
 using System.Reflection;
@@ -45,7 +45,7 @@ namespace OMN2.Services
 			
 		public string GetSettings (string key)
 		{
-			return OMN2Core.Azure.MobileServiceUrl.GetServiceURL();
+			return (xmldoc?.SelectSingleNode("/configuration/appSettings/add[@key='" + key + "']") as XmlElement)?.GetAttribute("value");
 		}
 
         public void Load(string path)

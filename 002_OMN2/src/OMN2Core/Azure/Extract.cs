@@ -19,7 +19,7 @@ namespace OMN2Core.Azure
     {
         public static string GetServiceURL()
         {
-            return "https://mapservice.example/";
+            return OMN2.Services.WebSettings.Instance.GetSettings("MobileServiceUrl");
         }
     }
     

@@ -37,7 +37,7 @@ namespace OMN2Core.DataObject
 		{
 			get 
 			{
-				if (Expires == DateTime.Today)
+				if (Expires.Date == DateTime.Today)
 				{
 					return true;
 				}
