@@ -440,6 +440,9 @@ namespace CALROREX.Azure
                 {
                 }
                 _MobileService = null;
+                _uMapsTable = null; _uGbaTable = null; _uGbdTable = null; _uGbddTable = null; _uGbsTable = null; _uMapGbaTable = null;
+                _uMapTypesDbTable = null; _webLinksTable = null; _accountUpdateProgressTable = null; _cartographerTable = null; _gazetteerTable = null; _gpxTable = null;
+                _styleLineTable = null; _styleWpTable = null; _iconTable = null; _estimatedTimeTable = null; _sesDbTable = null; _subDbTable = null;
                 GC.Collect();
 
                 File.Delete(path);
