@@ -4,6 +4,7 @@ using OMN2.Grids.GPs;
 using OMN2.Models;
 using OMN2.Models.MyMaps;
 using OMN2.Utils;
+using OMN2Core.Utils.Zlib;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -217,7 +218,7 @@ namespace OMN2.ViewModels
         protected virtual bool CanExecuteGotoCommand() { return SearchResultSelectedItem != null; }
         public void ExecuteGotoCommand()
         {
-            dynamic tDynamic = SearchResultSelectedItem as ExpandoObject;
+            var tDynamic = SearchResultSelectedItem as ExpandoObject;
 
             if (tDynamic == null)
                 return;
@@ -238,7 +239,7 @@ namespace OMN2.ViewModels
 
         void AddWayPoint()
         {
-            dynamic tDynamic = SearchResultSelectedItem as ExpandoObject;
+            var tDynamic = SearchResultSelectedItem as ExpandoObject;
 
             if (tDynamic == null)
                 return;

@@ -391,7 +391,7 @@ namespace OMN2.ViewModels
             StaticData.TracklogGpx = null;
             StaticData.TracklogTrk = null;
             StaticData.TracklogTrkseg = null;
-            StatsViewModel.SharedVM?.UpdateUI();
+            OMN2.Services.ServiceLocator.Instance.GetService<StatisticsViewModel>()?.Refresh();
         }
 
         public async Task StartGeolocation()
@@ -416,7 +416,7 @@ namespace OMN2.ViewModels
             if (aSetLastLocationNull)
             {
                 StaticData.LastLocation = null;
-                StatsViewModel.SharedVM?.UpdateUI();
+                OMN2.Services.ServiceLocator.Instance.GetService<StatisticsViewModel>()?.Refresh();
             }
 
             StaticData.ForceRepaint = true;

@@ -11,6 +11,7 @@ using CALROREX.Azure;
 using OMN2.Commands;
 using OMN2.CoreWindows;
 using OMN2.Map;
+using BRATAVIA.Shared.CoreWindows;
 using OMN2.Services;
 using OMN2.Utils;
 using OMN2.ViewModels;

@@ -126,8 +126,8 @@ namespace OMN2.ViewModels
             CoordinateCombo = new ObservableCollection<ComboItem>()
             {
                 new ComboItem("National Grid Great Britain",(int)GPDatum.OSGB),
-                new ComboItem("UTM",(int)GPDatum.UTMCenterUK),
-                new ComboItem("Latitude / Longitude",(int)GPDatum.Lat),
+                new ComboItem("UTM",(int)GPDatum.UTM),
+                new ComboItem("Latitude / Longitude",(int)GPDatum.WGS84),
                 new ComboItem("National Grid Ireland",(int)GPDatum.OSI),
                 new ComboItem("Lambert93 France",(int)GPDatum.Lambert93),
             };
@@ -135,8 +135,8 @@ namespace OMN2.ViewModels
 
             int tGpDatum = (int)StaticSettings.Datum;
 
-            if (StaticSettings.Datum == GPDatum.OSGB) { tGpDatum = (int)GPDatum.OSGB; }
-            if (StaticSettings.Datum == GPDatum.OSI) { tGpDatum = (int)GPDatum.OSI; }
+            if (StaticSettings.Datum == GPDatum.NatGridUK) { tGpDatum = (int)GPDatum.OSGB; }
+            if (StaticSettings.Datum == GPDatum.NatGridIreland) { tGpDatum = (int)GPDatum.OSI; }
 
             var tItem = CoordinateCombo.FirstOrDefault(p => p.Index == tGpDatum);
 
@@ -605,7 +605,7 @@ namespace OMN2.ViewModels
         {
             get
             {
-                return (SelectedCoordinateCombo.Index) == (int)GPDatum.UTMCenterUK;
+                return (SelectedCoordinateCombo.Index) == (int)GPDatum.UTM;
             }
         }
 
@@ -614,7 +614,7 @@ namespace OMN2.ViewModels
         {
             get
             {
-                return (SelectedCoordinateCombo.Index) == (int)GPDatum.Lat;
+                return (SelectedCoordinateCombo.Index) == (int)GPDatum.WGS84;
             }
         }
 
@@ -1890,7 +1890,7 @@ namespace OMN2.ViewModels
                 switch (lSpeedUnit)
                 {
                     case GDDistanceUnit.Km:
-                    case GDDistanceUnit.NmAir:
+                    case GDDistanceUnit.Metres:
                         {
                             return "Kmh";
                         }
