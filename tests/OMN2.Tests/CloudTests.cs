@@ -1,0 +1,142 @@
+/*
+ * Cloud jobs against the server replacement, started by each test on a free loopback port with a
+ * data folder of its own in the test home: sign-in, GPX rows carried from one local store to a
+ * fresh one, and the subscription list of an account.
+ */
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using BRATAVIA.Shared.Models;
+using CALROREX.Azure;
+using OMN2.Services;
+using OMN2.Utils;
+using OMN2Core.DataObject;
+using Xunit;
+
+namespace OMN2.Tests
+{
+    public class CloudTests : ModelTest, IDisposable
+    {
+        private const string Email = "walker@example.org";
+        private const string Password = "Ben Nevis 1345";
+        private const int UserId = 42;
+
+        private readonly string _data;
+        private readonly Process _server;
+
+        public CloudTests()
+        {
+            _data = Path.Combine(Home, "server");
+            Directory.CreateDirectory(_data);
+            ServerData.AddAccount(_data, Email, Password, UserId);
+
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            _server = Process.Start(new ProcessStartInfo("mono", ServerData.Arguments(port, _data)) { UseShellExecute = false });
+            WaitForPort(port);
+
+            // The program's own setting names the server; the local store starts afresh.
+            var config = WriteFile("Web.config", "<configuration><appSettings><add key=\"MobileServiceUrl\" value=\"http://127.0.0.1:" + port + "/\"/></appSettings></configuration>");
+            WebSettings.Instance.Load(config);
+            File.Create(AzureCloud.DatabaseFullPathName()).Dispose();
+            AzureCloud.DeleteDatabase();
+        }
+
+        private static void WaitForPort(int aPort)
+        {
+            for (int i = 0; i < 100; i++)
+            {
+                try
+                {
+                    using (new TcpClient("127.0.0.1", aPort))
+                        return;
+                }
+                catch (SocketException)
+                {
+                    Thread.Sleep(100);
+                }
+            }
+            throw new TimeoutException("The server replacement did not start.");
+        }
+
+        [Fact]
+        public void LoginStoresTheUserIdAndRefusesAWrongPassword()
+        {
+            Assert.False(AzureCloud.Login(Email, "wrong").GetAwaiter().GetResult());
+            Assert.False(StaticSettings.IsLoggedIn);
+
+            Assert.True(AzureCloud.Login(Email, Password).GetAwaiter().GetResult());
+            Assert.Equal(UserId, StaticSettings.UserId);
+            StaticSettings.Initialize().GetAwaiter().GetResult();
+            Assert.Equal(UserId, StaticSettings.UserId);
+        }
+
+        [Fact]
+        public void ARowPushedFromOneStoreIsPulledIntoAFreshStore()
+        {
+            Assert.True(AzureCloud.Login(Email, Password).GetAwaiter().GetResult());
+            AzureCloud.OpenOrCreateLocalDb().GetAwaiter().GetResult();
+            var row = new GpxDb("Walk.gpx", "Hills") { UserId = UserId, GpxBytes = new byte[] { 1, 2, 3 } };
+            AzureCloud.GpxTable.InsertAsync(row).GetAwaiter().GetResult();
+            AzureCloud.SyncDbGPX().GetAwaiter().GetResult();
+
+            AzureCloud.DeleteDatabase();
+            Assert.True(AzureCloud.Login(Email, Password).GetAwaiter().GetResult());
+            AzureCloud.SyncDbGPX().GetAwaiter().GetResult();
+
+            var pulled = AzureCloud.GpxTable.Where(u => u.Id == row.Id).ToListAsync().GetAwaiter().GetResult().Single();
+            Assert.Equal("Hills", pulled.Folder);
+            Assert.Equal(new byte[] { 1, 2, 3 }, pulled.GpxBytes);
+        }
+
+        [Fact]
+        public void TheSubscriptionListShowsOnlyPurchases()
+        {
+            Assert.True(AzureCloud.Login(Email, Password).GetAwaiter().GetResult());
+            AzureCloud.SyncSubs().GetAwaiter().GetResult();
+            MySubscriptions.Refresh().GetAwaiter().GetResult();
+            Assert.Empty(MySubscriptions.Subscriptions);
+
+            ServerData.AddPurchase(_data, UserId, "Standard", DateTime.UtcNow.AddYears(1));
+            AzureCloud.SyncSubs().GetAwaiter().GetResult();
+            MySubscriptions.Refresh().GetAwaiter().GetResult();
+            Assert.Equal("Standard", MySubscriptions.Subscriptions.Single().Name);
+        }
+
+        public new void Dispose()
+        {
+            AzureCloud.DeleteDatabase();
+            if (!_server.HasExited)
+                _server.Kill();
+            _server.Dispose();
+            base.Dispose();
+        }
+    }
+
+    /// <summary>
+    /// The server replacement's command line and data folder, as its README gives them.
+    /// </summary>
+    internal static class ServerData
+    {
+        public static string Arguments(int aPort, string aData)
+        {
+            return "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "OMNServer.exe") + "\" " + aPort + " \"" + aData + "\"";
+        }
+
+        public static void AddAccount(string aData, string aEmail, string aPassword, int aUserId)
+        {
+            File.AppendAllText(Path.Combine(aData, "accounts.txt"), aEmail + "\t" + aPassword + "\t" + aUserId + "\n");
+        }
+
+        public static void AddPurchase(string aData, int aUserId, string aName, DateTime aExpires)
+        {
+            File.AppendAllText(Path.Combine(aData, "purchases.txt"), aUserId + "\t" + aName + "\t" + aExpires.ToString("o") + "\n");
+        }
+    }
+}
