@@ -565,7 +565,7 @@ namespace OMN2.Map
 
             Task.Run(async () =>
             {
-                tGpx = await OMN2.AppDelegate.Store.ReadAsync<OMN2Core.DataObject.GpxDb>("SELECT * FROM GpxDbs WHERE Folder = '" +
+                tGpx = await CALROREX.Mac.AppDelegate.Store.ReadAsync<OMN2Core.DataObject.GpxDb>("SELECT * FROM GpxDbs WHERE Folder = '" +
                    (aFolder ?? "").Replace("'", "''") + "' AND UserId = " + StaticSettings.UserId + " LIMIT 1");
             }).GetAwaiter().GetResult();
 
@@ -587,7 +587,7 @@ namespace OMN2.Map
             {
                 Task.Run(async () =>
                 {
-                    await OMN2.AppDelegate.Store.SaveItemAsync<GpxDb>(tGpxDb);
+                    await CALROREX.Mac.AppDelegate.Store.SaveItemAsync<GpxDb>(tGpxDb);
                 }).GetAwaiter().GetResult();
             }
             catch (Exception e1)
