@@ -109,6 +109,7 @@ namespace CALROREX.Azure
                 await OMN2.CoreWindows.CoreSyncWindow.Show();
                 await OpenOrCreateLocalDb();
                 await UpdateAccountOnServer();
+                await SyncData(false, StaticSettings.UserId, StaticData.DemoUserId);
                 await SyncDb(false, StaticSettings.UserId, StaticData.DemoUserId);
                 await LoadData();
                 await BRATAVIA.Shared.Models.MySubscriptions.Refresh();
