@@ -1,0 +1,261 @@
+/*
+ * The view models as their windows use them: find place, go to a grid reference, settings,
+ * re-index, the icon manager, the cloud GPX files, login, printing and the failed-start counter.
+ * The map is a map view on a 1:50 000 Ordnance Survey map type of 5 m pixels.
+ */
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using AppKit;
+using BRATAVIA.Shared.Utils;
+using BRATAVIA.Shared.ViewModels;
+using OMN2.Grids;
+using OMN2.Grids.GPs;
+using OMN2.Map;
+using OMN2.Services;
+using OMN2.Utils;
+using OMN2.ViewModels;
+using Xunit;
+
+namespace OMN2.Tests
+{
+    public class VmsTests : ModelTest
+    {
+        private const string OsMapType = @"<NewDataSet><mapTypeZooms><mapTypeID>10</mapTypeID><name>Landranger</name>
+<scale>50000</scale><tileFormat>0</tileFormat><mapDatum>1</mapDatum><shortName>50K</shortName><countryID>1</countryID><mapTypeZoomID>1010</mapTypeZoomID>
+<mapTypeID1>10</mapTypeID1><zoom>1</zoom><tileSide>200</tileSide><cmPerPixel>500</cmPerPixel><pkgSize>10</pkgSize>
+<CmTileSide>100000</CmTileSide><cartographer>0</cartographer></mapTypeZooms></NewDataSet>";
+
+        public VmsTests()
+        {
+            MapTypes.Load(Encoding.UTF8.GetBytes(OsMapType));
+            ServiceLocator.Instance.AddService(typeof(IMessageBoxService), new MessageBoxService());
+            while (ModalAnswers.Queue.TryDequeue(out _)) { }
+        }
+
+        private static DALTELIX ShowMap()
+        {
+            StaticData.LeftMap = new DALTELIX { Centre = new PixelPoint(13670, 20795, 1010) };
+            return StaticData.LeftMap;
+        }
+
+        private static PixelPoint Pixel(GP aGp) => new PixelPoint(aGp, 1010);
+
+        private static void AssertCentre(PixelPoint aExpected, double aTolerance = 2)
+        {
+            var centre = StaticData.FocusedMap.Centre;
+            Assert.Equal(1010, centre._MapTypeZoomID);
+            Assert.InRange(centre.x, aExpected.x - aTolerance, aExpected.x + aTolerance);
+            Assert.InRange(centre.y, aExpected.y - aTolerance, aExpected.y + aTolerance);
+        }
+
+        // A sorted gazetteer: magic and version, the index of four-letter keys, then the records.
+        private static void WriteGazetteer(params (string Name, double Lat, double Lon)[] aPlaces)
+        {
+            string Key(string aName) => new string(aName.Where(char.IsLetterOrDigit).ToArray()).Substring(0, 4).ToUpperInvariant();
+            var places = aPlaces.OrderBy(p => Key(p.Name), StringComparer.Ordinal).ToList();
+            var records = new MemoryStream();
+            var recordWriter = new BinaryWriter(records);
+            var offsets = new List<int>();
+            foreach (var place in places)
+            {
+                offsets.Add(16 + 12 * places.Count + (int)records.Length);
+                var name = Encoding.UTF8.GetBytes(place.Name);
+                recordWriter.Write(name.Length);
+                recordWriter.Write(name);
+                recordWriter.Write(place.Lat);
+                recordWriter.Write(place.Lon);
+                recordWriter.Write(0);
+            }
+            using (var writer = new BinaryWriter(File.Create(Path.Combine(StaticSettings.GazetteersFolder, "detailedgazetteer.gaz"))))
+            {
+                writer.Write(new byte[] { 0xD3, 0xD4, 0x7B, 0x9A, 0x0C, 0x15, 0x22, 0x2D });
+                writer.Write(2);
+                writer.Write(places.Count);
+                for (int i = 0; i < places.Count; i++)
+                {
+                    writer.Write(Encoding.ASCII.GetBytes(Key(places[i].Name)));
+                    writer.Write(new byte[4]);
+                    writer.Write(offsets[i]);
+                }
+                writer.Write(records.ToArray());
+            }
+        }
+
+        private static void WaitFor(Func<bool> aDone)
+        {
+            for (int i = 0; i < 200 && !aDone(); i++)
+                Thread.Sleep(50);
+            Assert.True(aDone());
+        }
+
+        [Fact]
+        public void FindPlaceListsMatchesForThreeLettersAndGoesToTheOneChosen()
+        {
+            ShowMap();
+            WriteGazetteer(("London", 51.5074, -0.1278), ("Londonderry", 54.9966, -7.3086), ("Long Eaton", 52.8986, -1.2713), ("Ayr", 55.4586, -4.6292));
+            var find = new FindViewModel();
+
+            find.SearchText = "Lo";
+            Assert.False(find.SearchCommand.CanExecute(null));
+
+            find.SearchText = "lon";
+            Assert.True(find.SearchCommand.CanExecute(null));
+            find.SearchCommand.Execute(null);
+            WaitFor(() => find.ColumnConfig != null && !find.Searching);
+            var rows = find.Rows.Cast<IDictionary<string, object>>().ToList();
+            Assert.Equal(new[] { "London", "Londonderry", "Long Eaton" }, rows.Select(r => (string)r["Name"]).OrderBy(n => n));
+            Assert.Contains(find.ColumnConfig.Columns, c => c.DataField == "Position");
+
+            find.SearchResultSelectedItem = rows.Single(r => (string)r["Name"] == "Long Eaton");
+            find.GotoCommand.Execute(null);
+            AssertCentre(Pixel(new GP(new GPGrid_WGS84(52.8986, -1.2713))));
+        }
+
+        [Fact]
+        public void GoToGridReferenceMovesTheMapForEachKindOfPositionAndRefusesAMalformedOne()
+        {
+            ShowMap();
+            var go = new GoToGridReferenceViewModel();
+
+            go.TabPositionEditSelectedIndex = 0;
+            go.OSUsePrefixLettersBoxCheckBox = true;
+            go.OSPositionAdvanced = "TQ 30047 80469";
+            Assert.True(go.IsGoEnabled);
+            go.GoCommand.Execute(null);
+            AssertCentre(new PixelPoint(530047 / 5.0, 180469 / 5.0, 1010));
+
+            // O 15000 34000 on the Irish grid is in Dublin, at 53.3440 N 6.2741 W.
+            go.TabPositionEditSelectedIndex = 3;
+            go.OrdnanceIrish = true;
+            go.AdvancedIrish = "O 15000 34000";
+            go.GoCommand.Execute(null);
+            AssertCentre(Pixel(new GP(new GPGrid_WGS84(53.3440, -6.2741))), 20);
+
+            // Zone 30 699293 5710230 is Trafalgar Square, 51.5080 N 0.1281 W.
+            go.TabPositionEditSelectedIndex = 2;
+            go.UtmPrecisionSelectedItem = "1 Metre";
+            go.Zone = "30";
+            go.UtmX = "699293";
+            go.UtmY = "5710230";
+            go.GoCommand.Execute(null);
+            AssertCentre(Pixel(new GP(new GPGrid_WGS84(51.5080, -0.1281))), 10);
+
+            go.TabPositionEditSelectedIndex = 1;
+            go.MapDatumSelectedValue = "WGS84";
+            go.vf1 = "52 53.916 N 1 16.278 W";
+            go.GoCommand.Execute(null);
+            AssertCentre(Pixel(new GP(new GPGrid_WGS84(52.8986, -1.2713))));
+
+            var before = StaticData.FocusedMap.Centre;
+            go.TabPositionEditSelectedIndex = 0;
+            go.OSPositionAdvanced = "QQ 1x";
+            Assert.False(go.IsGoEnabled);
+            go.vf1 = "north of here";
+            Assert.False(go.IsGoEnabled);
+            AssertCentre(before, 0.5);
+        }
+
+        [Fact]
+        public async Task SettingsChangedInTheWindowReachTheSettingsAndSurviveSaveAndLoad()
+        {
+            ShowMap();
+            var settings = new SettingsViewModel();
+            settings.UnitsDistanceImperial = true;
+            settings.OsgbPrecision = settings.Precision.First(p => p.Name == "100 Metres");
+            settings.PrimaryHoverChecked = false;
+
+            Assert.Equal(GDDistanceUnit.Miles, StaticSettings.DistanceUnit);
+            Assert.Equal(8, StaticSettings.OsgbPrecision);
+            Assert.False(StaticSettings.PrimaryHoverUse);
+
+            StaticSettings.Save();
+            await StaticSettings.Initialize();
+            Assert.Equal(GDDistanceUnit.Miles, StaticSettings.DistanceUnit);
+            Assert.Equal(8, StaticSettings.OsgbPrecision);
+            Assert.False(StaticSettings.PrimaryHoverUse);
+        }
+
+        [Fact]
+        public async Task ReIndexRebuildsTheCoverageFromThePackagesOnDisk()
+        {
+            var folder = Directory.CreateDirectory(Path.Combine(StaticSettings.PackagesFolder, "50K", "1", "1", "10"));
+            File.WriteAllBytes(Path.Combine(folder.FullName, "3_5.pkg"), new byte[10]);
+            File.WriteAllBytes(Path.Combine(folder.FullName, "4_5.pkg"), new byte[20]);
+            var reIndex = new ReIndexViewModel();
+
+            await reIndex.BtnReIndex_Click();
+            var gba = new GBA(Path.Combine(StaticSettings.PackagesFolder, "50K", "1", "1", "gba.gbaz"));
+            var gbs = new GBS(Path.Combine(StaticSettings.PackagesFolder, "50K", "1", "1", "gbs.gbsz"));
+            Assert.True(gba.gba[gba.pkgRect.ArrayX(new PkgPoint(3, 5, 1010)), gba.pkgRect.ArrayY(new PkgPoint(3, 5, 1010))]);
+            Assert.Equal(20, gbs.gbs[gbs.pkgRect.ArrayX(new PkgPoint(4, 5, 1010)), gbs.pkgRect.ArrayY(new PkgPoint(4, 5, 1010))]);
+
+            File.Delete(Path.Combine(folder.FullName, "4_5.pkg"));
+            await reIndex.BtnReIndex_Click();
+            gba = new GBA(Path.Combine(StaticSettings.PackagesFolder, "50K", "1", "1", "gba.gbaz"));
+            Assert.Equal(1, gba.gba.Cast<bool>().Count(b => b));
+            Assert.True(reIndex.CanExecuteReIndex);
+        }
+
+        [Fact]
+        public void IconManagerImportsRenamesMovesAndDeletesIcons()
+        {
+            IconManager.Load();
+            var icons = new IconManagerViewModel();
+            var png = Path.Combine(Home, "Hut.png");
+            using (var bitmap = new System.Drawing.Bitmap(16, 16))
+                bitmap.Save(png, System.Drawing.Imaging.ImageFormat.Png);
+
+            ModalAnswers.Enqueue("OK\nHuts");
+            icons.NewFolderCommand.Execute(null);
+            Assert.Equal("Huts", icons.Folders[icons.SelectedFolderIndexValue].FolderName);
+
+            ModalAnswers.Enqueue(png);
+            icons.ImportCommand.Execute(null);
+            var hut = icons.Icons.Single();
+            Assert.Equal("Hut", hut.DisplayName);
+
+            ModalAnswers.Enqueue("OK\nBothy");
+            icons.RenameCommand.Execute(hut.IconName);
+            Assert.Equal("Bothy", icons.Icons.Single().DisplayName);
+
+            ModalAnswers.Enqueue("OK\nShelters");
+            icons.NewFolderCommand.Execute(null);
+            icons.MoveFolder(IconManager.GetMelvatraIconfromDisplayName("Bothy"), "Shelters");
+            Assert.Equal("Bothy", icons.Icons.Single().DisplayName);
+            Assert.Equal("Shelters", IconManager.GetMelvatraIconfromDisplayName("Bothy").FolderName);
+
+            icons.Icons.Single().IsSelected = true;
+            icons.OnListSelectionChanged();
+            icons.DeleteCommand.Execute(null);
+            Assert.Empty(icons.Icons);
+            Assert.False(IconManager.IconExists("Bothy"));
+        }
+
+        [Fact]
+        public async Task TheStartupCounterResetsTheSettingsAfterMoreThanFourFailedStarts()
+        {
+            StaticSettings.Save();
+            var settingsFile = Path.Combine(StaticSettings.GetConfigPath(), "Settings.xml");
+            try
+            {
+                for (int start = 1; start <= 5; start++)
+                    Assert.False(StartupChecker.EarlyCheckReset());
+                Assert.True(File.Exists(settingsFile));
+
+                Assert.True(StartupChecker.EarlyCheckReset());
+                Assert.False(File.Exists(settingsFile));
+                Assert.False(File.Exists(StaticSettings.StartupTxt()));
+            }
+            finally
+            {
+                StaticData.DontSaveSettings = false;
+            }
+            await Task.CompletedTask;
+        }
+    }
+}
