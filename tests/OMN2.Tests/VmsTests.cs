@@ -237,6 +237,32 @@ namespace OMN2.Tests
         }
 
         [Fact]
+        public async Task PrintingARouteAtAScaleLaysOutAndWritesItsPages()
+        {
+            ServiceLocator.Instance.AddService(typeof(IDispatchOnUIThread), new CALROREX.Mac.DispatchAdapter(new Foundation.NSObject()));
+            var map = ShowMap();
+            map.Run();
+            // 25 km due north along the 400 km easting: two A4 portrait pages at 1:50 000 (14.2 km each).
+            await GPXManager.LoadGPXFile(WriteFile("north.gpx", @"<?xml version=""1.0"" encoding=""utf-8""?>
+<gpx version=""1.1"" creator=""test"" xmlns=""http://www.topografix.com/GPX/1/1""><rte><name>North</name>
+<rtept lat=""54.0"" lon=""-2.0""/><rtept lat=""54.225"" lon=""-2.0""/></rte></gpx>"));
+            var print = new PrintingViewModel();
+            print.PrintToScale = true;
+            print.SelectedScale = "50000";
+            print.SelectedPageLayout = "Best fit";
+            Assert.Equal(2, print.Pages());
+
+            var folder = Path.Combine(Home, "printed");
+            Environment.SetEnvironmentVariable("OMN2_PRINT_DIR", folder);
+            print.iBitmaps = new System.Drawing.Bitmap[print.Pages()];
+            for (int page = 0; page < print.Pages(); page++)
+                print.iBitmaps[page] = await print.Print1(page, 1, CancellationToken.None);
+            await print.Print2(1);
+            Assert.Equal(new[] { "page-1.png", "page-2.png" }, Directory.GetFiles(folder).Select(Path.GetFileName).OrderBy(f => f));
+            map.Dispose();
+        }
+
+        [Fact]
         public async Task TheStartupCounterResetsTheSettingsAfterMoreThanFourFailedStarts()
         {
             StaticSettings.Save();
@@ -256,6 +282,110 @@ namespace OMN2.Tests
                 StaticData.DontSaveSettings = false;
             }
             await Task.CompletedTask;
+        }
+    }
+
+    /// <summary>
+    /// The login window and the cloud GPX files window against the server replacement, started on a
+    /// free loopback port as in CloudTests.
+    /// </summary>
+    public class VmsCloudTests : ModelTest, IDisposable
+    {
+        private const string Email = "walker@example.org";
+        private const string Password = "Ben Nevis 1345";
+        private readonly System.Diagnostics.Process _server;
+
+        public VmsCloudTests()
+        {
+            var data = Directory.CreateDirectory(Path.Combine(Home, "server")).FullName;
+            ServerData.AddAccount(data, Email, Password, 42);
+            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            _server = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("mono", ServerData.Arguments(port, data)) { UseShellExecute = false });
+            for (int i = 0; i < 100; i++)
+            {
+                try { using (new System.Net.Sockets.TcpClient("127.0.0.1", port)) break; }
+                catch (System.Net.Sockets.SocketException) { Thread.Sleep(100); }
+            }
+            WebSettings.Instance.Load(WriteFile("Web.config", "<configuration><appSettings><add key=\"MobileServiceUrl\" value=\"http://127.0.0.1:" + port + "/\"/></appSettings></configuration>"));
+            File.Create(CALROREX.Azure.AzureCloud.DatabaseFullPathName()).Dispose();
+            CALROREX.Azure.AzureCloud.DeleteDatabase();
+            ServiceLocator.Instance.AddService(typeof(IMessageBoxService), new MessageBoxService());
+            while (ModalAnswers.Queue.TryDequeue(out _)) { }
+        }
+
+        [Fact]
+        public void LoginAcceptsTheRightPasswordAndRefusesAWrongOne()
+        {
+            var login = new LoginViewModel { Email = Email };
+            ModalAnswers.Enqueue("OK");
+            login.LoginCommand.Execute(new NSSecureTextField { StringValue = "wrong" });
+            Assert.False(StaticSettings.IsLoggedIn);
+            Assert.True(ModalAnswers.Queue.IsEmpty);
+
+            login.LoginCommand.Execute(new NSSecureTextField { StringValue = Password });
+            Assert.Equal(42, StaticSettings.UserId);
+            Assert.Equal(Email, StaticSettings.Email);
+        }
+
+        private static OpenViewModel FreshStore()
+        {
+            CALROREX.Azure.AzureCloud.DeleteDatabase();
+            Assert.True(CALROREX.Azure.AzureCloud.Login(Email, Password).GetAwaiter().GetResult());
+            CALROREX.Azure.AzureCloud.SyncDbGPX().GetAwaiter().GetResult();
+            var files = new OpenViewModel();
+            files.PopulateFromDb();
+            return files;
+        }
+
+        [Fact]
+        public async Task CloudGpxFilesImportRenameMoveDeleteAndSync()
+        {
+            var files = FreshStore();
+            ModalAnswers.Enqueue("OK\nHills");
+            files.NewFolder();
+            var walk = WriteFile("Walk.gpx", @"<?xml version=""1.0"" encoding=""utf-8""?>
+<gpx version=""1.1"" creator=""test"" xmlns=""http://www.topografix.com/GPX/1/1""><wpt lat=""54.1"" lon=""-2.5""><name>Top</name></wpt></gpx>");
+            var id = await files.ImportGPXFile(walk);
+            Assert.Equal("Walk", files.GpxFiles.Single().FileName);
+
+            files.GpxFiles.Single().IsSelected = true;
+            files.SelectedFileIndexValue = 0;
+            ModalAnswers.Enqueue("OK\nRidge");
+            await files.Rename(files);
+            Assert.Equal("Ridge", files.GpxFiles.Single().FileName);
+
+            ModalAnswers.Enqueue("OK\nValleys");
+            files.NewFolder();
+            files.SelectedFolderIndexValue = files.Folders.FindIndex(f => f.Name == "Hills");
+            files.MoveGpxFolderInDb(files.GpxFiles.Single(), "Valleys", files);
+            Assert.Empty(files.GpxFiles);
+            await files.Sync();
+
+            files = FreshStore();
+            files.SelectedFolderIndexValue = files.Folders.FindIndex(f => f.Name == "Valleys");
+            var moved = files.GpxFiles.Single();
+            Assert.Equal(id, moved.Id);
+            Assert.Equal("Ridge", moved.FileName);
+
+            moved.IsSelected = true;
+            ModalAnswers.Enqueue("Yes");
+            files.Delete();
+            Assert.Empty(files.GpxFiles);
+            await files.Sync();
+            FreshStore();
+            Assert.Empty(await CALROREX.Azure.AzureCloud.GpxTable.Where(g => g.Id == id).ToListAsync());
+        }
+
+        public new void Dispose()
+        {
+            CALROREX.Azure.AzureCloud.DeleteDatabase();
+            if (!_server.HasExited)
+                _server.Kill();
+            _server.Dispose();
+            base.Dispose();
         }
     }
 }
