@@ -4,7 +4,7 @@ using Xunit;
 
 namespace OMN2.Tests
 {
-    public class GridTests
+    public class GridTests : ModelTest
     {
         [Fact]
         public void OsgbReferenceToWgs84AndBack()

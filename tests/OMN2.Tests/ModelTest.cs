@@ -1,13 +1,14 @@
 /*
  * Base of the tests that drive the model. The test host runs with HOME set to a folder of its
  * own (see the project file: Mono reads HOME once per process); each test starts with that
- * folder emptied, so with fresh settings, and with no open GPX files, the built-in styles and
- * travel-time profiles, and a folder of its own for GPX files. The tests share static state, so
- * they run one at a time.
+ * folder emptied, so with fresh settings, a fresh local cloud store, no open GPX files, the
+ * built-in styles and travel-time profiles, and a folder of its own for GPX files. The tests
+ * share static state, so they run one at a time.
  */
 using System;
 using System.IO;
 using BRATAVIA.Shared.ViewModels;
+using CALROREX.Azure;
 using OMN2.Map;
 using OMN2.Models;
 using OMN2.Utils;
@@ -40,6 +41,9 @@ namespace OMN2.Tests
 
             StaticData.Init();
             StaticSettings.Initialize().GetAwaiter().GetResult();
+            File.Create(AzureCloud.DatabaseFullPathName()).Dispose();
+            AzureCloud.DeleteDatabase();
+            AzureCloud.OpenOrCreateLocalDb().GetAwaiter().GetResult();
             GPXManager.GPXS = new DirtyCollection<GPX>();
             MelvatraStyleManager.Clear();
             MelvatraStyleManager.Load().GetAwaiter().GetResult();
