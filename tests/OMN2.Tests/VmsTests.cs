@@ -151,13 +151,12 @@ namespace OMN2.Tests
             go.GoCommand.Execute(null);
             AssertCentre(Pixel(new GP(new GPGrid_WGS84(52.8986, -1.2713))));
 
-            var before = StaticData.FocusedMap.Centre;
+            // The window's Go button follows IsGoEnabled.
+            go.vf1 = "north of here";
+            Assert.False(go.IsGoEnabled);
             go.TabPositionEditSelectedIndex = 0;
             go.OSPositionAdvanced = "QQ 1x";
             Assert.False(go.IsGoEnabled);
-            go.vf1 = "north of here";
-            Assert.False(go.IsGoEnabled);
-            AssertCentre(before, 0.5);
         }
 
         [Fact]
@@ -202,8 +201,9 @@ namespace OMN2.Tests
         }
 
         [Fact]
-        public void IconManagerImportsRenamesMovesAndDeletesIcons()
+        public async Task IconManagerImportsRenamesMovesAndDeletesIcons()
         {
+            await CALROREX.Azure.AzureCloud.OpenOrCreateLocalDb();
             IconManager.Load();
             var icons = new IconManagerViewModel();
             var png = Path.Combine(Home, "Hut.png");

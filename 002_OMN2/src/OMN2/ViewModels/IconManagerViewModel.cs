@@ -32,7 +32,7 @@ namespace BRATAVIA.Shared.ViewModels
         {
             SelectCommand = new NameCommand(Select, () => IconManager.OnlyOneSelected());
             FavouriteCommand = new RelayCommand(() => { IconManager.MarkFavourite(); Changed(); }, () => IconManager.ItemsSelected());
-            ImportCommand = new RelayCommand(() => { IconManager.Import(SelectedFolderName ?? "Imported"); Changed(); });
+            ImportCommand = new RelayCommand(() => { IconManager.Import(SelectedFolderName); Changed(); });
             ExportCommand = new RelayCommand(IconManager.ExportIcon, () => IconManager.OnlyOneSelected());
             NewFolderCommand = new RelayCommand(NewFolder);
             RenameCommand = new NameCommand(Rename, () => true);
@@ -59,7 +59,7 @@ namespace BRATAVIA.Shared.ViewModels
             ? Folders[SelectedFolderIndexValue].FolderName : null;
 
         public IEnumerable<MelvatraIcon> Icons => Folders?.FirstOrDefault(f => f.FolderName == SelectedFolderName)?.Icons
-            .Where(i => !string.IsNullOrEmpty(i.DisplayName)) ?? Enumerable.Empty<MelvatraIcon>();
+            ?? Enumerable.Empty<MelvatraIcon>();
 
         public void OnFolderSelectionChanged()
         {
@@ -88,9 +88,10 @@ namespace BRATAVIA.Shared.ViewModels
 
         void Select(string aIconName)
         {
-            var name = IconManager.GetMelvatraIcon(aIconName ?? IconManager.GetFirstSelected())?.DisplayName;
-            if (name == null)
+            var iconName = aIconName ?? IconManager.GetFirstSelected();
+            if (string.IsNullOrEmpty(iconName))
                 return;
+            var name = IconManager.GetMelvatraIcon(iconName).DisplayName;
             switch (SelectedCommandChoice)
             {
                 case SelectCommandEnum.GPXManager:
