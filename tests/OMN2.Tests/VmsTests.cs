@@ -240,6 +240,7 @@ namespace OMN2.Tests
         public async Task PrintingARouteAtAScaleLaysOutAndWritesItsPages()
         {
             ServiceLocator.Instance.AddService(typeof(IDispatchOnUIThread), new CALROREX.Mac.DispatchAdapter(new Foundation.NSObject()));
+            StaticData.DeviceServices = new CoreDeviceServices(new DeviceServices());
             var map = ShowMap();
             map.Run();
             // 25 km due north along the 400 km easting: two A4 portrait pages at 1:50 000 (14.2 km each).
