@@ -40,6 +40,8 @@ namespace OMN2.Tests
             Directory.CreateDirectory(Home);
 
             StaticData.Init();
+            StaticData.LeftMap = null;
+            StaticData.DontSaveSettings = false;
             StaticSettings.Initialize().GetAwaiter().GetResult();
             File.Create(AzureCloud.DatabaseFullPathName()).Dispose();
             AzureCloud.DeleteDatabase();

@@ -17,7 +17,7 @@ namespace OMN2.Services
         static readonly System.Collections.Generic.Dictionary<string, Microsoft.Xna.Framework.Graphics.Texture2D> IconTexture2Ds =
             new System.Collections.Generic.Dictionary<string, Microsoft.Xna.Framework.Graphics.Texture2D>();
 
-        public static System.Collections.ObjectModel.ObservableCollection<MelvatraIconFolder> IconFolders { get; set; }
+        public static System.Collections.ObjectModel.ObservableCollection<MelvatraIconFolder> IconFolders { get; set; } = new System.Collections.ObjectModel.ObservableCollection<MelvatraIconFolder>();
         public static System.Collections.Generic.List<string> ReserveredFolderNames = new System.Collections.Generic.List<string>()
         {"Aviation", "Black", "Business","Civil","Marine","Markers","Nav Aid","Outdoors","Transport"};
         public static System.Collections.Generic.List<string> ReserveredIconNames = new System.Collections.Generic.List<string>() { "No Icon" };
