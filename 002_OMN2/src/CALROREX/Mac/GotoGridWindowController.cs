@@ -14,7 +14,6 @@ using AppKit;
 using System.ComponentModel;
 using OMN2.ViewModels;
 using OMN2.Services;
-using OMN2.Resources;
 using OMN2.Utils;
 
 namespace CALROREX.Mac

@@ -193,7 +193,7 @@ namespace CALROREX.Mac
         {
             Selector sel = new Selector("setDelegate:");
 
-            void_objc_msgSend_IntPtr(NSApplication.SharedApplication.WindowsMenu.Handle, sel.Handle, this.Handle);
+            NSApplication.SharedApplication.WindowsMenu.WeakDelegate = this;
         }
 
         public override bool AcceptsFirstResponder()

@@ -8,7 +8,7 @@ using OMN2.Utils;
 
 namespace CALROREX.Mac 
 {
-    [Register("ReIndexSWindow")]
+    [Register("ReIndexWindow")]
     public class ReIndexWindow : NSWindow
     {
         public ReIndexWindow(IntPtr handle) : base(handle)
