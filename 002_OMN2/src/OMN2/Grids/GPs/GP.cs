@@ -58,6 +58,7 @@ namespace OMN2.Grids.GPs
                 // Projected points
                 case (int)GPDatum.NatGridUK:
                 case (int)GPDatum.Lambert93:
+                case (int)GPDatum.NatGridIreland:
                     coordinatePoint.xValue = pixelPoint.x * scale / tileSide / 100.0;
                     coordinatePoint.yValue = pixelPoint.y * scale / tileSide / 100.0;
                     break;
