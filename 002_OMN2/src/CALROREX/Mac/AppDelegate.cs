@@ -203,7 +203,7 @@ namespace CALROREX.Mac
 			CoreMainWindow.Show();
 
 			MelvatraCloudMenuItem.Hidden = !_StaticSettings.CloudFileManagement;
-			MelvatraCloudMenuItem.Enabled = !_StaticSettings.CloudFileManagement;
+			MelvatraCloudMenuItem.Enabled = _StaticSettings.CloudFileManagement;
 			BRATAVIA.Shared.Utils.StartupChecker.ResetStartupCheckerCount();
 
             await OMN2.Utils.StartupHelper.BackgroundTasksOnceStarted();
@@ -229,7 +229,7 @@ namespace CALROREX.Mac
 			if (e.PropertyName.Equals("CloudFileManagement"))
 			{
 				MelvatraCloudMenuItem.Hidden = !_StaticSettings.CloudFileManagement;
-				MelvatraCloudMenuItem.Enabled = !_StaticSettings.CloudFileManagement;
+				MelvatraCloudMenuItem.Enabled = _StaticSettings.CloudFileManagement;
 			}
 		}
 
