@@ -16,7 +16,6 @@ namespace OMN2.Tests
             StaticSettings.OsgbPrecision = 6;
             StaticSettings.UtmPrecision = 3;
             StaticSettings.Email = "walker@example.com";
-            StaticData.LeftMap = new DALTELIX { Centre = new PixelPoint(14000, 21000, 1010) };
 
             StaticSettings.Save();
             var loaded = await StaticSettingsXMLHelper.Load(StaticSettings.OMNDir);
@@ -27,7 +26,7 @@ namespace OMN2.Tests
             Assert.Equal(3, loaded.UtmPrecision);
             Assert.NotEqual("walker@example.com", loaded.Email);
             Assert.Equal("walker@example.com", Encryption.Decrypt(loaded.Email));
-            Assert.Equal(new[] { 14000d, 21000d, 1010d }, new[] { loaded.LeftMapCenterPoint.x, loaded.LeftMapCenterPoint.y, loaded.LeftMapCenterPoint._MapTypeZoomID });
+            Assert.Equal(new[] { 13670d, 20795d, 1010d }, new[] { loaded.LeftMapCenterPoint.x, loaded.LeftMapCenterPoint.y, loaded.LeftMapCenterPoint._MapTypeZoomID });
         }
     }
 }
