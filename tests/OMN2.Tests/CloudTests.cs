@@ -15,6 +15,7 @@ using CALROREX.Azure;
 using OMN2.Services;
 using OMN2.Utils;
 using OMN2Core.DataObject;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace OMN2.Tests
@@ -131,12 +132,19 @@ namespace OMN2.Tests
 
         public static void AddAccount(string aData, string aEmail, string aPassword, int aUserId)
         {
-            File.AppendAllText(Path.Combine(aData, "accounts.txt"), aEmail + "\t" + aPassword + "\t" + aUserId + "\n");
+            var file = Path.Combine(aData, "accounts.json");
+            var accounts = File.Exists(file) ? JArray.Parse(File.ReadAllText(file)) : new JArray();
+            accounts.Add(new JObject { ["Email"] = aEmail, ["Password"] = aPassword, ["UserId"] = aUserId });
+            File.WriteAllText(file, accounts.ToString());
         }
 
         public static void AddPurchase(string aData, int aUserId, string aName, DateTime aExpires)
         {
-            File.AppendAllText(Path.Combine(aData, "purchases.txt"), aUserId + "\t" + aName + "\t" + aExpires.ToString("o") + "\n");
+            var file = Path.Combine(aData, "purchases.json");
+            var purchases = File.Exists(file) ? JObject.Parse(File.ReadAllText(file)) : new JObject { ["Subscriptions"] = new JArray() };
+            ((JArray)purchases["Subscriptions"]).Add(new JObject { ["DbId"] = "s" + aUserId + aName, ["SubId"] = 1, ["Name"] = aName, ["UserId"] = aUserId,
+                ["ProductUserId"] = 500, ["Created"] = DateTime.UtcNow.ToString("s"), ["Expires"] = aExpires.ToString("s") });
+            File.WriteAllText(file, purchases.ToString());
         }
     }
 }

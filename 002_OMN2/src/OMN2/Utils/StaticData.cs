@@ -75,13 +75,14 @@ namespace OMN2.Utils
         public static int DemoUserId => 1;
 
         /// <summary>
-        /// The file server, without a trailing "/": the service address of the program's settings.
+        /// The file server, without a trailing "/", and the hosts of streamed and downloaded
+        /// packages: rows of the cloud's WebLinks table, empty until a sync has brought them.
         /// </summary>
-        public static string UHost => WebSettings.Instance.GetSettings("MobileServiceUrl").TrimEnd('/');
+        public static string UHost => Task.Run(() => CALROREX.Azure.AzureCloud.GetWebLink("UHost")).GetAwaiter().GetResult();
 
-        public static string StreamingUrl => UHost + "/";
+        public static string StreamingUrl => Task.Run(() => CALROREX.Azure.AzureCloud.GetWebLink("StreamingUrl")).GetAwaiter().GetResult();
 
-        public static string DownloadUrl => UHost + "/";
+        public static string DownloadUrl => Task.Run(() => CALROREX.Azure.AzureCloud.GetWebLink("DownloadUrl")).GetAwaiter().GetResult();
 
         /// <summary>
         /// The removable drive holding map data, or null when there is none.
