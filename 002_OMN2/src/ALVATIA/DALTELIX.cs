@@ -209,8 +209,8 @@ namespace OMN2
                 Centre = oldCentre;
                 Zoom = oldZoom;
                 _ShowPrintBoxes = true;
-                OMN2.Utils.StaticSettings.GridLines = false;
-                OMN2.Utils.StaticSettings.GridNumbers = false;
+                OMN2.Utils.StaticSettings.GridLines = oldGridLines;
+                OMN2.Utils.StaticSettings.GridNumbers = oldGridNumbers;
                 StaticData.LicenseText = false;
                 StaticData.ShowProfile = oldShowProfile;
                 StaticData.ForceRepaint = true; // force redraw at end of print image

@@ -22,7 +22,7 @@ namespace OMN2
     {
         MapTileTexture[,] _array;
         double _tileSize;
-        MtzData _mtzData = null;
+        MtzData _mtzData;
         int xInd, yInd;
         int xx, yy;
 
@@ -103,6 +103,85 @@ namespace OMN2
 
 
         public int TilesToComplete { get; set; }
+
+        /// <summary>
+        /// Lays the grid of tiles over the screen rectangle, with one tile to spare on each side.
+        /// Tiles already made for cells still in the grid are kept, unless forced or on another
+        /// map; new tiles whose package is on disk are queued for loading, and missing packages
+        /// are streamed where streaming is allowed and the map is available for download.
+        /// </summary>
+        public void SetBuffer(PixelRect aPixelRect, double aInternalZoom, bool aForce)
+        {
+            int mtzi = aPixelRect._MapTypeZoomID;
+            double tileSide = MapTypes.tileSide(mtzi);
+            if (tileSide <= 0)
+                return;
+            var screen = new MapTileRect();
+            screen.bl = new MapTilePoint(Math.Floor(aPixelRect.Left / tileSide), Math.Floor(aPixelRect.Bottom / tileSide), mtzi);
+            screen.tr = new MapTilePoint(Math.Ceiling(aPixelRect.Right / tileSide), Math.Ceiling(aPixelRect.Top / tileSide), mtzi);
+            var buffer = new MapTileRect();
+            buffer.bl = new MapTilePoint(screen.Left - 1, screen.Bottom - 1, mtzi);
+            buffer.tr = new MapTilePoint(screen.Right + 1, screen.Top + 1, mtzi);
+
+            var mtzData = MapTypes.GetMtzData(mtzi);
+            int mapTypeId = MapTypes.MapTypeID(mtzi);
+            bool keep = !aForce && _array != null && _MapTileRectBuffer.isReady() && _MapTileRectBuffer._MapTypeZoomID == mtzi;
+            var array = new MapTileTexture[buffer.Right - buffer.Left, buffer.Top - buffer.Bottom];
+            var onDisk = new Dictionary<PkgPoint, bool>();
+            bool? streaming = null;
+            for (int i = 0; i < array.GetLength(0); i++)
+            {
+                for (int j = 0; j < array.GetLength(1); j++)
+                {
+                    int x = buffer.Left + i, y = buffer.Bottom + j;
+                    int oi = x - _MapTileRectBuffer.Left, oj = y - _MapTileRectBuffer.Bottom;
+                    if (keep && oi >= 0 && oj >= 0 && oi < _array.GetLength(0) && oj < _array.GetLength(1) && _array[oi, oj] != null)
+                    {
+                        array[i, j] = _array[oi, oj];
+                        _array[oi, oj] = null;
+                        continue;
+                    }
+                    var tile = new MapTileTexture { MapTilePoint = new MapTilePoint(x, y, mtzi), MtzData = mtzData };
+                    tile.PkgPoint = new PkgPoint(tile.MapTilePoint);
+                    bool exists;
+                    if (!onDisk.TryGetValue(tile.PkgPoint, out exists))
+                        onDisk[tile.PkgPoint] = exists = System.IO.File.Exists(PackagesViewModel.PackageFilePath(tile.PkgPoint, mtzData.MapType, mtzData.Zoom, mtzData.PkgSize));
+                    tile.PkgOnDisk = tile.PkgExists = exists;
+                    if (exists)
+                    {
+                        MapTileLoader.QueueForLoad(tile);
+                    }
+                    else
+                    {
+                        if (streaming == null)
+                            streaming = StaticSettings.StreamingNow(mapTypeId) && BRATAVIA.Shared.Utils.Plugins.Streaming;
+                        tile.NotDownloaded = true;
+                        tile.StreamingDisabled = !streaming.Value;
+                        tile.Subscribe = !streaming.Value && MapTypes.IsSubscriptionMapTypeId(mapTypeId);
+                        if (streaming.Value && MasterPkgsManager.GetDownloadGBA(mtzData.MapType)?.ContainsPkgPoint(tile.PkgPoint) == true)
+                        {
+                            tile.Downloading = true;
+                            OMN2Core.Maps.NMDownload.DownloadPkg(tile.PkgPoint).LogExceptions();
+                        }
+                    }
+                    array[i, j] = tile;
+                }
+            }
+            if (_array != null)
+                foreach (var old in _array)
+                    old?.Dispose();
+
+            _mtzData = mtzData;
+            _tileSize = tileSide * aInternalZoom;
+            xInd = buffer.Left;
+            yInd = buffer.Bottom;
+            xx = (int)Math.Round((buffer.Left * tileSide - aPixelRect.Left) * aInternalZoom);
+            yy = (int)Math.Round((buffer.Bottom * tileSide - aPixelRect.Bottom) * aInternalZoom);
+            _buffer = new PixelRect(buffer);
+            _MapTileRectBuffer = buffer;
+            _MapTileRectScreen = screen;
+            _array = array;
+        }
 
 
         public void Draw(SpriteBatch aSpriteBatch, GraphicsDevice aGraphicsDevice, ScreenPixelRect aScreenPixelRect, System.Drawing.Size aSize )

@@ -302,8 +302,8 @@ namespace BRATAVIA.Shared
 
           double distToGo = tTrackDistanceBreak - wp1.TotalDistance;
 
-          Vincenty.vincentyFormula(wp1.lat, wp1.lon, lWp2.lat, lWp2.lon, ref fwdaz, ref finalBearing);
-          GP gp = Vincenty.destinationPointByVincenty(wp1.lat, wp1.lon, finalBearing, distToGo);
+          Vincenty.vincentyFormula((double)wp1.lat, (double)wp1.lon, (double)lWp2.lat, (double)lWp2.lon, ref fwdaz, ref finalBearing);
+          GP gp = Vincenty.destinationPointByVincenty((double)wp1.lat, (double)wp1.lon, finalBearing, distToGo);
 
           PointF pGP = aScreenPixelRect.GpToPointF(gp);
           PointF p1 = aScreenPixelRect.PixelPointToPointF(wp1.PixelPoint(aScreenPixelRect.pixelRect._MapTypeZoomID));
@@ -381,8 +381,8 @@ namespace BRATAVIA.Shared
 
           double distToGo = distanceBreak - wp1.TotalDistance;
 
-          Vincenty.vincentyFormula(wp1.lat, wp1.lon, lWp2.lat, lWp2.lon, ref fwdaz, ref finalBearing);
-          GP gp = Vincenty.destinationPointByVincenty(wp1.lat, wp1.lon, finalBearing, distToGo);
+          Vincenty.vincentyFormula((double)wp1.lat, (double)wp1.lon, (double)lWp2.lat, (double)lWp2.lon, ref fwdaz, ref finalBearing);
+          GP gp = Vincenty.destinationPointByVincenty((double)wp1.lat, (double)wp1.lon, finalBearing, distToGo);
 
           PointF pGP = aScreenPixelRect.GpToPointF(gp);
           PointF p1 = aScreenPixelRect.PixelPointToPointF(wp1.PixelPoint(aScreenPixelRect.pixelRect._MapTypeZoomID));
@@ -432,10 +432,10 @@ namespace BRATAVIA.Shared
         PointF p = aScreenPixelRect.PixelPointToPointF(wp.PixelPoint(aScreenPixelRect.pixelRect._MapTypeZoomID));
         if (wp.WpStyle.ShowIcon)
         {
-          int lDotSizeHalf = wp.WpStyle.ScaledSizeHalf(aZoom);
+          int lIconSizeHalf = wp.WpStyle.ScaledSizeHalf(aZoom);
           int lDotsize = wp.WpStyle.ScaledSize(aZoom);
 
-          Rectangle lR = new Rectangle((int)p.X - lDotSizeHalf, (int)p.Y -lDotSizeHalf, lDotsize, lDotsize);
+          Rectangle lR = new Rectangle((int)p.X - lIconSizeHalf, (int)p.Y -lIconSizeHalf, lDotsize, lDotsize);
           if (!string.IsNullOrEmpty(wp.sym))
           {
             Texture2D d = IconManager.GetIconTexture2D(aGraphicsDevice, wp.sym, aDefaultIcon);
@@ -686,7 +686,7 @@ namespace BRATAVIA.Shared
 
       try
       {
-        Texture2D tLogoTexture = MapTileLoader.Texture2DFromBitmap(StaticData.PrintLogo);
+        Texture2D tLogoTexture = Texture2D.FromStream(aGraphicsDevice, new System.IO.MemoryStream(StaticData.PrintLogo));
         Vector2 scaleLogo = Scale(aScreenPixelRect, tLogoTexture.Height, 0.75);
 
         int xScaledLogo = (int)(scaleLogo.X * tLogoTexture.Width);

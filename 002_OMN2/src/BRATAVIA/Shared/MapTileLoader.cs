@@ -10,6 +10,7 @@ using OMN2;
 using OMN2.Grids;
 using OMN2.Utils;
 using OMN2.ViewModels;
+using OMN2Core.Utils.Zlib;
 
 namespace BRATAVIA.Shared
 {

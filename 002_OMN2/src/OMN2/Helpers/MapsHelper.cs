@@ -5,6 +5,8 @@ using System.Linq;
 
 namespace OMN2.Helpers
 {
+    using Map = OMN2.Models.MyMaps.Map;
+
     public static class MapsHelper
     {
         public static Int32 GetMapCountExcludingGazetteer(List<Map> aMaps, DownloadStatus aDownloadStatus)

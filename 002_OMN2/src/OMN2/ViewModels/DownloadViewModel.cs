@@ -6,7 +6,6 @@ using CALROREX.Azure;
 using System.Threading.Tasks;
 using OMN2.Map;
 using CoreGraphics;
-using ImageIO;
 using OMN2.Utils;
 
 namespace OMN2.ViewModels

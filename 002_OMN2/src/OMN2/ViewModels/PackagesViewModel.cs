@@ -6,7 +6,7 @@ using System.Text;
 using OMN2.Grids;
 using OMN2.Map;
 using OMN2.Utils;
-using OMN2Core.Utils.Zlib;
+using ICSharpCode.SharpZipLib.Zip.Compression;
 using OMN2.Models.MyMaps;
 using OMN2.Models.Legacy;
 using System.Collections.Concurrent;
@@ -214,7 +214,7 @@ namespace OMN2.ViewModels
             // Diff specified inside the first 40 bytes
             var current_position = binaryReader.BaseStream.Position;
             binaryReader.ReadBytes(23);
-            var creator_marker = Encoding.UTF8.GetString(binaryReader.ReadBytes(17));
+            var creator_marker = Encoding.UTF8.GetString(binaryReader.ReadBytes(16));
 
             if (creator_marker == "Convert Gazeeter")
             {
@@ -307,7 +307,7 @@ namespace OMN2.ViewModels
                 for (var j = 0; j < numcol; j++)
                 {
                     // each Index occupies 29 byte in memory 28 + 1
-                    var index = totalOffset + (i * numrow + j) * rowLength;
+                    var index = totalOffset + (i * numcol + j) * rowLength;
                     output.AllIndices[i, j] = ReadIndex(indicesBinarySerialized, index);
                 }
             }

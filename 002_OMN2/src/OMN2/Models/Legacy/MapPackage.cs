@@ -6,7 +6,7 @@ using System.Linq;
 using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using VeldeLia;
-using OMN2Core.Utils.Zlib;
+using ICSharpCode.SharpZipLib.Zip.Compression;
 
 namespace OMN2.Models.Legacy
 {

@@ -249,7 +249,7 @@ namespace OMN2.Models.MyMaps
             if (Status == MapStatus.Partial && Total > 0 && Downloaded > 0 ||
                 (Status == MapStatus.Installed && DownloadStatus == DownloadStatus.Verifying))
             {
-                if (DownloadStatus != DownloadStatus.None)
+                if (DownloadStatus != DownloadStatus.NoAction)
                 {
                     switch (DownloadedFromWhere)
                     {
