@@ -1,0 +1,327 @@
+/*
+ * The program from its start: MainClass.Main runs NSApplication.Main on a thread of its own, the
+ * server replacement runs on a free loopback port, and the windows are driven as a user would.
+ * The program starts once for these tests, which run in the order of their names; the last quits.
+ */
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Threading;
+using System.Threading.Tasks;
+using AppKit;
+using CALROREX.Mac;
+using CoreGraphics;
+using ObjCRuntime;
+using OMN2.Map;
+using OMN2.Services;
+using OMN2.Utils;
+using Xunit;
+using Xunit.Abstractions;
+using Xunit.Sdk;
+
+namespace OMN2.Tests
+{
+    [Collection("Model")]
+    [TestCaseOrderer("OMN2.Tests.ByName", "OMN2.Tests")]
+    public class WindowsTests : IClassFixture<WindowsTests.Program>
+    {
+        private const string Gpx = @"<?xml version=""1.0"" encoding=""utf-8""?>
+<gpx version=""1.1"" creator=""test"" xmlns=""http://www.topografix.com/GPX/1/1"">
+  <wpt lat=""54.4541"" lon=""-3.2117""><name>Scafell Pike</name></wpt>
+  <wpt lat=""54.4602"" lon=""-3.2030""><name>Great End</name></wpt>
+  <rte><name>Corridor Route</name>
+    <rtept lat=""54.4829"" lon=""-3.1968""><name>Sty Head</name></rtept>
+    <rtept lat=""54.4541"" lon=""-3.2117""><name>Summit</name></rtept>
+  </rte>
+</gpx>";
+
+        private readonly Program _program;
+
+        public WindowsTests(Program aProgram)
+        {
+            _program = aProgram;
+        }
+
+        public class Program : IDisposable
+        {
+            public const string Email = "walker@example.org";
+            public const string Password = "Ben Nevis 1345";
+            public readonly string Home;
+            public readonly Thread Thread;
+            private readonly Process _server;
+
+            public Program()
+            {
+                var testHome = Environment.GetEnvironmentVariable("HOME");
+                if (testHome == null || Path.GetFileName(testHome.TrimEnd('/')) != "testhome")
+                    throw new InvalidOperationException("Run the tests through dotnet test, which sets HOME to a test folder.");
+                foreach (var entry in Directory.GetFileSystemEntries(testHome))
+                {
+                    if (Directory.Exists(entry)) Directory.Delete(entry, true); else File.Delete(entry);
+                }
+                Home = Path.Combine(testHome, "files");
+                var data = Path.Combine(Home, "server");
+                Directory.CreateDirectory(data);
+                File.WriteAllText(Path.Combine(data, "accounts.json"), "[{\"Email\": \"" + Email + "\", \"Password\": \"" + Password + "\", \"UserId\": 42}]");
+                // One map type: the 1:50 000 Ordnance Survey map the start shows, of 5 m pixels.
+                Directory.CreateDirectory(Path.Combine(data, "tables"));
+                File.WriteAllText(Path.Combine(data, "tables", "MapTypesDb.json"), @"[{""id"": ""1010"", ""mapTypeID"": 10, ""name"": ""Landranger"", ""scale"": 50000,
+""tileFormat"": 0, ""mapDatum"": 1, ""shortName"": ""50K"", ""countryID"": 1, ""zoom"": 1, ""tileSide"": 200, ""cmPerPixel"": 500,
+""pkgSize"": 10, ""cmTileSide"": 100000, ""cartographer"": 0}]");
+
+                var listener = new TcpListener(IPAddress.Loopback, 0);
+                listener.Start();
+                int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+                listener.Stop();
+                _server = Process.Start(new ProcessStartInfo("mono", ServerData.Arguments(port, data)) { UseShellExecute = false });
+                var config = Path.Combine(Home, "Web.config");
+                File.WriteAllText(config, "<configuration><appSettings><add key=\"MobileServiceUrl\" value=\"http://127.0.0.1:" + port + "/\"/></appSettings></configuration>");
+                WebSettings.Instance.Load(config);
+                WaitFor(() => { try { new TcpClient("127.0.0.1", port).Dispose(); return true; } catch (SocketException) { return false; } });
+
+                while (ModalAnswers.Queue.TryDequeue(out _)) { }
+                Thread = new Thread(() => typeof(AppDelegate).Assembly.EntryPoint.Invoke(null, new object[] { new string[0] })) { IsBackground = true };
+                Thread.Start();
+
+                // No account is stored yet: the start asks for one.
+                WaitFor(() => NSApplication.SharedApplication.Windows.OfType<LoginWindow>().Any());
+                var login = NSApplication.SharedApplication.Windows.OfType<LoginWindow>().Single().WindowController;
+                OnMain(() =>
+                {
+                    Outlet<NSTextField>(login, "TxtEmail").TypeText(Email);
+                    Outlet<NSTextField>(login, "TxtPassword").TypeText(Password);
+                    Outlet<NSButton>(login, "BtnLogin").PerformClick(null);
+                });
+                WaitFor(() => App.MainWindow != null && StaticData.StartupComplete);
+            }
+
+            public void Dispose()
+            {
+                if (Thread.IsAlive)
+                {
+                    ModalAnswers.Enqueue("No");
+                    NSApplication.SharedApplication.Terminate(null);
+                    Thread.Join(30000);
+                }
+                (StaticData.LeftMap as IDisposable)?.Dispose();
+                if (!_server.HasExited)
+                    _server.Kill();
+                _server.Dispose();
+            }
+        }
+
+        private static AppDelegate App => (AppDelegate)NSApplication.SharedApplication.Delegate;
+
+        private static T Outlet<T>(object aOwner, string aName)
+        {
+            return (T)aOwner.GetType().GetProperty(aName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(aOwner);
+        }
+
+        private static void WaitFor(Func<bool> aDone)
+        {
+            for (int i = 0; i < 600 && !aDone(); i++)
+                Thread.Sleep(50);
+            Assert.True(aDone());
+        }
+
+        // As a user's action: done on the program's main thread.
+        private static void OnMain(Action aAction)
+        {
+            var done = new TaskCompletionSource<bool>();
+            NSApplication.SharedApplication.BeginInvokeOnMainThread(() =>
+            {
+                try { aAction(); done.SetResult(true); }
+                catch (Exception e) { done.SetException(e); }
+            });
+            Assert.True(done.Task.Wait(30000));
+        }
+
+        private static T Shown<T>() where T : NSWindow
+        {
+            WaitFor(() => NSApplication.SharedApplication.Windows.OfType<T>().Any(w => w.IsVisible));
+            return NSApplication.SharedApplication.Windows.OfType<T>().First();
+        }
+
+        private static NSView MapView => NSApplication.SharedApplication.MainWindow.ContentView;
+
+        // A click of the map view's right button at a point of the view (y down, as the map draws).
+        private static void RightClick(PointF aPoint)
+        {
+            MapView.RightMouseDown(new NSEvent { LocationInWindow = new CGPoint(aPoint.X, MapView.Frame.Height - aPoint.Y) });
+        }
+
+        private static void Click(PointF aPoint)
+        {
+            var e = new NSEvent { LocationInWindow = new CGPoint(aPoint.X, MapView.Frame.Height - aPoint.Y) };
+            MapView.MouseMoved(e);
+            MapView.MouseDown(e);
+            MapView.MouseUp(e);
+        }
+
+        private static bool At(Waypoint aWaypoint, PointF aPoint)
+        {
+            var map = StaticData.LeftMap;
+            var expected = map.PointFToPixelPoint(aPoint);
+            var actual = aWaypoint.PixelPoint(map.MapTypeZoomID);
+            return Math.Abs(actual.x - expected.x) < 1 && Math.Abs(actual.y - expected.y) < 1;
+        }
+
+        [Fact]
+        public void Step1_TheMainWindowShowsTheMapViewAndItsTitle()
+        {
+            var window = NSApplication.SharedApplication.MainWindow;
+            Assert.IsType<MainWindow>(window);
+            Assert.True(window.IsVisible);
+            Assert.Equal("Outdoor Map Navigator", window.Title);
+            Assert.Same(StaticData.LeftMap.Window, window.ContentView);
+            Assert.Same(window.WindowController, NSApplication.SharedApplication.WindowsMenu.WeakDelegate);
+        }
+
+        [Fact]
+        public void Step2_EachMainMenuItemOpensItsWindow()
+        {
+            var items = new Dictionary<string, Type>
+            {
+                ["menuMapManager"] = typeof(MyMapsWindow), ["MelvatraCloudMenuItem"] = typeof(MelvatraCloudWindow),
+                ["DEMenuItem"] = typeof(DEWindow), ["LineStyleMenuItem"] = typeof(LineStyleWindow),
+                ["WPStyleMenuItem"] = typeof(WaypointStyleWindow), ["IconManagerMenuItem"] = typeof(IconManagerWindow),
+                ["syncMenuItem"] = typeof(MissingFilesWindow), ["PrintMenuItem"] = typeof(PrintWindow),
+                ["SettingsMenuItem"] = typeof(SettingsWindow),
+            };
+            foreach (var item in items)
+            {
+                var menuItem = Outlet<NSMenuItem>(App, item.Key);
+                Assert.False(menuItem.Hidden, item.Key);
+                OnMain(menuItem.PerformClick);
+                WaitFor(() => NSApplication.SharedApplication.Windows.Any(w => w.GetType() == item.Value && w.IsVisible));
+            }
+
+            OnMain(() => NSApplication.SharedApplication.SendAction(new Selector("performFindPanelAction:"), null, new NSMenuItem("Find Place…")));
+            Shown<FindPlaceWindow>();
+            OnMain(() => NSApplication.SharedApplication.SendAction(new Selector("performFindPanelAction:"), null, new NSMenuItem("Go to Grid Reference…")));
+            Shown<GotoGridWindow>();
+        }
+
+        [Fact]
+        public void Step3_TheDataExplorerOpensAGpxFileListingItsRoutesAndWaypointsAndSavesIt()
+        {
+            var path = Path.Combine(_program.Home, "lakes.gpx");
+            File.WriteAllText(path, Gpx);
+            OnMain(() => Outlet<NSMenuItem>(App, "DEMenuItem").PerformClick());
+            var window = Shown<DEWindow>();
+
+            ModalAnswers.Enqueue(path);
+            OnMain(() =>
+            {
+                window.MakeKeyWindow();
+                NSApplication.SharedApplication.SendAction(new Selector("btnOpenGPXFileAction:"), null, Outlet<NSToolbarItem>(window.WindowController, "ToolbarBtnOpen"));
+            });
+            WaitFor(() => GPXManager.GPXS.Any(g => g.FileName == path));
+
+            // The tree lists the file's waypoints node and its route; a click on the node lists its waypoints.
+            var names = new List<string>();
+            var waypoints = new List<string>();
+            OnMain(() =>
+            {
+                var controller = window.WindowController;
+                var tree = Outlet<NSOutlineView>(controller, "OutlineView");
+                tree.ExpandItem(tree.ItemAtRow(0));
+                for (int row = 0; row < tree.RowCount; row++)
+                    names.Add(((DataExplorerCellView)tree.GetView(0, row, true)).TextView.StringValue);
+                tree.ClickRow(names.IndexOf("Waypoints"));
+                var table = Outlet<NSTableView>(controller, "TableView");
+                var column = table.TableColumns().First(c => c.Identifier == "name");
+                var cell = controller.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
+                    .First(m => m.GetCustomAttribute<Foundation.ExportAttribute>()?.Selector == "tableView:objectValueForTableColumn:row:");
+                for (int row = 0; row < table.RowCount; row++)
+                    waypoints.Add(cell.Invoke(controller, new object[] { table, column, row }).ToString());
+            });
+            Assert.Equal(new[] { "lakes", "Waypoints", "Corridor Route" }, names);
+            Assert.Equal(new[] { "Scafell Pike", "Great End" }, waypoints);
+
+            File.Delete(path);
+            OnMain(() =>
+            {
+                window.MakeKeyWindow();
+                NSApplication.SharedApplication.SendAction(new Selector("btnSaveAction:"), null, Outlet<NSToolbarItem>(window.WindowController, "ToolbarBtnSave"));
+            });
+            WaitFor(() => File.Exists(path) && new FileInfo(path).Length > 0);
+            Thread.Sleep(200);
+            var saved = File.ReadAllText(path);
+            Assert.Contains("Corridor Route", saved);
+            Assert.Contains("Great End", saved);
+        }
+
+        [Fact]
+        public void Step4_TheContextMenuAddsAWaypointWhereClickedAndPlotsARoute()
+        {
+            var main = NSApplication.SharedApplication.MainWindow.WindowController;
+            var before = GPXManager.GPXS.SelectMany(g => g.Waypoints).ToList();
+            var place = new PointF(300, 200);
+            OnMain(() =>
+            {
+                RightClick(place);
+                Outlet<NSMenuItem>(main, "AddWaypointMenuItem").PerformClick();
+            });
+            var added = GPXManager.GPXS.SelectMany(g => g.Waypoints).Except(before).Single();
+            Assert.True(At(added, place));
+
+            var routes = GPXManager.GPXS.SelectMany(g => g.Routes).ToList();
+            PointF start = new PointF(100, 100), middle = new PointF(200, 150), end = new PointF(250, 300);
+            OnMain(() =>
+            {
+                RightClick(start);
+                Outlet<NSMenuItem>(main, "StartRouteMenuItem").PerformClick();
+                Click(middle);
+                Click(end);
+                RightClick(end);
+                Outlet<NSMenuItem>(main, "EndRouteMenuItem").PerformClick();
+            });
+            Assert.False(StaticData.PlottingRoute);
+            var route = GPXManager.GPXS.SelectMany(g => g.Routes).Except(routes).Single();
+            Assert.True(At(route.RoutePoints.First(), start));
+            Assert.Contains(route.RoutePoints, p => At(p, middle));
+            Assert.True(At(route.RoutePoints.Last(), end));
+        }
+
+        [Fact]
+        public void Step5_QuittingWithUnsavedEditsAsksWhetherToSave()
+        {
+            OnMain(() =>
+            {
+                RightClick(new PointF(50, 50));
+                Outlet<NSMenuItem>(NSApplication.SharedApplication.MainWindow.WindowController, "AddWaypointMenuItem").PerformClick();
+            });
+            Assert.Contains(GPXManager.GPXS, g => g.IsDirty);
+
+            ModalAnswers.Enqueue("Cancel");
+            OnMain(() => NSApplication.SharedApplication.Terminate(null));
+            Assert.Empty(ModalAnswers.Queue);
+            Assert.False(_program.Thread.Join(500));
+
+            var settings = Path.Combine(StaticSettings.OMNDir, "Settings.xml");
+            File.Delete(settings);
+            ModalAnswers.Enqueue("No");
+            OnMain(() => NSApplication.SharedApplication.Terminate(null));
+            Assert.True(_program.Thread.Join(30000));
+            Assert.True(File.Exists(settings));
+        }
+    }
+
+    /// <summary>
+    /// Runs a class's tests in the order of their names.
+    /// </summary>
+    public class ByName : ITestCaseOrderer
+    {
+        public IEnumerable<TTestCase> OrderTestCases<TTestCase>(IEnumerable<TTestCase> aTestCases) where TTestCase : ITestCase
+        {
+            return aTestCases.OrderBy(t => t.TestMethod.Method.Name, StringComparer.Ordinal);
+        }
+    }
+}
