@@ -11,6 +11,7 @@ using BRATAVIA.Shared.ViewModels;
 using CALROREX.Azure;
 using OMN2.Map;
 using OMN2.Models;
+using OMN2.Services;
 using OMN2.Utils;
 using OMN2Core.Utils;
 using Xunit;
@@ -43,6 +44,8 @@ namespace OMN2.Tests
             StaticData.LeftMap = null;
             StaticData.DontSaveSettings = false;
             StaticSettings.Initialize().GetAwaiter().GetResult();
+            // The test host runs a shadow copy of the program, away from its Web.config.
+            WebSettings.Instance.Load(WriteFile("Web.config", "<configuration><appSettings><add key=\"MobileServiceUrl\" value=\"http://127.0.0.1:8080/\"/></appSettings></configuration>"));
             File.Create(AzureCloud.DatabaseFullPathName()).Dispose();
             AzureCloud.DeleteDatabase();
             AzureCloud.OpenOrCreateLocalDb().GetAwaiter().GetResult();
