@@ -183,6 +183,7 @@ namespace BRATAVIA.ViewModels
                 return;
             }
             tBackgroundWorker.CancelAsync(); // Stop the backgroundworker work and get the backwards copy work going to restore data positions
+            while (tBackgroundWorker.IsBusy) await System.Threading.Tasks.Task.Delay(20);
 
             tBackgroundWorker2.ProgressChanged += bw_ProgressChanged;
             tBackgroundWorker2.RunWorkerCompleted += bw_RunWorkerCompleted;

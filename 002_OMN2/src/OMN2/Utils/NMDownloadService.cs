@@ -496,6 +496,7 @@ namespace OMN2.Utils
                         aNMDPkgpoint.FailedCount++;
                         if (aNMDPkgpoint.FailedCount < 3)
                         {
+                            CurrentlyDownloading.TryRemove(aNMDPkgpoint.PkgPoint.ToString(), out _);
                             Task.Run(async () =>
                             {
                                 await ReQueue(aNMDPkgpoint);

@@ -64,9 +64,10 @@ namespace OMN2Core.Maps
 				var tGBDPkgTS = tGBD.gbd[(int)tGBDXY.x, (int)tGBDXY.y].ToString("dd-MM-yyyy", CultureInfo.CreateSpecificCulture("en-GB"));
 				if (DateTime.Parse(tGBDPkgTS, CultureInfo.CreateSpecificCulture("en-GB")) < new DateTime(1000, 1, 1))
 				{
-					//No data for package
-					aNMDPkgpoint.DownloadStatus = DownloadStatus.NoAction;
-					aNMDPkgpoint.FailedCount = int.MaxValue;
+					//No data for package: reported once as failed, never retried
+					aNMDPkgpoint.DownloadedFrom = DownloadedFrom.Failed;
+					aNMDPkgpoint.FailedCount = int.MaxValue - 1;
+					MapPkgDownloadedCallBack?.Invoke(aNMDPkgpoint);
 					return;
 				};
 
@@ -102,6 +103,7 @@ namespace OMN2Core.Maps
 					aNMDPkgpoint.DownloadedFrom = DownloadedFrom.Network;
 					MasterPkgsManager.UpdatePkgsGBA(aNMDPkgpoint.PkgPoint, true);
 					MapPkgDownloadedCallBack?.Invoke(aNMDPkgpoint);
+					tSuccess = true;
 				};
 
 				var tPackagePath = @"1/" + tGBDPkgTS + "/" + tZoom.ToString(CultureInfo.InvariantCulture) + "/" + tPkgSize + "/" + aNMDPkgpoint.PkgPoint.x + "/" + aNMDPkgpoint.PkgPoint.x + "_" + aNMDPkgpoint.PkgPoint.y + ".pkg";
@@ -227,10 +229,9 @@ namespace OMN2Core.Maps
 				// Disk space errors
 				if (IsDiskFull(r))
 				{
+					aNMDPkgpoint.DownloadedFrom = DownloadedFrom.DiskFull;
 					MapPkgDownloadedCallBack?.Invoke(aNMDPkgpoint);
 				}
-				aNMDPkgpoint.DownloadedFrom = DownloadedFrom.Failed;
-				MapPkgDownloadedCallBack?.Invoke(aNMDPkgpoint);
 				throw;
 			}
 
