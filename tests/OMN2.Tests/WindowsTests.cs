@@ -69,11 +69,14 @@ namespace OMN2.Tests
                 var data = Path.Combine(Home, "server");
                 Directory.CreateDirectory(data);
                 File.WriteAllText(Path.Combine(data, "accounts.json"), "[{\"Email\": \"" + Email + "\", \"Password\": \"" + Password + "\", \"UserId\": 42}]");
-                // One map type: the 1:50 000 Ordnance Survey map the start shows, of 5 m pixels.
+                // The map types: the 1:50 000 Ordnance Survey map the start shows, of 5 m pixels, and the
+                // heights' (WGS84, 1200 pixels a degree), with no height packages.
                 Directory.CreateDirectory(Path.Combine(data, "tables"));
                 File.WriteAllText(Path.Combine(data, "tables", "MapTypesDb.json"), @"[{""id"": ""1010"", ""mapTypeID"": 10, ""name"": ""Landranger"", ""scale"": 50000,
 ""tileFormat"": 0, ""mapDatum"": 1, ""shortName"": ""50K"", ""countryID"": 1, ""zoom"": 1, ""tileSide"": 200, ""cmPerPixel"": 500,
-""pkgSize"": 10, ""cmTileSide"": 100000, ""cartographer"": 0}]");
+""pkgSize"": 10, ""cmTileSide"": 100000, ""cartographer"": 0}, {""id"": ""1060"", ""mapTypeID"": 60, ""name"": ""Heights"", ""scale"": 100000,
+""tileFormat"": 0, ""mapDatum"": 4, ""shortName"": ""HGT"", ""countryID"": 0, ""zoom"": 2, ""tileSide"": 1200, ""cmPerPixel"": 1,
+""pkgSize"": 1, ""cmTileSide"": 1, ""cartographer"": 0}]");
 
                 var listener = new TcpListener(IPAddress.Loopback, 0);
                 listener.Start();
@@ -198,7 +201,12 @@ namespace OMN2.Tests
             {
                 var menuItem = Outlet<NSMenuItem>(App, item.Key);
                 Assert.False(menuItem.Hidden, item.Key);
-                OnMain(menuItem.PerformClick);
+                OnMain(() =>
+                {
+                    foreach (var shown in NSApplication.SharedApplication.Windows.Where(w => w.GetType() == item.Value))
+                        shown.Close();
+                    menuItem.PerformClick();
+                });
                 WaitFor(() => NSApplication.SharedApplication.Windows.Any(w => w.GetType() == item.Value && w.IsVisible));
             }
 
