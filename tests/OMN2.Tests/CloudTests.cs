@@ -47,6 +47,7 @@ namespace OMN2.Tests
             WebSettings.Instance.Load(config);
             File.Create(AzureCloud.DatabaseFullPathName()).Dispose();
             AzureCloud.DeleteDatabase();
+            AzureCloud.OpenOrCreateLocalDb().GetAwaiter().GetResult();
         }
 
         private static void WaitForPort(int aPort)
@@ -82,12 +83,12 @@ namespace OMN2.Tests
         public void ARowPushedFromOneStoreIsPulledIntoAFreshStore()
         {
             Assert.True(AzureCloud.Login(Email, Password).GetAwaiter().GetResult());
-            AzureCloud.OpenOrCreateLocalDb().GetAwaiter().GetResult();
             var row = new GpxDb("Walk.gpx", "Hills") { UserId = UserId, GpxBytes = new byte[] { 1, 2, 3 } };
             AzureCloud.GpxTable.InsertAsync(row).GetAwaiter().GetResult();
             AzureCloud.SyncDbGPX().GetAwaiter().GetResult();
 
             AzureCloud.DeleteDatabase();
+            AzureCloud.OpenOrCreateLocalDb().GetAwaiter().GetResult();
             Assert.True(AzureCloud.Login(Email, Password).GetAwaiter().GetResult());
             AzureCloud.SyncDbGPX().GetAwaiter().GetResult();
 
