@@ -53,7 +53,7 @@ namespace OMN2.Tests
             public const string Email = "walker@example.org";
             public const string Password = "Ben Nevis 1345";
             public readonly string Home;
-            public readonly Thread Thread;
+            public Thread Thread;
             private readonly Process _server;
 
             public Program()
@@ -83,6 +83,19 @@ namespace OMN2.Tests
                 int port = ((IPEndPoint)listener.LocalEndpoint).Port;
                 listener.Stop();
                 _server = Process.Start(new ProcessStartInfo("mono", ServerData.Arguments(port, data)) { UseShellExecute = false });
+                try
+                {
+                    Start(port);
+                }
+                catch
+                {
+                    Dispose();
+                    throw;
+                }
+            }
+
+            private void Start(int port)
+            {
                 var config = Path.Combine(Home, "Web.config");
                 File.WriteAllText(config, "<configuration><appSettings><add key=\"MobileServiceUrl\" value=\"http://127.0.0.1:" + port + "/\"/></appSettings></configuration>");
                 WebSettings.Instance.Load(config);
@@ -106,7 +119,7 @@ namespace OMN2.Tests
 
             public void Dispose()
             {
-                if (Thread.IsAlive)
+                if (Thread?.IsAlive == true)
                 {
                     ModalAnswers.Enqueue("No");
                     NSApplication.SharedApplication.Terminate(null);
