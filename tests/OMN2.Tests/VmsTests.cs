@@ -39,6 +39,7 @@ namespace OMN2.Tests
 
         private static DALTELIX ShowMap()
         {
+            StaticData.DeviceServices = new CoreDeviceServices(new DeviceServices());
             StaticData.LeftMap = new DALTELIX { Centre = new PixelPoint(13670, 20795, 1010) };
             return StaticData.LeftMap;
         }
@@ -56,8 +57,9 @@ namespace OMN2.Tests
         // A sorted gazetteer: magic and version, the index of four-letter keys, then the records.
         private static void WriteGazetteer(params (string Name, double Lat, double Lon)[] aPlaces)
         {
-            string Key(string aName) => new string(aName.Where(char.IsLetterOrDigit).ToArray()).Substring(0, 4).ToUpperInvariant();
-            var places = aPlaces.OrderBy(p => Key(p.Name), StringComparer.Ordinal).ToList();
+            string Clean(string aName) => new string(aName.Where(char.IsLetterOrDigit).ToArray());
+            string Key(string aName) => Clean(aName).Length < 4 ? Clean(aName) : Clean(aName).Substring(0, 4).ToUpperInvariant();
+            var places = aPlaces.OrderBy(p => Key(p.Name).ToUpperInvariant(), StringComparer.Ordinal).ToList();
             var records = new MemoryStream();
             var recordWriter = new BinaryWriter(records);
             var offsets = new List<int>();
@@ -78,8 +80,7 @@ namespace OMN2.Tests
                 writer.Write(places.Count);
                 for (int i = 0; i < places.Count; i++)
                 {
-                    writer.Write(Encoding.ASCII.GetBytes(Key(places[i].Name)));
-                    writer.Write(new byte[4]);
+                    writer.Write(Encoding.ASCII.GetBytes(Key(places[i].Name).PadRight(8, '\0')));
                     writer.Write(offsets[i]);
                 }
                 writer.Write(records.ToArray());
@@ -183,17 +184,17 @@ namespace OMN2.Tests
         public async Task ReIndexRebuildsTheCoverageFromThePackagesOnDisk()
         {
             var folder = Directory.CreateDirectory(Path.Combine(StaticSettings.PackagesFolder, "50K", "1", "1", "10"));
-            File.WriteAllBytes(Path.Combine(folder.FullName, "3_5.pkg"), new byte[10]);
-            File.WriteAllBytes(Path.Combine(folder.FullName, "4_5.pkg"), new byte[20]);
+            File.WriteAllBytes(Path.Combine(folder.FullName, "30_50.pkg"), new byte[10]);
+            File.WriteAllBytes(Path.Combine(folder.FullName, "40_50.pkg"), new byte[20]);
             var reIndex = new ReIndexViewModel();
 
             await reIndex.BtnReIndex_Click();
             var gba = new GBA(Path.Combine(StaticSettings.PackagesFolder, "50K", "1", "1", "gba.gbaz"));
             var gbs = new GBS(Path.Combine(StaticSettings.PackagesFolder, "50K", "1", "1", "gbs.gbsz"));
-            Assert.True(gba.gba[gba.pkgRect.ArrayX(new PkgPoint(3, 5, 1010)), gba.pkgRect.ArrayY(new PkgPoint(3, 5, 1010))]);
-            Assert.Equal(20, gbs.gbs[gbs.pkgRect.ArrayX(new PkgPoint(4, 5, 1010)), gbs.pkgRect.ArrayY(new PkgPoint(4, 5, 1010))]);
+            Assert.True(gba.gba[gba.pkgRect.ArrayX(new PkgPoint(30, 50, 1010)), gba.pkgRect.ArrayY(new PkgPoint(30, 50, 1010))]);
+            Assert.Equal(20, gbs.gbs[gbs.pkgRect.ArrayX(new PkgPoint(40, 50, 1010)), gbs.pkgRect.ArrayY(new PkgPoint(40, 50, 1010))]);
 
-            File.Delete(Path.Combine(folder.FullName, "4_5.pkg"));
+            File.Delete(Path.Combine(folder.FullName, "40_50.pkg"));
             await reIndex.BtnReIndex_Click();
             gba = new GBA(Path.Combine(StaticSettings.PackagesFolder, "50K", "1", "1", "gba.gbaz"));
             Assert.Equal(1, gba.gba.Cast<bool>().Count(b => b));
@@ -240,7 +241,6 @@ namespace OMN2.Tests
         public async Task PrintingARouteAtAScaleLaysOutAndWritesItsPages()
         {
             ServiceLocator.Instance.AddService(typeof(IDispatchOnUIThread), new CALROREX.Mac.DispatchAdapter(new Foundation.NSObject()));
-            StaticData.DeviceServices = new CoreDeviceServices(new DeviceServices());
             var map = ShowMap();
             map.Run();
             // 25 km due north along the 400 km easting: two A4 portrait pages at 1:50 000 (14.2 km each).
@@ -313,6 +313,7 @@ namespace OMN2.Tests
             WebSettings.Instance.Load(WriteFile("Web.config", "<configuration><appSettings><add key=\"MobileServiceUrl\" value=\"http://127.0.0.1:" + port + "/\"/></appSettings></configuration>"));
             File.Create(CALROREX.Azure.AzureCloud.DatabaseFullPathName()).Dispose();
             CALROREX.Azure.AzureCloud.DeleteDatabase();
+            CALROREX.Azure.AzureCloud.OpenOrCreateLocalDb().GetAwaiter().GetResult();
             ServiceLocator.Instance.AddService(typeof(IMessageBoxService), new MessageBoxService());
             while (ModalAnswers.Queue.TryDequeue(out _)) { }
         }
@@ -334,6 +335,7 @@ namespace OMN2.Tests
         private static OpenViewModel FreshStore()
         {
             CALROREX.Azure.AzureCloud.DeleteDatabase();
+            CALROREX.Azure.AzureCloud.OpenOrCreateLocalDb().GetAwaiter().GetResult();
             Assert.True(CALROREX.Azure.AzureCloud.Login(Email, Password).GetAwaiter().GetResult());
             CALROREX.Azure.AzureCloud.SyncDbGPX().GetAwaiter().GetResult();
             var files = new OpenViewModel();

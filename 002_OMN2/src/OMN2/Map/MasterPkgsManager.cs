@@ -359,8 +359,9 @@ namespace OMN2.Map
         {
             get
             {
-                if (_25khdgba == null)
-                    _25khdgba = new GBA(Path.Combine(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "Resources"), "25khd.gba"));
+                var path = Path.Combine(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "Resources"), "25khd.gba");
+                if (_25khdgba == null && File.Exists(path))
+                    _25khdgba = new GBA(path);
                 return _25khdgba;
             }
         }
