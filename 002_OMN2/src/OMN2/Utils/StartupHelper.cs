@@ -27,6 +27,8 @@ namespace OMN2.Utils
             await AzureCloud.LoadData();
             if (!aSilent && !StaticSettings.IsLoggedIn)
                 await CoreLoginWindow.Show();
+            // the map types the main window opens on (pulled on the first start, kept locally after)
+            await AzureCloud.SyncDb(true, StaticSettings.UserId);
 
             MapTileLoader.StartLoads();
             StaticData.StartupComplete = true;
