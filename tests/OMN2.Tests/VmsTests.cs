@@ -39,7 +39,9 @@ namespace OMN2.Tests
 
         private static DALTELIX ShowMap()
         {
+            // As the start leaves them.
             StaticData.DeviceServices = new CoreDeviceServices(new DeviceServices());
+            StaticData.StartupComplete = true;
             StaticData.LeftMap = new DALTELIX { Centre = new PixelPoint(13670, 20795, 1010) };
             return StaticData.LeftMap;
         }
@@ -244,9 +246,10 @@ namespace OMN2.Tests
             var map = ShowMap();
             map.Run();
             // 25 km due north along the 400 km easting: two A4 portrait pages at 1:50 000 (14.2 km each).
-            await GPXManager.LoadGPXFile(WriteFile("north.gpx", @"<?xml version=""1.0"" encoding=""utf-8""?>
+            var gpx = await GPXManager.LoadGPXFile(WriteFile("north.gpx", @"<?xml version=""1.0"" encoding=""utf-8""?>
 <gpx version=""1.1"" creator=""test"" xmlns=""http://www.topografix.com/GPX/1/1""><rte><name>North</name>
 <rtept lat=""54.0"" lon=""-2.0""/><rtept lat=""54.225"" lon=""-2.0""/></rte></gpx>"));
+            GPXManager.SelectItemById(gpx.Routes[0].Id); // as the Data Explorer selects it
             var print = new PrintingViewModel();
             print.PrintToScale = true;
             print.SelectedScale = "50000";

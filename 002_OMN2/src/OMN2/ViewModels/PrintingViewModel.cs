@@ -59,6 +59,7 @@ namespace OMN2.ViewModels
             Printers = new List<string>();
             Orientations = new List<string> { "Portrait", "Landscape" };
             UpdateMapTypeToPrint();
+            _selectedMapTypeId = MapTypes.MapTypeID(StaticData.FocusedMap.Centre._MapTypeZoomID);
             List<double> tDouble = new List<double> { 3, 2.75, 2.5, 2.25, 2, 1.75, 1.5, 1.25, 1, 0.9, 0.85, 0.8, 0.75, 0.7, 0.6, 0.5, 0.4, 0.3, 0.25 };
             Zooms = new List<string>();
             foreach (var zoom in tDouble)
@@ -75,7 +76,6 @@ namespace OMN2.ViewModels
             foreach (var overlap in overlapDoubles)
                 Overlaps.Add($"{overlap:P0}");
             OverlapEnabled = false;
-            _selectedMapTypeId = MapTypes.MapTypeID(StaticData.FocusedMap.Centre._MapTypeZoomID);
 
             PlatformInit();
             SetPaperSize();
