@@ -132,7 +132,7 @@ namespace OMN2.Tests
                 foreach (var y in new[] { 0, 10 })
                     WritePackage(new PkgPoint(x, y, 1010), 10, 10, DateTime.MinValue, (tx, ty) => Tile(x + tx, y + ty));
             StaticData.StartupComplete = true;
-            var map = new DALTELIX();
+            var map = StaticData.LeftMap = new DALTELIX();
             map.OnSizeChanged(new Size(400, 300));
             map.Centre = new PixelPoint(2000, 2000, 1010);
             Assert.Equal(2000, map.Centre.x, 3);
@@ -316,6 +316,7 @@ namespace OMN2.Tests
         public void MovingTheMapDataFolderMovesThePackagesAndCancelMovesThemBack()
         {
             ServiceLocator.Instance.AddService(typeof(IMessageBoxService), new MessageBoxService());
+            while (ModalAnswers.Queue.TryDequeue(out _)) { }
             var original = StaticSettings.PackagesFolder.TrimEnd('/');
             for (int i = 0; i < 300; i++)
             {
