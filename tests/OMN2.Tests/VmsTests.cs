@@ -264,6 +264,8 @@ namespace OMN2.Tests
             await print.Print2(1);
             Assert.Equal(new[] { "page-1.png", "page-2.png" }, Directory.GetFiles(folder).Select(Path.GetFileName).OrderBy(f => f));
             map.Dispose();
+            // The window's view model lives as long as the program; the next tests have no map.
+            GPXManager.GPXSelectionEventUpdate -= (GPXManager.GPXSelectionUpdate)Delegate.CreateDelegate(typeof(GPXManager.GPXSelectionUpdate), print, "GpxManagerOnGpxSelectionEventUpdate");
         }
 
         [Fact]
