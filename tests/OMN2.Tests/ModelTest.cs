@@ -50,6 +50,8 @@ namespace OMN2.Tests
             AzureCloud.DeleteDatabase();
             AzureCloud.OpenOrCreateLocalDb().GetAwaiter().GetResult();
             GPXManager.GPXS = new DirtyCollection<GPX>();
+            // The view models of a program started by an earlier test (print, Data Explorer) stay subscribed.
+            typeof(GPXManager).GetField(nameof(GPXManager.GPXSelectionEventUpdate), System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
             MelvatraStyleManager.Clear();
             MelvatraStyleManager.Load().GetAwaiter().GetResult();
             EstimatedTimeViewModel.Clear();
