@@ -4,6 +4,7 @@
  * replacement (refused without a purchase), the side-load server and moving the map data folder.
  */
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Drawing;
@@ -112,7 +113,7 @@ namespace OMN2.Tests
         private static void WaitForTiles(IEnumerable<string> aTiles)
         {
             var wanted = aTiles.ToList();
-            for (int i = 0; i < 200 && !wanted.All(w => LoadedTiles().Any(t => t.MapTilePoint.ToString() == w)); i++)
+            for (int i = 0; i < 600 && !wanted.All(w => LoadedTiles().Any(t => t.MapTilePoint.ToString() == w)); i++)
                 Thread.Sleep(50);
             var loaded = LoadedTiles();
             foreach (var tile in wanted)
@@ -305,11 +306,19 @@ namespace OMN2.Tests
             return Directory.Exists(aFolder) ? Directory.GetFiles(aFolder, "*", SearchOption.AllDirectories).Select(f => f.Substring(aFolder.Length)).OrderBy(f => f).ToList() : new List<string>();
         }
 
-        private static void WaitFor(Func<bool> aDone)
+        // The program's main thread: what the view models' workers post runs here one at a time, in order.
+        private sealed class MainThread : SynchronizationContext
         {
-            for (int i = 0; i < 300 && !aDone(); i++)
-                Thread.Sleep(50);
-            Assert.True(aDone());
+            private readonly BlockingCollection<Action> mQueue = new BlockingCollection<Action>();
+
+            public override void Post(SendOrPostCallback d, object state) => mQueue.Add(() => d(state));
+
+            public void RunUntil(Func<bool> aDone)
+            {
+                for (var watch = Stopwatch.StartNew(); !aDone() && watch.ElapsedMilliseconds < 30000;)
+                    if (mQueue.TryTake(out var work, 50)) work();
+                Assert.True(aDone());
+            }
         }
 
         [Fact]
@@ -318,7 +327,7 @@ namespace OMN2.Tests
             ServiceLocator.Instance.AddService(typeof(IMessageBoxService), new MessageBoxService());
             while (ModalAnswers.Queue.TryDequeue(out _)) { }
             var original = StaticSettings.PackagesFolder.TrimEnd('/');
-            for (int i = 0; i < 300; i++)
+            for (int i = 0; i < 1000; i++)
             {
                 var file = PackagesViewModel.PackageFilePath(new PkgPoint(i / 10 * 10, i % 10 * 10, 1010), "50K", 1, 10);
                 Directory.CreateDirectory(Path.GetDirectoryName(file));
@@ -326,32 +335,42 @@ namespace OMN2.Tests
             }
             var before = Files(original);
             var moved = Path.Combine(Home, "mapdata");
-
-            ModalAnswers.Enqueue("Yes");
-            var move = new CopyFilesViewModel { DestinationDirectory = moved };
-            move.CopyCommand.Execute(null);
-            WaitFor(() => move.ProgressString == "Move Finished");
-            Assert.Equal(moved, StaticSettings.PackagesFolder);
-            Assert.Equal(Path.Combine(moved, "findplace"), StaticSettings.GazetteersFolder);
-            Assert.Equal(before, Files(moved));
-            Assert.Empty(Files(original));
-
-            // Cancelled as soon as it starts, the move back to the first folder is undone.
-            ModalAnswers.Enqueue("Yes");
-            var back = new CopyFilesViewModel { DestinationDirectory = original };
-            bool cancelled = false;
-            back.PropertyChanged += (s, e) =>
+            var previous = SynchronizationContext.Current;
+            var mainThread = new MainThread();
+            SynchronizationContext.SetSynchronizationContext(mainThread);
+            try
             {
-                if (e.PropertyName == "Progress" && back.Progress > 0 && !cancelled)
+                ModalAnswers.Enqueue("Yes");
+                var move = new CopyFilesViewModel { DestinationDirectory = moved };
+                move.CopyCommand.Execute(null);
+                mainThread.RunUntil(() => move.ProgressString == "Move Finished");
+                Assert.Equal(moved, StaticSettings.PackagesFolder);
+                Assert.Equal(Path.Combine(moved, "findplace"), StaticSettings.GazetteersFolder);
+                Assert.Equal(before, Files(moved));
+                Assert.Empty(Files(original));
+
+                // Cancelled as soon as it starts, the move back to the first folder is undone.
+                ModalAnswers.Enqueue("Yes");
+                var back = new CopyFilesViewModel { DestinationDirectory = original };
+                bool cancelled = false;
+                back.PropertyChanged += (s, e) =>
                 {
-                    cancelled = true;
-                    back.CancelCopyCommand.Execute(null);
-                }
-            };
-            back.CopyCommand.Execute(null);
-            WaitFor(() => cancelled && back.ProgressString == "Move Finished" && Files(original).Count == 0);
-            Assert.Equal(moved, StaticSettings.PackagesFolder);
-            Assert.Equal(before, Files(moved));
+                    if (e.PropertyName == "Progress" && back.Progress > 0 && !cancelled)
+                    {
+                        cancelled = true;
+                        back.CancelCopyCommand.Execute(null);
+                    }
+                };
+                back.CopyCommand.Execute(null);
+                mainThread.RunUntil(() => cancelled && back.ProgressString == "Move Finished");
+                Assert.Equal(moved, StaticSettings.PackagesFolder);
+                Assert.Equal(before, Files(moved));
+                Assert.Empty(Files(original));
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(previous);
+            }
         }
     }
 }

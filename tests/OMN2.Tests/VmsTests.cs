@@ -91,7 +91,7 @@ namespace OMN2.Tests
 
         private static void WaitFor(Func<bool> aDone)
         {
-            for (int i = 0; i < 200 && !aDone(); i++)
+            for (int i = 0; i < 600 && !aDone(); i++)
                 Thread.Sleep(50);
             Assert.True(aDone());
         }

@@ -272,8 +272,7 @@ namespace OMN2.Tests
                 window.MakeKeyWindow();
                 NSApplication.SharedApplication.SendAction(new Selector("btnSaveAction:"), null, Outlet<NSToolbarItem>(window.WindowController, "ToolbarBtnSave"));
             });
-            WaitFor(() => File.Exists(path) && new FileInfo(path).Length > 0);
-            Thread.Sleep(200);
+            WaitFor(() => { try { return File.ReadAllText(path).Contains("</gpx>"); } catch (IOException) { return false; } });
             var saved = File.ReadAllText(path);
             Assert.Contains("Corridor Route", saved);
             Assert.Contains("Great End", saved);

@@ -184,6 +184,7 @@ namespace BRATAVIA.ViewModels
             }
             tBackgroundWorker.CancelAsync(); // Stop the backgroundworker work and get the backwards copy work going to restore data positions
             while (tBackgroundWorker.IsBusy) await System.Threading.Tasks.Task.Delay(20);
+            if (_sourceDirectory == _destinationDirectory) return; // the move ended before the cancel: nothing to move back
 
             tBackgroundWorker2.ProgressChanged += bw_ProgressChanged;
             tBackgroundWorker2.RunWorkerCompleted += bw_RunWorkerCompleted;
