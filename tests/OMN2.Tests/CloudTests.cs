@@ -35,36 +35,8 @@ namespace OMN2.Tests
             Directory.CreateDirectory(_data);
             ServerData.AddAccount(_data, Email, Password, UserId);
 
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            _server = Process.Start(new ProcessStartInfo("mono", ServerData.Arguments(port, _data)) { UseShellExecute = false });
-            WaitForPort(port);
-
-            // The program's own setting names the server; the local store starts afresh.
-            var config = WriteFile("Web.config", "<configuration><appSettings><add key=\"MobileServiceUrl\" value=\"http://127.0.0.1:" + port + "/\"/></appSettings></configuration>");
-            WebSettings.Instance.Load(config);
-            File.Create(AzureCloud.DatabaseFullPathName()).Dispose();
-            AzureCloud.DeleteDatabase();
-            AzureCloud.OpenOrCreateLocalDb().GetAwaiter().GetResult();
-        }
-
-        private static void WaitForPort(int aPort)
-        {
-            for (int i = 0; i < 100; i++)
-            {
-                try
-                {
-                    using (new TcpClient("127.0.0.1", aPort))
-                        return;
-                }
-                catch (SocketException)
-                {
-                    Thread.Sleep(100);
-                }
-            }
-            throw new TimeoutException("The server replacement did not start.");
+            _server = ServerData.Start(_data, out int port);
+            UseServer(port);
         }
 
         [Fact]
@@ -114,21 +86,46 @@ namespace OMN2.Tests
         public new void Dispose()
         {
             AzureCloud.DeleteDatabase();
-            if (!_server.HasExited)
-                _server.Kill();
-            _server.Dispose();
+            ServerData.Stop(_server);
             base.Dispose();
         }
     }
 
     /// <summary>
-    /// The server replacement's command line and data folder, as its README gives them.
+    /// The server replacement, started with its command line and data folder as its README gives them.
     /// </summary>
     internal static class ServerData
     {
-        public static string Arguments(int aPort, string aData)
+        // Starts it on a free loopback port and waits until it answers.
+        public static Process Start(string aData, out int aPort)
         {
-            return "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "OMNServer.exe") + "\" " + aPort + " \"" + aData + "\"";
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            aPort = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            var arguments = "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "OMNServer.exe") + "\" " + aPort + " \"" + aData + "\"";
+            var server = Process.Start(new ProcessStartInfo("mono", arguments) { UseShellExecute = false });
+            for (int i = 0; i < 100; i++)
+            {
+                try
+                {
+                    using (new TcpClient("127.0.0.1", aPort))
+                        return server;
+                }
+                catch (SocketException)
+                {
+                    Thread.Sleep(100);
+                }
+            }
+            Stop(server);
+            throw new TimeoutException("The server replacement did not start.");
+        }
+
+        public static void Stop(Process aServer)
+        {
+            if (!aServer.HasExited)
+                aServer.Kill();
+            aServer.Dispose();
         }
 
         public static void AddAccount(string aData, string aEmail, string aPassword, int aUserId)

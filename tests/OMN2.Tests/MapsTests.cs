@@ -168,28 +168,6 @@ namespace OMN2.Tests
             Assert.False(loaded.ContainsPkgPoint(new PkgPoint(40, 30, 1010)));
         }
 
-        private static Process StartServer(string aData, out int aPort)
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            aPort = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            var server = Process.Start(new ProcessStartInfo("mono", ServerData.Arguments(aPort, aData)) { UseShellExecute = false });
-            for (int i = 0; i < 100; i++)
-            {
-                try
-                {
-                    using (new TcpClient("127.0.0.1", aPort))
-                        return server;
-                }
-                catch (SocketException)
-                {
-                    Thread.Sleep(100);
-                }
-            }
-            throw new TimeoutException("The server replacement did not start.");
-        }
-
         [Fact]
         public async Task MapDownloadNeedsAPurchaseAndStampsItsExpiry()
         {
@@ -221,14 +199,10 @@ namespace OMN2.Tests
                 ["Maps"] = new JArray(new JObject { ["UserId"] = 500, ["MapId"] = 7, ["MapTypeId"] = 10, ["PurchasedDate"] = DateTime.UtcNow.AddDays(-3), ["ProductName"] = "Landranger", ["MapName"] = "Lake District", ["MyMaps"] = true })
             }.ToString());
             ServerData.AddAccount(data, "walker@example.org", "Ben Nevis 1345", 42);
-            int port;
-            var server = StartServer(data, out port);
+            var server = ServerData.Start(data, out int port);
             try
             {
-                WebSettings.Instance.Load(WriteFile("Web.config", "<configuration><appSettings><add key=\"MobileServiceUrl\" value=\"http://127.0.0.1:" + port + "/\"/></appSettings></configuration>"));
-                File.Create(AzureCloud.DatabaseFullPathName()).Dispose();
-                AzureCloud.DeleteDatabase();
-                await AzureCloud.OpenOrCreateLocalDb();
+                UseServer(port);
                 Assert.True(await AzureCloud.Login("walker@example.org", "Ben Nevis 1345"));
                 var packagePath = PackagesViewModel.PackageFilePath(pkg, "50K", 1, 10);
 
@@ -260,7 +234,7 @@ namespace OMN2.Tests
             }
             finally
             {
-                server.Kill();
+                ServerData.Stop(server);
             }
         }
 

@@ -30,25 +30,14 @@ namespace OMN2.Tests
 
         protected ModelTest()
         {
-            var testHome = Environment.GetEnvironmentVariable("HOME");
-            if (testHome == null || Path.GetFileName(testHome.TrimEnd('/')) != "testhome")
-                throw new InvalidOperationException("Run the tests through dotnet test, which sets HOME to a test folder.");
-            foreach (var entry in Directory.GetFileSystemEntries(testHome))
-            {
-                if (Directory.Exists(entry)) Directory.Delete(entry, true); else File.Delete(entry);
-            }
-            Home = Path.Combine(testHome, "files");
-            Directory.CreateDirectory(Home);
+            Home = FreshHome();
 
             StaticData.Init();
             StaticData.LeftMap = null;
             StaticData.DontSaveSettings = false;
             StaticSettings.Initialize().GetAwaiter().GetResult();
             // The test host runs a shadow copy of the program, away from its Web.config.
-            WebSettings.Instance.Load(WriteFile("Web.config", "<configuration><appSettings><add key=\"MobileServiceUrl\" value=\"http://127.0.0.1:8080/\"/></appSettings></configuration>"));
-            File.Create(AzureCloud.DatabaseFullPathName()).Dispose();
-            AzureCloud.DeleteDatabase();
-            AzureCloud.OpenOrCreateLocalDb().GetAwaiter().GetResult();
+            UseServer(8080);
             GPXManager.GPXS = new DirtyCollection<GPX>();
             // The view models of a program started by an earlier test (print, Data Explorer) stay subscribed.
             typeof(GPXManager).GetField(nameof(GPXManager.GPXSelectionEventUpdate), System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
@@ -56,6 +45,28 @@ namespace OMN2.Tests
             MelvatraStyleManager.Load().GetAwaiter().GetResult();
             EstimatedTimeViewModel.Clear();
             EstimatedTimeViewModel.Load().GetAwaiter().GetResult();
+        }
+
+        // Empties the test host's HOME and gives the folder in it for a test's own files.
+        internal static string FreshHome()
+        {
+            var testHome = Environment.GetEnvironmentVariable("HOME");
+            if (testHome == null || Path.GetFileName(testHome.TrimEnd('/')) != "testhome")
+                throw new InvalidOperationException("Run the tests through dotnet test, which sets HOME to a test folder.");
+            foreach (var entry in Directory.GetFileSystemEntries(testHome))
+            {
+                if (Directory.Exists(entry)) Directory.Delete(entry, true); else File.Delete(entry);
+            }
+            return Directory.CreateDirectory(Path.Combine(testHome, "files")).FullName;
+        }
+
+        // The program's own setting names the server on the port; the local store starts afresh.
+        protected void UseServer(int aPort)
+        {
+            WebSettings.Instance.Load(WriteFile("Web.config", "<configuration><appSettings><add key=\"MobileServiceUrl\" value=\"http://127.0.0.1:" + aPort + "/\"/></appSettings></configuration>"));
+            File.Create(AzureCloud.DatabaseFullPathName()).Dispose();
+            AzureCloud.DeleteDatabase();
+            AzureCloud.OpenOrCreateLocalDb().GetAwaiter().GetResult();
         }
 
         protected string WriteFile(string aName, string aText)

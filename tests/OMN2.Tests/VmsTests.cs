@@ -305,20 +305,8 @@ namespace OMN2.Tests
         {
             var data = Directory.CreateDirectory(Path.Combine(Home, "server")).FullName;
             ServerData.AddAccount(data, Email, Password, 42);
-            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            _server = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("mono", ServerData.Arguments(port, data)) { UseShellExecute = false });
-            for (int i = 0; i < 100; i++)
-            {
-                try { using (new System.Net.Sockets.TcpClient("127.0.0.1", port)) break; }
-                catch (System.Net.Sockets.SocketException) { Thread.Sleep(100); }
-            }
-            WebSettings.Instance.Load(WriteFile("Web.config", "<configuration><appSettings><add key=\"MobileServiceUrl\" value=\"http://127.0.0.1:" + port + "/\"/></appSettings></configuration>"));
-            File.Create(CALROREX.Azure.AzureCloud.DatabaseFullPathName()).Dispose();
-            CALROREX.Azure.AzureCloud.DeleteDatabase();
-            CALROREX.Azure.AzureCloud.OpenOrCreateLocalDb().GetAwaiter().GetResult();
+            _server = ServerData.Start(data, out int port);
+            UseServer(port);
             ServiceLocator.Instance.AddService(typeof(IMessageBoxService), new MessageBoxService());
             while (ModalAnswers.Queue.TryDequeue(out _)) { }
         }
@@ -390,9 +378,7 @@ namespace OMN2.Tests
         public new void Dispose()
         {
             CALROREX.Azure.AzureCloud.DeleteDatabase();
-            if (!_server.HasExited)
-                _server.Kill();
-            _server.Dispose();
+            ServerData.Stop(_server);
             base.Dispose();
         }
     }

@@ -9,8 +9,6 @@ using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
@@ -58,14 +56,7 @@ namespace OMN2.Tests
 
             public Program()
             {
-                var testHome = Environment.GetEnvironmentVariable("HOME");
-                if (testHome == null || Path.GetFileName(testHome.TrimEnd('/')) != "testhome")
-                    throw new InvalidOperationException("Run the tests through dotnet test, which sets HOME to a test folder.");
-                foreach (var entry in Directory.GetFileSystemEntries(testHome))
-                {
-                    if (Directory.Exists(entry)) Directory.Delete(entry, true); else File.Delete(entry);
-                }
-                Home = Path.Combine(testHome, "files");
+                Home = ModelTest.FreshHome();
                 var data = Path.Combine(Home, "server");
                 Directory.CreateDirectory(data);
                 File.WriteAllText(Path.Combine(data, "accounts.json"), "[{\"Email\": \"" + Email + "\", \"Password\": \"" + Password + "\", \"UserId\": 42}]");
@@ -78,11 +69,7 @@ namespace OMN2.Tests
 ""tileFormat"": 0, ""mapDatum"": 4, ""shortName"": ""HGT"", ""countryID"": 0, ""zoom"": 2, ""tileSide"": 1200, ""cmPerPixel"": 1,
 ""pkgSize"": 1, ""cmTileSide"": 1, ""cartographer"": 0}]");
 
-                var listener = new TcpListener(IPAddress.Loopback, 0);
-                listener.Start();
-                int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-                listener.Stop();
-                _server = Process.Start(new ProcessStartInfo("mono", ServerData.Arguments(port, data)) { UseShellExecute = false });
+                _server = ServerData.Start(data, out int port);
                 try
                 {
                     Start(port);
@@ -99,7 +86,6 @@ namespace OMN2.Tests
                 var config = Path.Combine(Home, "Web.config");
                 File.WriteAllText(config, "<configuration><appSettings><add key=\"MobileServiceUrl\" value=\"http://127.0.0.1:" + port + "/\"/></appSettings></configuration>");
                 WebSettings.Instance.Load(config);
-                WaitFor(() => { try { new TcpClient("127.0.0.1", port).Dispose(); return true; } catch (SocketException) { return false; } });
 
                 while (ModalAnswers.Queue.TryDequeue(out _)) { }
                 Thread = new Thread(() => typeof(AppDelegate).Assembly.EntryPoint.Invoke(null, new object[] { new string[0] })) { IsBackground = true };
@@ -126,9 +112,7 @@ namespace OMN2.Tests
                     Thread.Join(30000);
                 }
                 (StaticData.LeftMap as IDisposable)?.Dispose();
-                if (!_server.HasExited)
-                    _server.Kill();
-                _server.Dispose();
+                ServerData.Stop(_server);
             }
         }
 
