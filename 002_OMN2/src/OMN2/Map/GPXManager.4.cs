@@ -7,7 +7,6 @@ using OMN2Core.Utils;
 using Newtonsoft.Json;
 using OMN2.Utils;
 using OMN2.Models;
-using OMN2.Models;
 using OMN2Core.DataObject;
 using CALROREX.Azure;
 using Microsoft.WindowsAzure.MobileServices;

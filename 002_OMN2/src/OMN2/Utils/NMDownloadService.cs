@@ -10,7 +10,6 @@ using OMN2.Map;
 using OMN2.Models.MyMaps;
 using OMN2.Services;
 using OMN2Core.Maps;
-using OMN2Core.Maps;
 using OMN2Core.Utils;
 #endregion
 
