@@ -1,5 +1,6 @@
 /*
- * An ICommand that runs an action, optionally guarded by a can-execute test.
+ * An ICommand that runs an action, given the command's parameter or not, optionally guarded by a
+ * can-execute test.
  */
 using System;
 using System.Windows.Input;
@@ -8,10 +9,14 @@ namespace OMN2.Commands
 {
     public class RelayCommand : ICommand
     {
-        private readonly Action _execute;
+        private readonly Action<object> _execute;
         private readonly Func<bool> _canExecute;
 
-        public RelayCommand(Action execute, Func<bool> canExecute = null)
+        public RelayCommand(Action execute, Func<bool> canExecute = null) : this(parameter => execute(), canExecute)
+        {
+        }
+
+        public RelayCommand(Action<object> execute, Func<bool> canExecute = null)
         {
             _execute = execute;
             _canExecute = canExecute;
@@ -24,7 +29,7 @@ namespace OMN2.Commands
         public void Execute(object parameter)
         {
             if (CanExecute(parameter))
-                _execute();
+                _execute(parameter);
         }
 
         public void RaiseCanExecuteChanged() { CanExecuteChanged?.Invoke(this, EventArgs.Empty); }

@@ -30,12 +30,12 @@ namespace BRATAVIA.Shared.ViewModels
 
         public IconManagerViewModel()
         {
-            SelectCommand = new NameCommand(Select, () => IconManager.OnlyOneSelected());
+            SelectCommand = new RelayCommand(aName => Select(aName as string), () => IconManager.OnlyOneSelected());
             FavouriteCommand = new RelayCommand(() => { IconManager.MarkFavourite(); Changed(); }, () => IconManager.ItemsSelected());
             ImportCommand = new RelayCommand(() => { IconManager.Import(SelectedFolderName); Changed(); });
             ExportCommand = new RelayCommand(IconManager.ExportIcon, () => IconManager.OnlyOneSelected());
             NewFolderCommand = new RelayCommand(NewFolder);
-            RenameCommand = new NameCommand(Rename, () => true);
+            RenameCommand = new RelayCommand(aName => Rename(aName as string));
             DeleteCommand = new RelayCommand(Delete);
             SyncCommand = new RelayCommand(() => { AzureCloud.SyncIcons(false).GetAwaiter().GetResult(); IconManager.Load(); Changed(); });
         }
@@ -145,20 +145,6 @@ namespace BRATAVIA.Shared.ViewModels
             else if (SelectedFolderName != null)
                 IconManager.DeleteFolder(SelectedFolderName);
             Changed();
-        }
-
-        /// <summary>
-        /// A command given an icon name (Select and Rename).
-        /// </summary>
-        class NameCommand : RelayCommand, ICommand
-        {
-            readonly Action<string> _execute;
-            public NameCommand(Action<string> aExecute, Func<bool> aCanExecute) : base(() => { }, aCanExecute) { _execute = aExecute; }
-            void ICommand.Execute(object parameter)
-            {
-                if (CanExecute(parameter))
-                    _execute(parameter as string);
-            }
         }
     }
 }

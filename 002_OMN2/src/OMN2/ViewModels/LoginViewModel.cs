@@ -22,7 +22,7 @@ namespace OMN2.ViewModels
 
         public LoginViewModel()
         {
-            LoginCommand = new PasswordCommand(this);
+            LoginCommand = new RelayCommand(aPasswordField => Login((aPasswordField as NSTextField)?.StringValue).GetAwaiter().GetResult()); // given the password field itself
             SkipCommand = new RelayCommand(Skip);
             LoginSigninCommand = new RelayCommand(() => { _signUp = !_signUp; RaisePropertyChanged(nameof(ButtonText)); });
         }
@@ -58,18 +58,6 @@ namespace OMN2.ViewModels
         {
             StaticSettings.UserId = StaticData.DemoUserId;
             CoreLoginWindow.Close();
-        }
-
-        /// <summary>
-        /// LoginCommand takes the password field itself.
-        /// </summary>
-        class PasswordCommand : ICommand
-        {
-            readonly LoginViewModel _owner;
-            public PasswordCommand(LoginViewModel aOwner) { _owner = aOwner; }
-            public event EventHandler CanExecuteChanged { add { } remove { } }
-            public bool CanExecute(object parameter) => true;
-            public void Execute(object parameter) => _owner.Login((parameter as NSTextField)?.StringValue).GetAwaiter().GetResult();
         }
     }
 }
