@@ -13,18 +13,16 @@ namespace OMN2.Grids
         public float y { get; set; }
 
         public PkgTilePoint(MapTilePoint aMapTilePoint)
-            : this(aMapTilePoint, MapTypes.TilesPerSideOfPkg(aMapTilePoint._MapTypeZoomID)) { }
+        {
+            // The tiles a package holds on a side, as PkgPoint counts them to find the package.
+            int lTilesPerPkg = MapTypes.TilesPerSideOfPkg(aMapTilePoint._MapTypeZoomID);
+            x = (float)(aMapTilePoint.x - Math.Floor(aMapTilePoint.x / lTilesPerPkg) * lTilesPerPkg);
+            y = (float)(aMapTilePoint.y - Math.Floor(aMapTilePoint.y / lTilesPerPkg) * lTilesPerPkg);
+        }
 
         /// <summary>
-        /// Takes the map's figures from aMtzData instead of looking them up.
+        /// The loader's form: the map's figures in aMtzData give the same place.
         /// </summary>
-        public PkgTilePoint(MapTilePoint aMapTilePoint, MtzData aMtzData)
-            : this(aMapTilePoint, (int)Math.Round(aMtzData.PkgSize * 100000.0 / (aMtzData.CmPerPixel * aMtzData.TileSide))) { }
-
-        PkgTilePoint(MapTilePoint aMapTilePoint, int aTilesPerPkg)
-        {
-            x = (float)(aMapTilePoint.x - Math.Floor(aMapTilePoint.x / aTilesPerPkg) * aTilesPerPkg);
-            y = (float)(aMapTilePoint.y - Math.Floor(aMapTilePoint.y / aTilesPerPkg) * aTilesPerPkg);
-        }
+        public PkgTilePoint(MapTilePoint aMapTilePoint, MtzData aMtzData) : this(aMapTilePoint) { }
     }
 }

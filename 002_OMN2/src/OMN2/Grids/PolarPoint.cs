@@ -41,12 +41,12 @@ namespace OMN2.Grids
 
         public static double Radian2Degree(double aRadians)
         {
-            return aRadians * 180 / Math.PI;
+            return GPs.GridUtils.RadToDegre(aRadians);
         }
 
         public static double Degree2Radian(double aDegrees)
         {
-            return aDegrees * Math.PI / 180;
+            return GPs.GridUtils.DegreeToRad(aDegrees);
         }
     }
 }
