@@ -145,7 +145,7 @@ namespace OMN2
                     tile.PkgPoint = new PkgPoint(tile.MapTilePoint);
                     bool exists;
                     if (!onDisk.TryGetValue(tile.PkgPoint, out exists))
-                        onDisk[tile.PkgPoint] = exists = System.IO.File.Exists(PackagesViewModel.PackageFilePath(tile.PkgPoint, mtzData.MapType, mtzData.Zoom, mtzData.PkgSize));
+                        onDisk[tile.PkgPoint] = exists = PackagesViewModel.DoesPkgExistOnDisk(tile.MapTilePoint, tile.PkgPoint, mtzData.MapType, mtzData.Zoom);
                     tile.PkgOnDisk = tile.PkgExists = exists;
                     if (exists)
                     {

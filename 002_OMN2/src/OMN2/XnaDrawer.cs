@@ -1,7 +1,7 @@
 /*
  * Helpers between System.Drawing and the map renderer's types: a System.Drawing colour as a
- * renderer colour, channel for channel, and a straight line of a given width drawn as a white
- * pixel stretched and turned from one point to the other.
+ * renderer colour, channel for channel, and a straight line of a given width drawn as the map
+ * view's white pixel stretched and turned from one point to the other.
  */
 using System;
 using System.Drawing;
@@ -11,8 +11,6 @@ namespace OMN2
 {
     public static class XnaDrawer
     {
-        private static Texture2D _pixel;
-
         public static Microsoft.Xna.Framework.Color MakeColor(System.Drawing.Color aColor)
         {
             return new Microsoft.Xna.Framework.Color(aColor.R, aColor.G, aColor.B, aColor.A);
@@ -25,15 +23,10 @@ namespace OMN2
 
         public static void DrawLine(SpriteBatch aSpriteBatch, GraphicsDevice aGraphicsDevice, System.Drawing.Color aColor, int aWidth, float aX1, float aY1, float aX2, float aY2, float aDepth)
         {
-            if (_pixel == null)
-            {
-                _pixel = new Texture2D(aGraphicsDevice, 1, 1);
-                _pixel.SetData(new[] { Microsoft.Xna.Framework.Color.White });
-            }
             double length = Math.Sqrt((aX2 - aX1) * (aX2 - aX1) + (aY2 - aY1) * (aY2 - aY1));
             float angle = (float)Math.Atan2(aY2 - aY1, aX2 - aX1);
             var dest = new Microsoft.Xna.Framework.Rectangle((int)aX1, (int)aY1, (int)Math.Ceiling(length), aWidth);
-            aSpriteBatch.Draw(_pixel, dest, null, MakeColor(aColor), angle, new Microsoft.Xna.Framework.Vector2(0, 0.5f), SpriteEffects.None, aDepth);
+            aSpriteBatch.Draw(BRATAVIA.Shared.DALTELIXHelper.Pixel, dest, null, MakeColor(aColor), angle, new Microsoft.Xna.Framework.Vector2(0, 0.5f), SpriteEffects.None, aDepth);
         }
     }
 }

@@ -1,7 +1,8 @@
 /*
  * The small textures the map view draws with: a white pixel stretched into boxes behind labels,
  * a red ring and a filled dot for places, and the GPS marker (a filled disc with a ring), all
- * made once per graphics device in Init except the marker, which is made for the size asked.
+ * made once per graphics device in Init except the marker, which is made for the size and colours
+ * asked and kept until they change.
  */
 using System;
 using Microsoft.Xna.Framework;
@@ -17,6 +18,9 @@ namespace BRATAVIA.Shared
         public static Texture2D CircleTexture2D { get; private set; }
         public static Texture2D CircleFilledTexture2D { get; private set; }
 
+        static Texture2D _marker;
+        static (GraphicsDevice, int, int, Color, Color) _markerKey;
+
         public static void Init(GraphicsDevice aGraphicsDevice)
         {
             Pixel = new Texture2D(aGraphicsDevice, 1, 1);
@@ -31,6 +35,9 @@ namespace BRATAVIA.Shared
         /// </summary>
         public static Texture2D GpsMarker(GraphicsDevice aGraphicsDevice, int aSize, int aRingThickness, Color aFill, Color aRing)
         {
+            var key = (aGraphicsDevice, aSize, aRingThickness, aFill, aRing);
+            if (_marker != null && key.Equals(_markerKey))
+                return _marker;
             aSize = Math.Max(aSize, 1);
             var data = new Color[aSize * aSize];
             double radius = aSize / 2.0;
@@ -44,7 +51,8 @@ namespace BRATAVIA.Shared
             }
             var texture = new Texture2D(aGraphicsDevice, aSize, aSize);
             texture.SetData(data);
-            return texture;
+            _markerKey = key;
+            return _marker = texture;
         }
     }
 }
