@@ -35,9 +35,6 @@ namespace OMN2Core.Azure
 			}
 			catch (MobileServiceInvalidOperationException ex)
 			{
-				Func<Task<JObject>> t =null;
-				Func<Task<JObject>> td =null;
-				Func<Task<JObject>> tm =null;
 				try
 				{
 					if (await ex.CancelAndUpdateItemAsync() is JObject)
@@ -52,19 +49,9 @@ namespace OMN2Core.Azure
 					{
 						return ex.Value;
 					}
-                    var jo = operation.Item;
-					var ht = true;
 					try
 					{
-						if (ht)
-						{
-							if (t == null)
-							{
-								return await operation.Table.UpdateAsync(jo) as JObject;
-							}
-							return await t();
-						}
-						return jo;
+						return await operation.Table.UpdateAsync(operation.Item) as JObject;
 					}
 					catch (Exception ex3)
 					{
