@@ -38,8 +38,7 @@ namespace Microsoft.Xna.Framework
 
         void Tick(object state)
         {
-            if (!Monitor.TryEnter(_tickLock))
-                return; // a tick is running; it arms the next one
+            Monitor.Enter(_tickLock); // one tick at a time; the next is armed under the lock
             try
             {
                 if (_timer == null)
