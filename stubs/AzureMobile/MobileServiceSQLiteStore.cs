@@ -7,6 +7,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -16,7 +17,6 @@ namespace Microsoft.WindowsAzure.MobileServices.SQLiteStore
     {
         static readonly JsonSerializerSettings Settings = new JsonSerializerSettings { DateParseHandling = DateParseHandling.None };
         readonly string _path;
-        readonly List<string> _tables = new List<string>();
 
         internal readonly Dictionary<string, Dictionary<string, JObject>> Rows = new Dictionary<string, Dictionary<string, JObject>>();
         internal List<PendingOperation> Operations = new List<PendingOperation>();
@@ -25,8 +25,8 @@ namespace Microsoft.WindowsAzure.MobileServices.SQLiteStore
 
         public void DefineTable<T>()
         {
-            if (!_tables.Contains(typeof(T).Name))
-                _tables.Add(typeof(T).Name);
+            if (!Rows.ContainsKey(typeof(T).Name))
+                Rows[typeof(T).Name] = new Dictionary<string, JObject>();
         }
 
         string TableFile(string aTable) { return _path + "." + aTable + ".json"; }
@@ -37,7 +37,7 @@ namespace Microsoft.WindowsAzure.MobileServices.SQLiteStore
             bool tFresh = !File.Exists(_path) || new FileInfo(_path).Length == 0;
             if (!tFresh)
                 Operations = JsonConvert.DeserializeObject<List<PendingOperation>>(File.ReadAllText(_path), Settings) ?? new List<PendingOperation>();
-            foreach (var tTable in _tables)
+            foreach (var tTable in Rows.Keys.ToList())
             {
                 var tRows = Rows[tTable] = new Dictionary<string, JObject>();
                 if (tFresh)

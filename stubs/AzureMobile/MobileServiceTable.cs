@@ -105,8 +105,9 @@ namespace Microsoft.WindowsAzure.MobileServices
             if (aBody.NodeType != ExpressionType.Equal)
                 return;
             var tEqual = (BinaryExpression)aBody;
-            string tName = RowMember(tEqual.Left, aRow) ?? RowMember(tEqual.Right, aRow);
-            var tOther = RowMember(tEqual.Left, aRow) != null ? tEqual.Right : tEqual.Left;
+            string tLeftName = RowMember(tEqual.Left, aRow);
+            string tName = tLeftName ?? RowMember(tEqual.Right, aRow);
+            var tOther = tLeftName != null ? tEqual.Right : tEqual.Left;
             if (tName == null || ParameterFinder.Uses(tOther, aRow))
                 return;
             object tValue;

@@ -15,8 +15,6 @@ namespace HockeySDK
 
         public BITCrashManager CrashManager { get; } = new BITCrashManager();
 
-        public void Configure(string identifier) { }
-
         public void Configure(string identifier, NSObject aDelegate) { }
 
         public void StartManager() { }

@@ -144,12 +144,16 @@ namespace OMNServer
             return aToken == null ? null : aToken.Type == JTokenType.String ? (string)aToken : aToken.ToString(Formatting.None);
         }
 
-        static void Stamp(JObject aRow)
+        /// <summary>Gives a changed row a new version and time and writes its table.</summary>
+        static void Save(string aTable, IEnumerable<JObject> aRows, JObject aRow)
         {
             aRow["version"] = Guid.NewGuid().ToString("N");
             aRow["updatedAt"] = DateTime.UtcNow.ToString("o", CultureInfo.InvariantCulture);
             aRow["deleted"] = Deleted(aRow);
+            File.WriteAllText(TableFile(aTable), new JArray(aRows).ToString());
         }
+
+        static bool Expired(JObject aSub) { return (bool?)aSub["Expired"] == true || Date(aSub["Expires"]) <= DateTime.UtcNow; }
 
         /// <summary>GET (with ?member=value filters and __includeDeleted), POST, PATCH and DELETE (soft: the row stays, marked deleted).</summary>
         static void Table(HttpListenerContext aContext, string aTable, string aId)
@@ -214,8 +218,7 @@ namespace OMNServer
                 Reply(aContext, 405, Error("Not allowed"));
                 return;
             }
-            Stamp(tRow);
-            File.WriteAllText(TableFile(aTable), new JArray(tRows).ToString());
+            Save(aTable, tRows, tRow);
             Reply(aContext, tRequest.HttpMethod == "POST" ? 201 : 200, tRow);
         }
 
@@ -247,7 +250,7 @@ namespace OMNServer
                     Reply(aContext, 200, new JArray(Subscriptions().Where(s => Text(s["UserId"]) == tQuery["aUserId"]).Select(s =>
                     {
                         var tSub = (JObject)s.DeepClone();
-                        tSub["Expired"] = (bool?)s["Expired"] == true || Date(s["Expires"]) <= DateTime.UtcNow;
+                        tSub["Expired"] = Expired(s);
                         return tSub;
                     })));
                     return;
@@ -259,8 +262,7 @@ namespace OMNServer
                         if (tRow != null)
                         {
                             tRow["deleted"] = false;
-                            Stamp(tRow);
-                            File.WriteAllText(TableFile("GpxDb"), new JArray(tRows).ToString());
+                            Save("GpxDb", tRows, tRow);
                         }
                         Reply(aContext, 200, tRow != null);
                     }
@@ -302,7 +304,7 @@ namespace OMNServer
                 new XElement("ProductUserId", Text(aSub["ProductUserId"]) ?? "0"),
                 new XElement("Created", System.Xml.XmlConvert.ToString(Date(aSub["Created"]), System.Xml.XmlDateTimeSerializationMode.Utc)),
                 new XElement("Expires", System.Xml.XmlConvert.ToString(Date(aSub["Expires"]), System.Xml.XmlDateTimeSerializationMode.Utc)),
-                new XElement("Expired", (bool?)aSub["Expired"] == true || Date(aSub["Expires"]) <= DateTime.UtcNow ? "true" : "false"));
+                new XElement("Expired", Expired(aSub) ? "true" : "false"));
             return Encoding.UTF8.GetBytes("<?xml version=\"1.0\" encoding=\"utf-8\"?>" + tXml);
         }
 

@@ -270,14 +270,6 @@ namespace AppKit
         public void SetExcludedFromWindowsMenu(bool flag) { }
         public void UpdateConstraintsIfNeeded() { }
 
-        // The close button: closes unless the delegate's windowShouldClose: says no.
-        [Export("performClose:")]
-        public void PerformClose(NSObject sender)
-        {
-            if (!Messaging.Send(WeakDelegate, "windowShouldClose:", out object result, this) || result is bool ok && ok)
-                Close();
-        }
-
         // Sends windowWillClose: once; a window that is not on screen is left as it is.
         public void Close()
         {

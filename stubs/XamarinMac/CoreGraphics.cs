@@ -54,9 +54,7 @@ namespace CoreGraphics
 
     public class CGColor
     {
-        public CGColor(nfloat red, nfloat green, nfloat blue, nfloat alpha) { Components = new[] { red, green, blue, alpha }; }
-
-        public nfloat[] Components { get; }
+        public CGColor(nfloat red, nfloat green, nfloat blue, nfloat alpha) { }
     }
 }
 

@@ -45,14 +45,6 @@ namespace Foundation
         public string Name { get; set; }
     }
 
-    [AttributeUsage(AttributeTargets.Property)]
-    public class ConnectAttribute : Attribute
-    {
-        public ConnectAttribute() { }
-        public ConnectAttribute(string name) { Name = name; }
-        public string Name { get; set; }
-    }
-
     [AttributeUsage(AttributeTargets.Interface | AttributeTargets.Class)]
     public class ProtocolAttribute : Attribute { }
 
@@ -262,7 +254,6 @@ namespace Foundation
     {
         public nint Major;
         public nint Minor;
-        public nint PatchVersion;
     }
 
     public class NSProcessInfo : NSObject
@@ -275,7 +266,7 @@ namespace Foundation
             get
             {
                 var v = Environment.OSVersion.Version;
-                return new NSOperatingSystemVersion { Major = v.Major, Minor = v.Minor, PatchVersion = Math.Max(v.Build, 0) };
+                return new NSOperatingSystemVersion { Major = v.Major, Minor = v.Minor };
             }
         }
     }

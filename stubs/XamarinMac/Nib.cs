@@ -37,13 +37,6 @@ namespace AppKit
             ["MainWindow"] = new[] { "ZoomIn", "ZoomOut", "GotoMap", "GridReference", "NSToolbarFlexibleSpaceItem" },
         };
 
-        // Tabs of tab views: the grid reference kinds.
-        static readonly Dictionary<string, string[]> tabs = new Dictionary<string, string[]>
-        {
-            ["FindPlaceWindowController.TabView"] = new[] { "National Grid", "Latitude/Longitude", "UTM" },
-            ["GotoGridWindowController.TabView"] = new[] { "National Grid", "Latitude/Longitude", "UTM" },
-        };
-
         // Columns of tables, by identifier: the waypoint list's.
         static readonly Dictionary<string, string[]> columns = new Dictionary<string, string[]>
         {
@@ -165,12 +158,7 @@ namespace AppKit
                         table.AddColumn(new NSTableColumn(identifier));
             }
             if (value is NSTabView tabView)
-            {
                 tabView.WeakDelegate = owner;
-                if (tabs.TryGetValue(outlet, out string[] labels))
-                    foreach (var label in labels)
-                        tabView.Add(new NSTabViewItem { Label = label });
-            }
         }
     }
 }

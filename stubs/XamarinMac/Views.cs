@@ -1,7 +1,7 @@
 // Headless stand-in for Xamarin.Mac's AppKit views and controls. They keep their state; a value set by code raises
 // no event. The user's ways in: PerformClick on a control (a button toggles its state first, as a check box does)
-// or on a menu item raises Activated; TypeText on a text field or text view raises Changed / TextDidChange;
-// NSTabView.SelectAt tells the delegate; NSTableView.ClickRow (Tables.cs) clicks a row.
+// or on a menu item raises Activated; TypeText on a text field raises Changed; NSTableView.ClickRow (Tables.cs)
+// clicks a row.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -145,12 +145,6 @@ namespace AppKit
         public event EventHandler TextDidChange;
 
         public string Value { get; set; } = "";
-
-        public void TypeText(string text)
-        {
-            Value = text ?? "";
-            TextDidChange?.Invoke(this, EventArgs.Empty);
-        }
     }
 
     public class NSImageView : NSControl
@@ -348,21 +342,14 @@ namespace AppKit
 
     public class NSTabViewItem : NSObject
     {
-        public string Label { get; set; } = "";
     }
 
+    // No tab is ever selected here: it has no items.
     public class NSTabView : NSView
     {
-        readonly List<NSTabViewItem> items = new List<NSTabViewItem>();
-
         public NSObject WeakDelegate { get; set; }
 
-        internal void Add(NSTabViewItem tabViewItem) => items.Add(tabViewItem);
-
-        public nint IndexOf(NSTabViewItem tabViewItem) => items.IndexOf(tabViewItem);
-
-        // Selecting a tab, as a user does: the delegate is told.
-        public void SelectAt(nint index) => Messaging.Send(WeakDelegate, "tabView:didSelectTabViewItem:", this, items[(int)index]);
+        public nint IndexOf(NSTabViewItem tabViewItem) => -1;
     }
 
     // The panes are not laid out here.
