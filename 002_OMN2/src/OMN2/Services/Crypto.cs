@@ -1,8 +1,10 @@
 /*
  * Password-based AES encryption of short strings (the settings file's protected fields).
- * Output: base64 of salt (16 bytes), IV (16 bytes) and the cipher text.
+ * Output: base64 of salt (16 bytes), IV (16 bytes) and the cipher text. The settings decrypt a
+ * field on every read, so a text once decrypted is kept: the key derivation is slow by design.
  */
 using System;
+using System.Collections.Concurrent;
 using System.IO;
 using System.Security.Cryptography;
 using System.Text;
@@ -12,6 +14,7 @@ namespace OMN2.Services
     public static class Crypto
     {
         private const int SaltSize = 16;
+        private static readonly ConcurrentDictionary<(string, string), string> _decrypted = new ConcurrentDictionary<(string, string), string>();
 
         public static string Encrypt(string value, string password)
         {
@@ -39,6 +42,11 @@ namespace OMN2.Services
         {
             if (string.IsNullOrEmpty(value))
                 return value;
+            return _decrypted.GetOrAdd((value, password), key => DecryptOnce(value, password));
+        }
+
+        private static string DecryptOnce(string value, string password)
+        {
             var data = Convert.FromBase64String(value);
             var salt = new byte[SaltSize];
             Array.Copy(data, salt, SaltSize);
