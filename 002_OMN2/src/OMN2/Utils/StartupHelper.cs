@@ -8,6 +8,7 @@ using BRATAVIA.Shared;
 using CALROREX.Azure;
 using OMN2.CoreWindows;
 using OMN2.Helpers;
+using OMN2.Map;
 
 namespace OMN2.Utils
 {
@@ -27,8 +28,9 @@ namespace OMN2.Utils
             await AzureCloud.LoadData();
             if (!aSilent && !StaticSettings.IsLoggedIn)
                 await CoreLoginWindow.Show();
-            // the map types the main window opens on (pulled on the first start, kept locally after)
-            await AzureCloud.SyncDb(true, StaticSettings.UserId);
+            // the map types the main window opens on: pulled when there are none yet, kept locally after
+            if (MapTypes.GetMapTypeShortNames().Length == 0)
+                await AzureCloud.SyncDb(true, StaticSettings.UserId);
 
             MapTileLoader.StartLoads();
             StaticData.StartupComplete = true;
