@@ -5,7 +5,8 @@
 // sends DidFinishLaunching and then runs a loop on the calling thread that does the work queued with
 // BeginInvokeOnMainThread, until Terminate. A test may call Main on a thread of its own, queue UI work with
 // NSApplication.SharedApplication.BeginInvokeOnMainThread, and stop it with Terminate from any thread (Main then
-// returns). InvokeOnMainThread runs its action at once on the calling thread.
+// returns). InvokeOnMainThread, called from another thread while Main runs, queues its action to that loop and
+// returns once it has run; on the main thread, or with no loop, it runs the action at once.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -66,7 +67,10 @@ namespace AppKit
             appDelegate.AwakeFromNib();
             appDelegate.DidFinishLaunching(NSNotification.FromName("NSApplicationDidFinishLaunchingNotification", app));
             RunUntil(() => !running);
-            mainThread = null;
+            lock (queue)
+                mainThread = null;
+            while (queue.TryTake(out Action action))
+                action();
         }
 
         // Asks the delegate, tells it the program ends, and makes Main return.
@@ -124,10 +128,27 @@ namespace AppKit
 
         internal static void Post(Action action)
         {
-            if (mainThread == null)
+            lock (queue)
+                if (mainThread != null)
+                {
+                    queue.Add(action);
+                    return;
+                }
+            action();
+        }
+
+        internal static void Invoke(Action action)
+        {
+            if (Thread.CurrentThread == mainThread)
+            {
                 action();
-            else
-                queue.Add(action);
+                return;
+            }
+            using (var done = new ManualResetEventSlim())
+            {
+                Post(() => { try { action(); } finally { done.Set(); } });
+                done.Wait();
+            }
         }
 
         static void RunUntil(Func<bool> done)

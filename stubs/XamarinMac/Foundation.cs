@@ -64,8 +64,9 @@ namespace Foundation
         public virtual void AwakeFromNib() { }
         public virtual void EncodeTo(NSCoder encoder) { }
 
-        // There is one UI thread of work here: the action runs at once, on the calling thread.
-        public void InvokeOnMainThread(Action action) => action();
+        // As in AppKit: on the main thread the action runs at once; from another thread it is queued to
+        // NSApplication.Main's run loop and the call returns once it has run; with no run loop it runs at once.
+        public void InvokeOnMainThread(Action action) => AppKit.NSApplication.Invoke(action);
 
         // Queued to NSApplication.Main's run loop when it runs; otherwise run at once.
         public void BeginInvokeOnMainThread(Action action) => AppKit.NSApplication.Post(action);

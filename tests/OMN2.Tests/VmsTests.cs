@@ -1,6 +1,6 @@
 /*
  * The view models as their windows use them: find place, go to a grid reference, settings,
- * re-index, the icon manager, the cloud GPX files, login, printing and the failed-start counter.
+ * re-index, the icon manager, the cloud GPX files, printing and the failed-start counter.
  * The map is a map view on a 1:50 000 Ordnance Survey map type of 5 m pixels.
  */
 using System;
@@ -292,7 +292,7 @@ namespace OMN2.Tests
     }
 
     /// <summary>
-    /// The login window and the cloud GPX files window against the server replacement, started on a
+    /// The cloud GPX files window against the server replacement, started on a
     /// free loopback port as in CloudTests.
     /// </summary>
     public class VmsCloudTests : ModelTest, IDisposable
@@ -309,20 +309,6 @@ namespace OMN2.Tests
             UseServer(port);
             ServiceLocator.Instance.AddService(typeof(IMessageBoxService), new MessageBoxService());
             while (ModalAnswers.Queue.TryDequeue(out _)) { }
-        }
-
-        [Fact]
-        public void LoginAcceptsTheRightPasswordAndRefusesAWrongOne()
-        {
-            var login = new LoginViewModel { Email = Email };
-            ModalAnswers.Enqueue("OK");
-            login.LoginCommand.Execute(new NSSecureTextField { StringValue = "wrong" });
-            Assert.False(StaticSettings.IsLoggedIn);
-            Assert.True(ModalAnswers.Queue.IsEmpty);
-
-            login.LoginCommand.Execute(new NSSecureTextField { StringValue = Password });
-            Assert.Equal(42, StaticSettings.UserId);
-            Assert.Equal(Email, StaticSettings.Email);
         }
 
         private static OpenViewModel FreshStore()

@@ -19,6 +19,7 @@ using ObjCRuntime;
 using OMN2.Map;
 using OMN2.Services;
 using OMN2.Utils;
+using OMN2Core.Utils.Zlib;
 using Xunit;
 using Xunit.Abstractions;
 using Xunit.Sdk;
@@ -69,6 +70,11 @@ namespace OMN2.Tests
 ""tileFormat"": 0, ""mapDatum"": 4, ""shortName"": ""HGT"", ""countryID"": 0, ""zoom"": 2, ""tileSide"": 1200, ""cmPerPixel"": 1,
 ""pkgSize"": 1, ""cmTileSide"": 1, ""cartographer"": 0}]");
 
+                // A gazetteer that the first Find place offers to download.
+                File.WriteAllText(Path.Combine(data, "tables", "GazetteerDb.json"), @"[{""id"": ""g1"", ""Url"": ""/Gazetteers/lakes.gazx"", ""Size"": 4096, ""Compressed"": 1}]");
+                Directory.CreateDirectory(Path.Combine(data, "files", "Gazetteers"));
+                File.WriteAllBytes(Path.Combine(data, "files", "Gazetteers", "lakes.gazx"), ZlibBytes.Compress(new byte[4096]));
+
                 _server = ServerData.Start(data, out int port);
                 try
                 {
@@ -94,6 +100,16 @@ namespace OMN2.Tests
                 // No account is stored yet: the start asks for one.
                 WaitFor(() => NSApplication.SharedApplication.Windows.OfType<LoginWindow>().Any());
                 var login = NSApplication.SharedApplication.Windows.OfType<LoginWindow>().Single().WindowController;
+                // A wrong password is refused with an alert, and the window stays.
+                ModalAnswers.Enqueue("OK");
+                OnMain(() =>
+                {
+                    Outlet<NSTextField>(login, "TxtEmail").TypeText(Email);
+                    Outlet<NSTextField>(login, "TxtPassword").TypeText("wrong");
+                    Outlet<NSButton>(login, "BtnLogin").PerformClick(null);
+                });
+                WaitFor(() => ModalAnswers.Queue.IsEmpty);
+                Assert.True(login.Window.IsVisible);
                 OnMain(() =>
                 {
                     Outlet<NSTextField>(login, "TxtEmail").TypeText(Email);
@@ -181,6 +197,8 @@ namespace OMN2.Tests
             Assert.Equal("Outdoor Map Navigator", window.Title);
             Assert.Same(StaticData.LeftMap.Window, window.ContentView);
             Assert.Same(window.WindowController, NSApplication.SharedApplication.WindowsMenu.WeakDelegate);
+            Assert.Equal(42, StaticSettings.UserId);
+            Assert.Equal(Program.Email, StaticSettings.Email);
         }
 
         [Fact]
@@ -207,8 +225,14 @@ namespace OMN2.Tests
                 WaitFor(() => NSApplication.SharedApplication.Windows.Any(w => w.GetType() == item.Value && w.IsVisible));
             }
 
+            // Once the start's sync has listed the gazetteer, the first Find place downloads it, showing its
+            // progress, then shows the search.
+            WaitFor(() => OMN2.Models.MyMaps.Maps.GazMapsNotInstalled().Count == 1);
+            ModalAnswers.Enqueue("Yes");
             OnMain(() => NSApplication.SharedApplication.SendAction(new Selector("performFindPanelAction:"), null, new NSMenuItem("Find Place…")));
-            Shown<FindPlaceWindow>();
+            var find = Shown<FindPlaceWindow>().WindowController;
+            WaitFor(() => !Outlet<NSView>(find, "SearchView").Hidden && Outlet<NSProgressIndicator>(find, "PrgDownlaod").DoubleValue == 100);
+            Assert.Equal(4096, new FileInfo(Path.Combine(StaticSettings.GazetteersFolder, "lakes.gaz")).Length);
             OnMain(() => NSApplication.SharedApplication.SendAction(new Selector("performFindPanelAction:"), null, new NSMenuItem("Go to Grid Reference…")));
             Shown<GotoGridWindow>();
         }

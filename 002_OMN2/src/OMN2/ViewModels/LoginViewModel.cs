@@ -22,7 +22,7 @@ namespace OMN2.ViewModels
 
         public LoginViewModel()
         {
-            LoginCommand = new RelayCommand(aPasswordField => Login((aPasswordField as NSTextField)?.StringValue).GetAwaiter().GetResult()); // given the password field itself
+            LoginCommand = new RelayCommand(aPasswordField => _ = Login((aPasswordField as NSTextField)?.StringValue)); // given the password field itself; not waited for on the main thread
             SkipCommand = new RelayCommand(Skip);
             LoginSigninCommand = new RelayCommand(() => { _signUp = !_signUp; RaisePropertyChanged(nameof(ButtonText)); });
         }
