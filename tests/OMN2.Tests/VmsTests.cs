@@ -292,8 +292,8 @@ namespace OMN2.Tests
     }
 
     /// <summary>
-    /// The login window and the cloud GPX files window against the server replacement, started on a
-    /// free loopback port as in CloudTests.
+    /// The login window, the cloud GPX files window and an imported icon against the server replacement,
+    /// started on a free loopback port as in CloudTests.
     /// </summary>
     public class VmsCloudTests : ModelTest, IDisposable
     {
@@ -373,6 +373,30 @@ namespace OMN2.Tests
             await files.Sync();
             FreshStore();
             Assert.Empty(await CALROREX.Azure.AzureCloud.GpxTable.Where(g => g.Id == id).ToListAsync());
+        }
+
+        [Fact]
+        public void AnImportedIconKeepsItsPixelsThroughASyncAndARestart()
+        {
+            FreshStore();
+            IconManager.ReLoad();
+            IconManager.Load();
+            var png = Path.Combine(Home, "Bivouac.png");
+            var picture = new System.Drawing.Bitmap(128, 128);
+            picture.SetPixel(5, 7, System.Drawing.Color.Red);
+            picture.Save(png, System.Drawing.Imaging.ImageFormat.Png);
+            ModalAnswers.Enqueue(png);
+            new IconManagerViewModel().ImportCommand.Execute(null);
+            CALROREX.Azure.AzureCloud.SyncTablesFromIconUser().GetAwaiter().GetResult();
+
+            FreshStore();
+            CALROREX.Azure.AzureCloud.SyncTablesFromIconUser().GetAwaiter().GetResult();
+            IconManager.ReLoad();
+            IconManager.Load();
+            var bivouac = IconManager.IconToBitmap(IconManager.GetMelvatraIconfromDisplayName("Bivouac").Icon);
+            for (int x = 0; x < 128; x++)
+                for (int y = 0; y < 128; y++)
+                    Assert.Equal(picture.GetPixel(x, y).ToArgb(), bivouac.GetPixel(x, y).ToArgb());
         }
 
         public new void Dispose()

@@ -85,7 +85,7 @@ namespace OMN2.Services
                     byte[] bytes;
                     using (MemoryStream ms = new MemoryStream())
                     {
-                        aBitmap.Save(ms, System.Drawing.Imaging.ImageFormat.Icon);
+                        Icon.FromHandle(aBitmap.GetHicon()).Save(ms);
                         bytes = ms.ToArray();
                     }
 
@@ -538,7 +538,7 @@ namespace OMN2.Services
 
                 if (panel.RunModal() == 1)
                 {
-                    IconToBitmap(melvatraIcon.Icon).Save(panel.Url.Path);
+                    IconToBitmap(melvatraIcon.Icon).Save(panel.Url.Path, System.Drawing.Imaging.ImageFormat.Png);
                 }
             }
             catch (Exception)
