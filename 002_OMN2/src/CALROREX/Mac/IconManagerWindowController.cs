@@ -237,6 +237,7 @@ namespace CALROREX.Mac
                     _iconVM.SelectedFolderIndexValue = (int)list.SelectedRow;
                     _iconVM.OnFolderSelectionChanged();
                     TblIcons.ReloadData();
+                    TblIcons.DeselectAll(null);
                 }
 
             }
