@@ -292,8 +292,8 @@ namespace OMN2.Tests
     }
 
     /// <summary>
-    /// The login window, the cloud GPX files window and an imported icon against the server replacement,
-    /// started on a free loopback port as in CloudTests.
+    /// The login window, the cloud GPX files window, an imported icon and style edits against the server
+    /// replacement, started on a free loopback port as in CloudTests.
     /// </summary>
     public class VmsCloudTests : ModelTest, IDisposable
     {
@@ -397,6 +397,28 @@ namespace OMN2.Tests
             for (int x = 0; x < 128; x++)
                 for (int y = 0; y < 128; y++)
                     Assert.Equal(picture.GetPixel(x, y).ToArgb(), bivouac.GetPixel(x, y).ToArgb());
+        }
+
+        [Fact]
+        public async Task StyleEditsAreKeptWhenAnotherStyleIsChosen()
+        {
+            FreshStore();
+            await CALROREX.Azure.AzureCloud.SyncStyles(true);
+            var styles = StaticData.SMViewModel;
+            styles.CurrentLineStyle = OMN2.Models.MelvatraStyleManager.GetLineStyle("Thick Blue");
+            styles.LineWidth = 9;
+            styles.CurrentLineStyle = OMN2.Models.MelvatraStyleManager.GetLineStyle("Thin Blue");
+            styles.CurrentWpStyle = OMN2.Models.MelvatraStyleManager.GetWpStyle("Large Icon");
+            styles.FontSelected = "Verdana";
+            styles.CurrentWpStyle = OMN2.Models.MelvatraStyleManager.GetWpStyle("Small Icon");
+            await CALROREX.Azure.AzureCloud.SyncStyles(true);
+
+            FreshStore();
+            await CALROREX.Azure.AzureCloud.SyncStyles(true);
+            Assert.Equal(9, OMN2.Models.MelvatraStyleManager.GetLineStyle("Thick Blue").LineWidth);
+            Assert.Equal("Verdana", OMN2.Models.MelvatraStyleManager.GetWpStyle("Large Icon").Font);
+            Assert.Single(await CALROREX.Azure.AzureCloud.StyleLineTable.Where(l => l.Name == "Thick Blue").ToListAsync());
+            Assert.Single(await CALROREX.Azure.AzureCloud.StyleWpTable.Where(w => w.Name == "Large Icon").ToListAsync());
         }
 
         public new void Dispose()

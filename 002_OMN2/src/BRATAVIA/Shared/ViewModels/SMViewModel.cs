@@ -332,10 +332,6 @@ namespace BRATAVIA.Shared.ViewModels
             get { return _currentLineStyle; }
             set
             {
-                Task.Run(async () =>
-                {
-                    await SaveLineStyle();
-                });
                 if (value == null)
                 {
                     return;
@@ -350,6 +346,8 @@ namespace BRATAVIA.Shared.ViewModels
                     }
                 }
 
+                if (LineStylesObs.Contains(_currentLineStyle))
+                    SaveLineStyle();
                 _currentLineStyle = value;
                 UpdateStyleLineUI();
                 NotifyPropertyChanged("CurrentLineStyle");
@@ -363,11 +361,6 @@ namespace BRATAVIA.Shared.ViewModels
             get { return _currentWpStyle; }
             set
             {
-                Task.Run(async () =>
-                {
-                    await SaveWpStyle();
-                });
-
                 if (value == null)
                 {
                     return;
@@ -382,6 +375,8 @@ namespace BRATAVIA.Shared.ViewModels
                     }
                 }
 
+                if (WpStylesObs.Contains(_currentWpStyle))
+                    SaveWpStyle();
                 _currentWpStyle = value;
                 UpdateStyleWpUI();
                 NotifyPropertyChanged("CurrentWpStyle");
