@@ -292,8 +292,8 @@ namespace OMN2.Tests
     }
 
     /// <summary>
-    /// The cloud GPX files window against the server replacement, started on a
-    /// free loopback port as in CloudTests.
+    /// The cloud GPX files window, an imported icon and style edits against the server replacement,
+    /// started on a free loopback port as in CloudTests.
     /// </summary>
     public class VmsCloudTests : ModelTest, IDisposable
     {
@@ -359,6 +359,52 @@ namespace OMN2.Tests
             await files.Sync();
             FreshStore();
             Assert.Empty(await CALROREX.Azure.AzureCloud.GpxTable.Where(g => g.Id == id).ToListAsync());
+        }
+
+        [Fact]
+        public void AnImportedIconKeepsItsPixelsThroughASyncAndARestart()
+        {
+            FreshStore();
+            IconManager.ReLoad();
+            IconManager.Load();
+            var png = Path.Combine(Home, "Bivouac.png");
+            var picture = new System.Drawing.Bitmap(128, 128);
+            picture.SetPixel(5, 7, System.Drawing.Color.Red);
+            picture.Save(png, System.Drawing.Imaging.ImageFormat.Png);
+            ModalAnswers.Enqueue(png);
+            new IconManagerViewModel().ImportCommand.Execute(null);
+            CALROREX.Azure.AzureCloud.SyncTablesFromIconUser().GetAwaiter().GetResult();
+
+            FreshStore();
+            CALROREX.Azure.AzureCloud.SyncTablesFromIconUser().GetAwaiter().GetResult();
+            IconManager.ReLoad();
+            IconManager.Load();
+            var bivouac = IconManager.IconToBitmap(IconManager.GetMelvatraIconfromDisplayName("Bivouac").Icon);
+            for (int x = 0; x < 128; x++)
+                for (int y = 0; y < 128; y++)
+                    Assert.Equal(picture.GetPixel(x, y).ToArgb(), bivouac.GetPixel(x, y).ToArgb());
+        }
+
+        [Fact]
+        public async Task StyleEditsAreKeptWhenAnotherStyleIsChosen()
+        {
+            FreshStore();
+            await CALROREX.Azure.AzureCloud.SyncStyles(true);
+            var styles = StaticData.SMViewModel;
+            styles.CurrentLineStyle = OMN2.Models.MelvatraStyleManager.GetLineStyle("Thick Blue");
+            styles.LineWidth = 9;
+            styles.CurrentLineStyle = OMN2.Models.MelvatraStyleManager.GetLineStyle("Thin Blue");
+            styles.CurrentWpStyle = OMN2.Models.MelvatraStyleManager.GetWpStyle("Large Icon");
+            styles.FontSelected = "Verdana";
+            styles.CurrentWpStyle = OMN2.Models.MelvatraStyleManager.GetWpStyle("Small Icon");
+            await CALROREX.Azure.AzureCloud.SyncStyles(true);
+
+            FreshStore();
+            await CALROREX.Azure.AzureCloud.SyncStyles(true);
+            Assert.Equal(9, OMN2.Models.MelvatraStyleManager.GetLineStyle("Thick Blue").LineWidth);
+            Assert.Equal("Verdana", OMN2.Models.MelvatraStyleManager.GetWpStyle("Large Icon").Font);
+            Assert.Single(await CALROREX.Azure.AzureCloud.StyleLineTable.Where(l => l.Name == "Thick Blue").ToListAsync());
+            Assert.Single(await CALROREX.Azure.AzureCloud.StyleWpTable.Where(w => w.Name == "Large Icon").ToListAsync());
         }
 
         public new void Dispose()
