@@ -1,7 +1,8 @@
 /*
  * Map jobs: packages written and read tile by tile, the map view loading the tiles of its screen
  * from packages on disk, coverage grids saved and loaded, a map download from the server
- * replacement (refused without a purchase), the side-load server and moving the map data folder.
+ * replacement (refused without a purchase) and one cancelled, the side-load server and moving the map
+ * data folder.
  */
 using System;
 using System.Collections.Concurrent;
@@ -49,6 +50,7 @@ namespace OMN2.Tests
         {
             MapTypes.Load(Encoding.UTF8.GetBytes(MapType));
             MasterPkgsManager.Clear();
+            Maps.ClearMapStatus();
             MySubscriptions.Subscriptions.Clear();
         }
 
@@ -168,29 +170,36 @@ namespace OMN2.Tests
             Assert.False(loaded.ContainsPkgPoint(new PkgPoint(40, 30, 1010)));
         }
 
-        [Fact]
-        public async Task MapDownloadNeedsAPurchaseAndStampsItsExpiry()
+        // The server: map 7 of product user 500 covers aSide x aSide packages from (30, 30); their coverage, dates,
+        // sizes and files, the account and the purchase of the map.
+        private string MapServer(int aSide)
         {
-            // The server: map 7 of product user 500 covers package (30, 30); its coverage, dates and sizes.
             var data = Path.Combine(Path.GetDirectoryName(Home), "mapserver");
             var pkg = new PkgPoint(30, 30, 1010);
             var source = WritePackage(pkg, 10, 10, DateTime.MinValue, Tile);
             var bytes = File.ReadAllBytes(source);
             File.Delete(source);
-            var gba = new GBA(pkg);
-            gba.gba[0, 0] = true;
+            var rect = new PkgRect(pkg, new PkgPoint(30 + 10 * aSide, 30 + 10 * aSide, 1010));
+            var gba = new GBA(rect);
+            var gbs = new GBS(rect);
+            var files = Path.Combine(data, "files");
+            for (int x = 0; x < aSide; x++)
+            {
+                var folder = Directory.CreateDirectory(Path.Combine(files, "50K", "1", "01-05-2024", "1", "10", (30 + 10 * x).ToString()));
+                for (int y = 0; y < aSide; y++)
+                {
+                    gba.gba[x, y] = true;
+                    gbs.gbs[x, y] = bytes.Length;
+                    File.WriteAllBytes(Path.Combine(folder.FullName, (30 + 10 * x) + "_" + (30 + 10 * y) + ".pkg"), bytes);
+                }
+            }
             var gbd = new GBD();
             gbd.Create(gba, new DateTime(2024, 5, 1));
-            var gbs = new GBS(pkg);
-            gbs.gbs[0, 0] = bytes.Length;
-            var files = Path.Combine(data, "files");
             Directory.CreateDirectory(Path.Combine(files, "Maps", "Gbas"));
             Directory.CreateDirectory(Path.Combine(files, "Estimates", "Gbs"));
-            Directory.CreateDirectory(Path.Combine(files, "50K", "1", "01-05-2024", "1", "10", "30"));
             Directory.CreateDirectory(Path.Combine(data, "tables"));
             File.WriteAllBytes(Path.Combine(files, "Maps", "Gbas", "7.gba"), gba.SaveZ());
             File.WriteAllBytes(Path.Combine(files, "Estimates", "Gbs", "50K-1.gbs"), gbs.SaveZ());
-            File.WriteAllBytes(Path.Combine(files, "50K", "1", "01-05-2024", "1", "10", "30", "30_30.pkg"), bytes);
             File.WriteAllText(Path.Combine(data, "tables", "UGba.json"), new JArray(new JObject { ["id"] = "a", ["UserId"] = 42, ["MapTypeId"] = 10, ["Gba"] = gba.SaveZ() }).ToString());
             File.WriteAllText(Path.Combine(data, "tables", "UGbd.json"), new JArray(new JObject { ["id"] = "d", ["UserId"] = 42, ["MapTypeId"] = 10, ["Gbd"] = gbd.SaveZ() }).ToString());
             File.WriteAllText(Path.Combine(data, "purchases.json"), new JObject
@@ -199,6 +208,14 @@ namespace OMN2.Tests
                 ["Maps"] = new JArray(new JObject { ["UserId"] = 500, ["MapId"] = 7, ["MapTypeId"] = 10, ["PurchasedDate"] = DateTime.UtcNow.AddDays(-3), ["ProductName"] = "Landranger", ["MapName"] = "Lake District", ["MyMaps"] = true })
             }.ToString());
             ServerData.AddAccount(data, "walker@example.org", "Ben Nevis 1345", 42);
+            return data;
+        }
+
+        [Fact]
+        public async Task MapDownloadNeedsAPurchaseAndStampsItsExpiry()
+        {
+            var data = MapServer(1);
+            var pkg = new PkgPoint(30, 30, 1010);
             var server = ServerData.Start(data, out int port);
             try
             {
@@ -231,6 +248,38 @@ namespace OMN2.Tests
                 }
                 Assert.Equal(Tile(3, 4), PackagesViewModel.PackageIndex(packagePath, 3, 4, pkg));
                 Assert.True(PKGS.GetGBA(Path.Combine(StaticSettings.PackagesFolder, "50K", "1", "1", "gba.gbaz")).ContainsPkgPoint(pkg));
+            }
+            finally
+            {
+                ServerData.Stop(server);
+            }
+        }
+
+        [Fact]
+        public async Task CancelAllShowsTheMapPartlyInstalled()
+        {
+            var data = MapServer(20);
+            ServerData.AddPurchase(data, 42, "Landranger Sub", DateTime.UtcNow.AddDays(30));
+            var server = ServerData.Start(data, out int port);
+            try
+            {
+                UseServer(port);
+                Assert.True(await AzureCloud.Login("walker@example.org", "Ben Nevis 1345"));
+                var myMaps = new MapManagerViewModel();
+                await myMaps.Sync();
+                var mapViewModel = myMaps.Products.Single().MapViewModels.Single();
+                Assert.Equal("Lake District", mapViewModel.DisplayInformation);
+                mapViewModel.IsSelected = true;
+                await myMaps.DoAction();
+                for (int i = 0; i < 3000 && mapViewModel.Map.TotalProcessed < 20; i++)
+                    Thread.Sleep(10);
+
+                await myMaps.PauseAll();
+                for (int i = 0; i < 600 && NMDownloadService.PkgsDownloading(); i++)
+                    Thread.Sleep(100);
+                var onDisk = Directory.GetFiles(Path.Combine(StaticSettings.PackagesFolder, "50K"), "*.pkg", SearchOption.AllDirectories).Length;
+                Assert.InRange(onDisk, 20, 399);
+                Assert.StartsWith("Lake District - Partially installed (" + onDisk + "/400)", mapViewModel.DisplayInformation);
             }
             finally
             {

@@ -45,7 +45,7 @@ namespace OMN2.ViewModels.MyMaps
                 {
                     map.Selected += m => { _selectedMap = m; _selectedProduct = null; Changed(); };
                     map.Map.MapProgress = () => Progress(map);
-                    map.Map.MapDownloaded = () => Progress(map);
+                    map.Map.MapDownloaded = () => { map.Map.Status = map.Map.GetMapStatus(); Progress(map); };
                 }
                 var productViewModel = new ProductViewModel(product.Key, maps);
                 productViewModel.Selected += p => { _selectedProduct = p; _selectedMap = null; Changed(); };
@@ -150,6 +150,7 @@ namespace OMN2.ViewModels.MyMaps
             foreach (var map in Products.SelectMany(p => p.MapViewModels))
             {
                 map.Map.DownloadStatus = DownloadStatus.NoAction;
+                map.Map.Status = map.Map.GetMapStatus();
                 map.Refresh();
             }
             Message = "";
