@@ -1,8 +1,8 @@
 /*
  * Map jobs: packages written and read tile by tile, the map view loading the tiles of its screen
  * from packages on disk, coverage grids saved and loaded, a map download from the server
- * replacement (refused without a purchase) and one cancelled, the side-load server and moving the map
- * data folder.
+ * replacement (refused without a purchase) and one cancelled, the side-load view serving packages and
+ * moving the map data folder.
  */
 using System;
 using System.Collections.Concurrent;
@@ -288,22 +288,22 @@ namespace OMN2.Tests
         }
 
         [Fact]
-        public void SideLoadServerAnswersItsProtocol()
+        public async Task SideLoadServesThePackagesToTheNetworkUntilStopped()
         {
             var pkg = new PkgPoint(60, 60, 1010);
             var path = WritePackage(pkg, 1, 1, DateTime.MinValue, Tile);
-            var listener = new TcpListener(IPAddress.Loopback, 0);
+            var listener = new TcpListener(IPAddress.Any, 0);
             listener.Start();
             int port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
-            var service = ServiceLocator.Instance.GetService<SideLoadService>();
-            service.Init(IPAddress.Loopback, port, StaticSettings.PackagesFolder);
-            service.StartServer();
+            var sideLoad = new SideLoadViewModel { PortNo = port };
+            Assert.True(await sideLoad.StartServer());
             try
             {
+                // A client on the network asks at the address the side-load view shows.
                 byte[] Ask(string aLine, int aLength)
                 {
-                    using (var client = new TcpClient("127.0.0.1", port))
+                    using (var client = new TcpClient(sideLoad.IP, port))
                     using (var stream = client.GetStream())
                     {
                         var line = Encoding.UTF8.GetBytes(aLine + "\n");
@@ -317,10 +317,12 @@ namespace OMN2.Tests
                 Assert.Equal(new byte[] { 1 }, Ask("LoginSignin request", 1));
                 Assert.Equal(File.ReadAllBytes(path), Ask(path.Substring(StaticSettings.PackagesFolder.TrimEnd('/').Length), 0));
                 Assert.Empty(Ask("/../" + Path.GetFileName(Home) + "/Web.config", 0));
+                sideLoad.StopServer();
+                Assert.ThrowsAny<SocketException>(() => new TcpClient(sideLoad.IP, port));
             }
             finally
             {
-                service.StopServer();
+                sideLoad.StopServer();
             }
         }
 

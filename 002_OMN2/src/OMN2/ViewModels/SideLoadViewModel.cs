@@ -34,7 +34,7 @@ namespace OMN2.ViewModels
             : base(ServiceLocator.Instance)
         {
             IPAddress[] ipAddresses = Dns.GetHostEntry(Dns.GetHostName()).AddressList;
-            ipAddress = ipAddresses[ipAddresses.Length - 2];
+            ipAddress = ipAddresses[Math.Max(ipAddresses.Length - 2, 0)];
             ip = ipAddress.ToString();
             localMapFolders = PackagesViewModel.GetAvaliableLocalMapFolder();
             messagesService = serviceLocator.GetService<MessagesService>();
