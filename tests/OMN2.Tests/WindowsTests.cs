@@ -66,7 +66,7 @@ namespace OMN2.Tests
                 File.WriteAllText(Path.Combine(data, "tables", "MapTypesDb.json"), @"[{""id"": ""1010"", ""mapTypeID"": 10, ""name"": ""Landranger"", ""scale"": 50000,
 ""tileFormat"": 0, ""mapDatum"": 1, ""shortName"": ""50K"", ""countryID"": 1, ""zoom"": 1, ""tileSide"": 200, ""cmPerPixel"": 500,
 ""pkgSize"": 10, ""cmTileSide"": 100000, ""cartographer"": 0}, {""id"": ""1060"", ""mapTypeID"": 60, ""name"": ""Heights"", ""scale"": 100000,
-""tileFormat"": 0, ""mapDatum"": 4, ""shortName"": ""HGT"", ""countryID"": 0, ""zoom"": 2, ""tileSide"": 1200, ""cmPerPixel"": 1,
+""tileFormat"": 0, ""mapDatum"": 4, ""shortName"": ""HGT"", ""countryID"": 0, ""zoom"": 2, ""tileSide"": 1200, ""cmPerPixel"": 100000,
 ""pkgSize"": 1, ""cmTileSide"": 1, ""cartographer"": 0}]");
 
                 _server = ServerData.Start(data, out int port);
