@@ -12,6 +12,7 @@ using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
+using System.Xml.Linq;
 using AppKit;
 using CALROREX.Mac;
 using CoreGraphics;
@@ -164,6 +165,30 @@ namespace OMN2.Tests
             MapView.MouseUp(e);
         }
 
+        // A press of the left button at one point of the map view, a drag to another and the release there.
+        private static void Drag(PointF aFrom, PointF aTo)
+        {
+            Func<PointF, NSEvent> at = p => new NSEvent { LocationInWindow = new CGPoint(p.X, MapView.Frame.Height - p.Y) };
+            MapView.MouseDown(at(aFrom));
+            MapView.MouseDragged(at(aTo));
+            MapView.MouseUp(at(aTo));
+        }
+
+        // Opens a GPX file of these items in the Data Explorer, which centres the map on its first point.
+        private GPX Open(string aName, string aItems)
+        {
+            var path = Path.Combine(_program.Home, aName);
+            File.WriteAllText(path, "<gpx version=\"1.1\" creator=\"test\" xmlns=\"http://www.topografix.com/GPX/1/1\">" + aItems + "</gpx>");
+            ModalAnswers.Enqueue(path);
+            OnMain(() => Outlet<NSMenuItem>(App, "DEMenuItem").PerformClick());
+            var window = Shown<DEWindow>();
+            OnMain(() => NSApplication.SharedApplication.SendAction(new Selector("btnOpenGPXFileAction:"), null, Outlet<NSToolbarItem>(window.WindowController, "ToolbarBtnOpen")));
+            WaitFor(() => GPXManager.GPXS.Any(g => g.FileName == path && At(g.Start(), MapCentre)));
+            return GPXManager.GPXS.Single(g => g.FileName == path);
+        }
+
+        private static PointF MapCentre => new PointF(StaticData.LeftMap.size.Width / 2f, StaticData.LeftMap.size.Height / 2f);
+
         private static bool At(Waypoint aWaypoint, PointF aPoint)
         {
             var map = StaticData.LeftMap;
@@ -292,6 +317,46 @@ namespace OMN2.Tests
             Assert.True(At(route.RoutePoints.First(), start));
             Assert.Contains(route.RoutePoints, p => At(p, middle));
             Assert.True(At(route.RoutePoints.Last(), end));
+        }
+
+        [Fact]
+        public void Step4b_ADraggedWaypointEndsAtTheDropPointAndIsSavedThere()
+        {
+            var gpx = Open("moved.gpx", "<wpt lat=\"54.4602\" lon=\"-3.2030\"><name>Great End</name></wpt>");
+            var waypoint = gpx.Waypoints.Single();
+            var drop = new PointF(MapCentre.X + 60, MapCentre.Y + 40);
+            var target = StaticData.LeftMap.PointFToPixelPoint(drop);
+            var window = Shown<DEWindow>();
+            OnMain(() =>
+            {
+                Drag(MapCentre, drop);
+                NSApplication.SharedApplication.SendAction(new Selector("btnSaveAction:"), null, Outlet<NSToolbarItem>(window.WindowController, "ToolbarBtnSave"));
+            });
+            // The waypoint went where the map's pixel was before the drag: the map did not pan under it.
+            var moved = waypoint.PixelPoint(target._MapTypeZoomID);
+            Assert.True(Math.Abs(moved.x - target.x) < 1 && Math.Abs(moved.y - target.y) < 1);
+            var saved = XDocument.Load(gpx.FileName).Descendants().Single(e => e.Name.LocalName == "wpt");
+            Assert.Equal(waypoint.lat, (decimal)saved.Attribute("lat"));
+            Assert.Equal(waypoint.lon, (decimal)saved.Attribute("lon"));
+        }
+
+        [Fact]
+        public void Step4b_BAClickOnARoutesLineSelectsTheRouteAndDraggingALegInsertsAPoint()
+        {
+            var route = Open("leg.gpx", "<rte><name>Leg</name><rtept lat=\"54.5\" lon=\"-3.2\"/><rtept lat=\"54.5\" lon=\"-3.1\"/></rte>").Routes.Single();
+            var main = NSApplication.SharedApplication.MainWindow.WindowController;
+            PointF onLine = new PointF(MapCentre.X + 40, MapCentre.Y), drop = new PointF(MapCentre.X + 40, MapCentre.Y + 60);
+            OnMain(() => Click(onLine));
+            Assert.True(route.IsSelected && GPXManager.IsLastSelectionARoute());
+            OnMain(() => RightClick(onLine));
+            Assert.False(Outlet<NSMenuItem>(main, "DeleteRouteMenuItem").Hidden);
+            Assert.Equal("Delete Route", Outlet<NSMenuItem>(main, "DeleteRouteMenuItem").Title);
+
+            var target = StaticData.LeftMap.PointFToPixelPoint(drop);
+            OnMain(() => Drag(onLine, drop));
+            Assert.Equal(3, route.RoutePoints.Count);
+            var inserted = route.RoutePoints[1].PixelPoint(target._MapTypeZoomID);
+            Assert.True(Math.Abs(inserted.x - target.x) < 1 && Math.Abs(inserted.y - target.y) < 1);
         }
 
         [Fact]

@@ -134,7 +134,7 @@ namespace OMN2.Utils
 
         public static bool DisableMouse { get; set; }
 
-        public static bool AllowEdit { get; set; }
+        public static bool AllowEdit { get; set; } = true;
 
         public static bool GrabHandleSelected { get; set; }
 
@@ -205,6 +205,7 @@ namespace OMN2.Utils
             SetClear();
             Above = SetAbove.RouteArc;
             AboveRoute = aRoute;
+            AboveWaypoint = aWaypoint2;
             AboveRouteArc1 = aWaypoint2;
             WaypointList = aRoute.RoutePoints;
             aRoute.MouseOver = true;

@@ -109,6 +109,7 @@ namespace OMN2Core.GPX
             StaticData.Above = StaticData.SetAbove.TrkSegArc;
             StaticData.AboveTrack = aTrack;
             StaticData.AboveTrkSeg = aSeg;
+            StaticData.AboveWaypoint = aWaypoint2;
             StaticData.AboveRouteArc1 = aWaypoint2;
             StaticData.WaypointList = aSeg.TrackPoints;
             aSeg.MouseOver = true;
