@@ -57,6 +57,11 @@ namespace OMN2.ViewModels
         public IEnumerable<NSMenuItem> RouteWaypointIconMenuItems { get; private set; } = new List<NSMenuItem>();
         public IEnumerable<NSMenuItem> RouteWaypointStyleMenuItems { get; private set; } = new List<NSMenuItem>();
 
+        public MenuViewModel()
+        {
+            StaticData.RoutePlottingUpdate += Update;
+        }
+
         public void Update()
         {
             StylesMenuVisible = GPXManager.IsAnythingSelected();
