@@ -211,6 +211,10 @@ namespace CALROREX.Mac
 				ChkSouthern.State = NSCellStateValue.Off;
 			}
 
+			this.ChkSouthern.Activated += delegate(object sender, EventArgs e) {
+				gotoGridReferenceViewModel.IsSouth = ChkSouthern.State == NSCellStateValue.On;
+			};
+
 			this.LblUTMExample.StringValue = gotoGridReferenceViewModel.SampleUtm;
 
 			// Same pattern as the datum popup: index 3, the fourth entry, is preselected, and
