@@ -13,12 +13,16 @@ using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using AppKit;
+using CALROREX.Azure;
 using CALROREX.Mac;
 using CoreGraphics;
 using ObjCRuntime;
+using OMN2.Grids;
 using OMN2.Map;
 using OMN2.Services;
 using OMN2.Utils;
+using OMN2.ViewModels;
+using OMN2Core.DataObject;
 using Xunit;
 using Xunit.Abstractions;
 using Xunit.Sdk;
@@ -191,7 +195,7 @@ namespace OMN2.Tests
                 ["menuMapManager"] = typeof(MyMapsWindow), ["MelvatraCloudMenuItem"] = typeof(MelvatraCloudWindow),
                 ["DEMenuItem"] = typeof(DEWindow), ["LineStyleMenuItem"] = typeof(LineStyleWindow),
                 ["WPStyleMenuItem"] = typeof(WaypointStyleWindow), ["IconManagerMenuItem"] = typeof(IconManagerWindow),
-                ["syncMenuItem"] = typeof(MissingFilesWindow), ["PrintMenuItem"] = typeof(PrintWindow),
+                ["PrintMenuItem"] = typeof(PrintWindow),
                 ["SettingsMenuItem"] = typeof(SettingsWindow),
             };
             foreach (var item in items)
@@ -292,6 +296,51 @@ namespace OMN2.Tests
             Assert.True(At(route.RoutePoints.First(), start));
             Assert.Contains(route.RoutePoints, p => At(p, middle));
             Assert.True(At(route.RoutePoints.Last(), end));
+        }
+
+        [Fact]
+        public void Step4a_ReIndexMenuItemRebuildsTheIndexFromThePackagesOnDisk()
+        {
+            // The index lists a package deleted since, and not one added behind the program's back.
+            string Package(int x) => PackagesViewModel.PackageFilePath(new PkgPoint(x, 50, 1010), "50K", 1, 10);
+            Directory.CreateDirectory(Path.GetDirectoryName(Package(40)));
+            File.WriteAllBytes(Package(40), new byte[10]);
+            MasterPkgsManager.ProcessMapDirectoryGBAS("50K");
+            File.Delete(Package(40));
+            Directory.CreateDirectory(Path.GetDirectoryName(Package(30)));
+            File.WriteAllBytes(Package(30), new byte[10]);
+
+            OnMain(() => Outlet<NSMenuItem>(App, "reIndexMenuItem").PerformClick());
+            var window = Shown<ReIndexWindow>();
+            var exit = Outlet<NSButton>(window.WindowController, "BtnExit");
+            Assert.True(exit.Enabled);
+            OnMain(() => Outlet<NSButton>(window.WindowController, "BtnReIndex").PerformClick(null));
+            WaitFor(() => exit.Enabled);
+            var gba = new GBA(Path.Combine(StaticSettings.PackagesFolder, "50K", "1", "1", "gba.gbaz"));
+            Assert.True(gba.ContainsPkgPoint(new PkgPoint(30, 50, 1010)));
+            Assert.False(gba.ContainsPkgPoint(new PkgPoint(40, 50, 1010)));
+
+            OnMain(() => exit.PerformClick(null));
+            Assert.False(window.IsVisible);
+        }
+
+        [Fact]
+        public void Step4a2_SyncMenuItemPullsAndPushesWhileItsWindowShowsProgress()
+        {
+            WaitFor(() => !NSApplication.SharedApplication.Windows.OfType<MissingFilesWindow>().Any());
+            File.WriteAllText(Path.Combine(_program.Home, "server", "tables", "GpxDb.json"), "[{\"id\": \"fells\", \"UserId\": 42, \"FileName\": \"Fells.gpx\"}]");
+            AzureCloud.UpdateGpx(new GpxDb("Walk.gpx", "Hills") { UserId = 42 }, "Hills", "Walk.gpx").GetAwaiter().GetResult();
+
+            NSWindow window = null;
+            OnMain(() =>
+            {
+                Outlet<NSMenuItem>(App, "syncMenuItem").PerformClick();
+                window = NSApplication.SharedApplication.Windows.OfType<MissingFilesWindow>().Single();
+            });
+            WaitFor(() => !window.IsVisible);
+            Assert.Equal(100, Outlet<NSProgressIndicator>(window.WindowController, "PrgSync").DoubleValue);
+            Assert.Contains("Walk.gpx", File.ReadAllText(Path.Combine(_program.Home, "server", "tables", "GpxDb.json")));
+            Assert.Equal("Fells.gpx", AzureCloud.GpxTable.Where(g => g.Id == "fells").ToListAsync().GetAwaiter().GetResult().Single().FileName);
         }
 
         [Fact]

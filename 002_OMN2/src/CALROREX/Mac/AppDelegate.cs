@@ -135,6 +135,7 @@ namespace CALROREX.Mac
                 OMN2.CoreWindows.CoreMyMapsWindow.Show();
             };
 			reIndexMenuItem.Activated += delegate {
+				new ReIndexWindowController().ShowWindow(this);
             };
             MelvatraCloudMenuItem.Activated += delegate {
 				OMN2.CoreWindows.CoreOpenWindow.Show(); ;
@@ -154,8 +155,8 @@ namespace CALROREX.Mac
 			{
 				CoreIconManagerWindow.Show(IconManagerViewModel.SelectCommandEnum.GPXManager);
 			};
-            syncMenuItem.Activated += delegate {
-                OMN2.CoreWindows.CoreSyncWindow.Show();
+            syncMenuItem.Activated += async delegate {
+                await CALROREX.Azure.AzureCloud.FullSyncBackgroundTask();
             };
             helpMenuItem.Activated += delegate {
                 NSWorkspace.SharedWorkspace.OpenUrl(new NSUrl("https://support.example/support/solutions"));

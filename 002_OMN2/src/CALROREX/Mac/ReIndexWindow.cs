@@ -91,7 +91,7 @@ namespace CALROREX.Mac
             LblMissingFiles.StringValue = _reIndexViewModel.Message;
             BtnReIndex.Enabled = _reIndexViewModel.CanExecuteReIndex;
             BtnCancel.Enabled = _reIndexViewModel.CanExecuteCancel;
-            BtnExit.Enabled = !_reIndexViewModel.CanExecuteExit;
+            BtnExit.Enabled = _reIndexViewModel.CanExecuteExit;
             PrgReIndex.MaxValue = _reIndexViewModel.MaximumValue;
 
             BtnReIndex.Activated += (object sender, EventArgs e) => 
@@ -106,6 +106,7 @@ namespace CALROREX.Mac
 
             BtnExit.Activated += (object sender, EventArgs e) =>
             {
+                Close();
             };
 
             _reIndexViewModel.PropertyChanged += OnPropertyChanged;
