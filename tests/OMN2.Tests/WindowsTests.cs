@@ -295,6 +295,43 @@ namespace OMN2.Tests
         }
 
         [Fact]
+        public void Step4d_TheDataExplorersCloudSaveAsMakesACloudFileThatASyncSendsAskingNothing()
+        {
+            // The file of Step3 with Step4's waypoint and route, not saved.
+            var lakes = GPXManager.GPXS.Single(g => g.FileName == Path.Combine(_program.Home, "lakes.gpx"));
+            var local = File.ReadAllText(lakes.FileName);
+            OnMain(() => Outlet<NSMenuItem>(App, "DEMenuItem").PerformClick());
+            var window = Shown<DEWindow>();
+            ModalAnswers.Enqueue("OK\nLakes walk");
+            OnMain(() =>
+            {
+                window.MakeKeyWindow();
+                Outlet<NSOutlineView>(window.WindowController, "OutlineView").ClickRow(0);
+                NSApplication.SharedApplication.SendAction(new Selector("btnCloudSaveAsAction:"), null, Outlet<NSToolbarItem>(window.WindowController, "ToolbarBtnSaveAsCloud"));
+            });
+            WaitFor(() => ModalAnswers.Queue.IsEmpty && !lakes.IsDirty);
+            Assert.True(lakes.Cloud);
+
+            OnMain(() => Outlet<NSMenuItem>(App, "MelvatraCloudMenuItem").PerformClick());
+            var cloud = Shown<MelvatraCloudWindow>().WindowController;
+            var files = new List<string>();
+            OnMain(() =>
+            {
+                var table = Outlet<NSTableView>(cloud, "TblFiles");
+                var cell = cloud.GetType().GetMethods(BindingFlags.Instance | BindingFlags.NonPublic)
+                    .First(m => m.GetCustomAttribute<Foundation.ExportAttribute>()?.Selector == "tableView:objectValueForTableColumn:row:");
+                for (int row = 0; row < table.RowCount; row++)
+                    files.Add(cell.Invoke(cloud, new object[] { table, null, row }).ToString());
+                NSApplication.SharedApplication.SendAction(new Selector("SyncAction:"), cloud, Outlet<NSToolbarItem>(cloud, "TBtnSync"));
+            });
+            Assert.Contains("Lakes walk", files);
+            var rows = Path.Combine(_program.Home, "server", "tables", "GpxDb.json");
+            WaitFor(() => Outlet<NSToolbarItem>(cloud, "TBtnSync").Enabled);
+            Assert.Contains("Lakes walk", File.ReadAllText(rows));
+            Assert.Equal(local, File.ReadAllText(lakes.FileName));
+        }
+
+        [Fact]
         public void Step5_QuittingWithUnsavedEditsAsksWhetherToSave()
         {
             OnMain(() =>

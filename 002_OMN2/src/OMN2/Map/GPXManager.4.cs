@@ -529,6 +529,8 @@ namespace OMN2.Map
                 return false;
 
             aGpx.name = tFileName;
+            aGpx.Cloud = true;
+            aGpx.IsDirty = false;
 
             return true;
         }
