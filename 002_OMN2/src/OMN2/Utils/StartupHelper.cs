@@ -26,7 +26,7 @@ namespace OMN2.Utils
 
             await AzureCloud.OpenOrCreateLocalDb();
             await AzureCloud.LoadData();
-            if (!aSilent && !StaticSettings.IsLoggedIn)
+            if (!aSilent && !StaticSettings.ValidCredentials)
                 await CoreLoginWindow.Show();
             // the map types the main window opens on: pulled when there are none yet, kept locally after
             if (MapTypes.GetMapTypeShortNames().Length == 0)
