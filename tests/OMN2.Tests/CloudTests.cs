@@ -1,7 +1,7 @@
 /*
  * Cloud jobs against the server replacement, started by each test on a free loopback port with a
  * data folder of its own in the test home: sign-in, GPX rows carried from one local store to a
- * fresh one, and the subscription list of an account.
+ * fresh one, the subscription list of an account, and the travel-time profiles a second machine starts with.
  */
 using System;
 using System.Diagnostics;
@@ -9,9 +9,14 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Threading;
+using System.Threading.Tasks;
+using AppKit;
 using BRATAVIA.Shared.Models;
+using BRATAVIA.Shared.ViewModels;
 using CALROREX.Azure;
+using CALROREX.Mac;
 using OMN2.Services;
 using OMN2.Utils;
 using OMN2Core.DataObject;
@@ -81,6 +86,39 @@ namespace OMN2.Tests
             AzureCloud.SyncSubs().GetAwaiter().GetResult();
             MySubscriptions.Refresh().GetAwaiter().GetResult();
             Assert.Equal("Standard", MySubscriptions.Subscriptions.Single().Name);
+        }
+
+        [Fact]
+        public void ASecondMachineStartsWithTheAccountsTravelTimeProfiles()
+        {
+            // Machine A: signed in, Walking at 4.5 km/h, kept and synced.
+            Assert.True(AzureCloud.Login(Email, Password).GetAwaiter().GetResult());
+            EstimatedTimeViewModel.GetEstimatedTime("Walking").Speed = 4.5;
+            StaticSettings.Save();
+            AzureCloud.SyncDbEstimatedTime().GetAwaiter().GetResult();
+
+            // Machine B: no settings and no local store; its start asks for the login.
+            File.Delete(Path.Combine(StaticSettings.OMNDir, "Settings.xml"));
+            AzureCloud.DeleteDatabase();
+            EstimatedTimeViewModel.Clear();
+            // The start refreshes the program's windows, which its delegate holds.
+            ServiceLocator.Instance.AddService(typeof(IDispatchOnUIThread), new DispatchAdapter(new Foundation.NSObject()));
+            NSApplication.SharedApplication.Delegate = NSApplication.SharedApplication.Delegate ?? new AppDelegate();
+            var start = Task.Run(() => StartupHelper.PerformStartupSteps(false));
+            LoginWindow login = null;
+            for (int i = 0; i < 600 && login == null; i++, Thread.Sleep(50))
+                login = NSApplication.SharedApplication.Windows.OfType<LoginWindow>().FirstOrDefault(w => w.IsVisible);
+            Assert.NotNull(login);
+            Func<string, object> outlet = aName => login.WindowController.GetType().GetProperty(aName, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(login.WindowController);
+            ((NSTextField)outlet("TxtEmail")).TypeText(Email);
+            ((NSTextField)outlet("TxtPassword")).TypeText(Password);
+            ((NSButton)outlet("BtnLogin")).PerformClick(null);
+            Assert.True(start.Wait(30000));
+            StartupHelper.BackgroundTasksOnceStarted().GetAwaiter().GetResult();
+
+            Assert.Equal(4.5, EstimatedTimeViewModel.GetEstimatedTime("Walking").Speed);
+            var rows = JArray.Parse(File.ReadAllText(Path.Combine(_data, "tables", "EstimatedTimeDb.json")));
+            Assert.Single(rows, r => (string)r["Name"] == "Walking");
         }
 
         public new void Dispose()

@@ -25,9 +25,9 @@ namespace OMN2.Utils
             StaticData.OMNRemovableDrivePath = RemovableDriveHelper.GetOMNRemovableDrive();
 
             await AzureCloud.OpenOrCreateLocalDb();
-            await AzureCloud.LoadData();
             if (!aSilent && !StaticSettings.ValidCredentials)
                 await CoreLoginWindow.Show();
+            await AzureCloud.LoadData();
             // the map types the main window opens on: pulled when there are none yet, kept locally after
             if (MapTypes.GetMapTypeShortNames().Length == 0)
                 await AzureCloud.SyncDb(true, StaticSettings.UserId);
@@ -39,6 +39,9 @@ namespace OMN2.Utils
         public static async Task BackgroundTasksOnceStarted()
         {
             await AzureCloud.FullSyncBackgroundTask();
+            // the travel-time profiles loaded at the start are replaced by the account's, as the sync pulled them
+            BRATAVIA.Shared.ViewModels.EstimatedTimeViewModel.Clear();
+            await BRATAVIA.Shared.ViewModels.EstimatedTimeViewModel.Load();
         }
     }
 }
