@@ -416,7 +416,8 @@ namespace OMN2.Tests
         [Fact]
         public void Step4b_BAClickOnARoutesLineSelectsTheRouteAndDraggingALegInsertsAPoint()
         {
-            var route = Open("leg.gpx", "<rte><name>Leg</name><rtept lat=\"54.5\" lon=\"-3.2\"/><rtept lat=\"54.5\" lon=\"-3.1\"/></rte>").Routes.Single();
+            var gpx = Open("leg.gpx", "<rte><name>Leg</name><rtept lat=\"54.5\" lon=\"-3.2\"/><rtept lat=\"54.5\" lon=\"-3.1\"/></rte>");
+            var route = gpx.Routes.Single();
             var main = NSApplication.SharedApplication.MainWindow.WindowController;
             PointF onLine = new PointF(MapCentre.X + 40, MapCentre.Y), drop = new PointF(MapCentre.X + 40, MapCentre.Y + 60);
             OnMain(() => Click(onLine));
@@ -430,6 +431,50 @@ namespace OMN2.Tests
             Assert.Equal(3, route.RoutePoints.Count);
             var inserted = route.RoutePoints[1].PixelPoint(target._MapTypeZoomID);
             Assert.True(Math.Abs(inserted.x - target.x) < 1 && Math.Abs(inserted.y - target.y) < 1);
+
+            // Saved, so that the next steps meet no unsaved edits but their own.
+            var window = Shown<DEWindow>();
+            OnMain(() => NSApplication.SharedApplication.SendAction(new Selector("btnSaveAction:"), null, Outlet<NSToolbarItem>(window.WindowController, "ToolbarBtnSave")));
+            WaitFor(() => !gpx.IsDirty);
+        }
+
+        [Fact]
+        public void Step4d_TheDataExplorersCloudSaveAsMakesACloudFileThatASyncSendsAskingNothing()
+        {
+            // The file of Step3 with Step4's waypoint and route, not saved.
+            var lakes = GPXManager.GPXS.Single(g => g.FileName == Path.Combine(_program.Home, "lakes.gpx"));
+            var local = File.ReadAllText(lakes.FileName);
+            OnMain(() => Outlet<NSMenuItem>(App, "DEMenuItem").PerformClick());
+            var window = Shown<DEWindow>();
+            ModalAnswers.Enqueue("OK\nLakes walk");
+            OnMain(() =>
+            {
+                window.MakeKeyWindow();
+                Outlet<NSOutlineView>(window.WindowController, "OutlineView").ClickRow(0);
+                NSApplication.SharedApplication.SendAction(new Selector("btnCloudSaveAsAction:"), null, Outlet<NSToolbarItem>(window.WindowController, "ToolbarBtnSaveAsCloud"));
+            });
+            WaitFor(() => ModalAnswers.Queue.IsEmpty && !lakes.IsDirty);
+            Assert.True(lakes.Cloud);
+
+            OnMain(() => Outlet<NSMenuItem>(App, "MelvatraCloudMenuItem").PerformClick());
+            var cloud = Shown<MelvatraCloudWindow>().WindowController;
+            var files = new List<string>();
+            OnMain(() =>
+            {
+                var table = Outlet<NSTableView>(cloud, "TblFiles");
+                var folders = Outlet<NSTableView>(cloud, "TblFolders");
+                var cell = cloud.GetType().GetMethods(BindingFlags.Instance | BindingFlags.NonPublic)
+                    .First(m => m.GetCustomAttribute<Foundation.ExportAttribute>()?.Selector == "tableView:objectValueForTableColumn:row:");
+                folders.ClickRow(Enumerable.Range(0, (int)folders.RowCount).First(row => cell.Invoke(cloud, new object[] { folders, null, row }).ToString() == "My Routes"));
+                for (int row = 0; row < table.RowCount; row++)
+                    files.Add(cell.Invoke(cloud, new object[] { table, null, row }).ToString());
+                NSApplication.SharedApplication.SendAction(new Selector("SyncAction:"), cloud, Outlet<NSToolbarItem>(cloud, "TBtnSync"));
+            });
+            Assert.Contains("Lakes walk", files);
+            var rows = Path.Combine(_program.Home, "server", "tables", "GpxDb.json");
+            WaitFor(() => Outlet<NSToolbarItem>(cloud, "TBtnSync").Enabled);
+            Assert.Contains("Lakes walk", File.ReadAllText(rows));
+            Assert.Equal(local, File.ReadAllText(lakes.FileName));
         }
 
         [Fact]
