@@ -10,7 +10,9 @@
  *   storage.json       {"Url", "Username", "Key"}                                  (AzureCredentials)
  *   maptypezooms.xml   the map-type/zoom data set, sent zlib-compressed            (MapTypeZooms)
  *   files/...          plain files: files/Maps/Gbas/{id}.gba, files/Estimates/Gbs/..., packages, ...
- * UMaps, SubDb and WebLinks are read-only. Usage: OMNServer PORT DATAFOLDER
+ * UMaps, SubDb and WebLinks are read-only. The root answers the connectivity probe; the reset functions
+ * api/OMN2IconsReset and api/OMN2StyleReset (?email=&password=) delete the account's IconDb rows, or its
+ * StyleLineDb and StyleWpDb rows. Usage: OMNServer PORT DATAFOLDER
  */
 using System;
 using System.Collections.Generic;
@@ -67,6 +69,8 @@ namespace OMNServer
                         Table(aContext, tPath[1], tPath.Length == 3 ? tPath[2] : null);
                 else if (tPath[0] == "api" && tPath.Length == 2)
                     Api(aContext, tPath[1]);
+                else if (tPath[0] == "")
+                    Reply(aContext, 200, new JObject());
                 else
                     StaticFile(aContext, string.Join("/", tPath));
             }
@@ -274,6 +278,28 @@ namespace OMNServer
                         Reply(aContext, 401, Error("Wrong e-mail or password"));
                     else
                         Reply(aContext, File.Exists(tFile) ? 200 : 404, ReadJson(tFile, Error("No storage account")));
+                    return;
+                }
+                case "OMN2IconsReset":
+                case "OMN2StyleReset":
+                {
+                    var tAccount = Account(tQuery["email"], tQuery["password"]);
+                    if (tAccount == null)
+                    {
+                        Reply(aContext, 401, Error("Wrong e-mail or password"));
+                        return;
+                    }
+                    lock (Gate)
+                        foreach (var tTable in aName == "OMN2IconsReset" ? new[] { "IconDb" } : new[] { "StyleLineDb", "StyleWpDb" })
+                        {
+                            var tRows = Rows(tTable);
+                            foreach (var tRow in tRows.Where(r => !Deleted(r) && Text(r["UserId"]) == Text(tAccount["UserId"])))
+                            {
+                                tRow["deleted"] = true;
+                                Save(tTable, tRows, tRow);
+                            }
+                        }
+                    Reply(aContext, 200, true);
                     return;
                 }
                 case "MapTypeZooms":

@@ -63,7 +63,8 @@ namespace OMN2.Tests
         // The program's own setting names the server on the port; the local store starts afresh.
         protected void UseServer(int aPort)
         {
-            WebSettings.Instance.Load(WriteFile("Web.config", "<configuration><appSettings><add key=\"MobileServiceUrl\" value=\"http://127.0.0.1:" + aPort + "/\"/></appSettings></configuration>"));
+            WebSettings.Instance.Load(WriteFile("Web.config", "<configuration><appSettings><add key=\"MobileServiceUrl\" value=\"http://127.0.0.1:" + aPort
+                + "/\"/><add key=\"ConnectivityUrl\" value=\"http://127.0.0.1:" + aPort + "/\"/></appSettings></configuration>"));
             File.Create(AzureCloud.DatabaseFullPathName()).Dispose();
             AzureCloud.DeleteDatabase();
             AzureCloud.OpenOrCreateLocalDb().GetAwaiter().GetResult();

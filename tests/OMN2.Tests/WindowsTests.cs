@@ -1,7 +1,8 @@
 /*
  * The program from its start: MainClass.Main runs NSApplication.Main on a thread of its own, the
  * server replacement runs on a free loopback port, and the windows are driven as a user would.
- * The program starts once for these tests, which run in the order of their names; the last quits.
+ * The program starts once for these tests, and again after a reset has closed it; they run in the order of
+ * their names; the last quits.
  */
 using System;
 using System.Collections.Generic;
@@ -13,10 +14,13 @@ using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using AppKit;
+using CALROREX.Azure;
 using CALROREX.Mac;
 using CoreGraphics;
+using Newtonsoft.Json.Linq;
 using ObjCRuntime;
 using OMN2.Map;
+using OMN2.Models;
 using OMN2.Services;
 using OMN2.Utils;
 using Xunit;
@@ -52,6 +56,7 @@ namespace OMN2.Tests
             public const string Password = "Ben Nevis 1345";
             public readonly string Home;
             public Thread Thread;
+            public int Port;
             private readonly Process _server;
 
             public Program()
@@ -69,10 +74,10 @@ namespace OMN2.Tests
 ""tileFormat"": 0, ""mapDatum"": 4, ""shortName"": ""HGT"", ""countryID"": 0, ""zoom"": 2, ""tileSide"": 1200, ""cmPerPixel"": 1,
 ""pkgSize"": 1, ""cmTileSide"": 1, ""cartographer"": 0}]");
 
-                _server = ServerData.Start(data, out int port);
+                _server = ServerData.Start(data, out Port);
                 try
                 {
-                    Start(port);
+                    Start();
                 }
                 catch
                 {
@@ -81,10 +86,12 @@ namespace OMN2.Tests
                 }
             }
 
-            private void Start(int port)
+            public void Start()
             {
                 var config = Path.Combine(Home, "Web.config");
-                File.WriteAllText(config, "<configuration><appSettings><add key=\"MobileServiceUrl\" value=\"http://127.0.0.1:" + port + "/\"/></appSettings></configuration>");
+                var server = "http://127.0.0.1:" + Port + "/";
+                File.WriteAllText(config, "<configuration><appSettings><add key=\"MobileServiceUrl\" value=\"" + server + "\"/><add key=\"ConnectivityUrl\" value=\""
+                    + server + "\"/><add key=\"FunctionsUrl\" value=\"" + server + "\"/></appSettings></configuration>");
                 WebSettings.Instance.Load(config);
 
                 while (ModalAnswers.Queue.TryDequeue(out _)) { }
@@ -292,6 +299,35 @@ namespace OMN2.Tests
             Assert.True(At(route.RoutePoints.First(), start));
             Assert.Contains(route.RoutePoints, p => At(p, middle));
             Assert.True(At(route.RoutePoints.Last(), end));
+        }
+
+        [Fact]
+        public void Step4e_ResetStylesRemovesAMadeLineStyleOnTheServerAndLocallyAndTheNextStartHasTheDefaults()
+        {
+            ModalAnswers.Enqueue("OK\nRidge Red");
+            OnMain(() => Outlet<NSMenuItem>(App, "LineStyleMenuItem").PerformClick());
+            var styles = Shown<LineStyleWindow>();
+            OnMain(() => Outlet<NSButton>(styles.WindowController, "BtnNew").PerformClick(null));
+            WaitFor(() => MelvatraStyleManager.LineStyles.ContainsKey("ridge red"));
+            OnMain(() => styles.Close());
+            WaitFor(() => !MelvatraStyleManager.LineStyles["ridge red"].Dirty);
+
+            // Reset styles: the sync sends the made style, the server's reset function deletes it, the local
+            // store goes and the program quits.
+            ModalAnswers.Enqueue("OK", "No");
+            OnMain(() => Outlet<NSMenuItem>(App, "SettingsMenuItem").PerformClick());
+            OnMain(() => Outlet<NSButton>(Shown<SettingsWindow>().WindowController, "BtnStylesReset").PerformClick(null));
+            Assert.True(_program.Thread.Join(30000));
+            var rows = JArray.Parse(File.ReadAllText(Path.Combine(_program.Home, "server", "tables", "StyleLineDb.json")));
+            Assert.Contains(rows, r => (string)r["Name"] == "Ridge Red");
+            Assert.DoesNotContain(rows, r => (int)r["UserId"] == 42 && !(bool)r["deleted"]);
+            Assert.False(File.Exists(AzureCloud.DatabaseFullPathName()));
+
+            // The next start (a new process saves its settings again) asks for the account and lists the default styles.
+            (StaticData.LeftMap as IDisposable)?.Dispose();
+            StaticData.DontSaveSettings = false;
+            _program.Start();
+            WaitFor(() => MelvatraStyleManager.LineStyles.ContainsKey("thin cyan") && !MelvatraStyleManager.LineStyles.ContainsKey("ridge red"));
         }
 
         [Fact]

@@ -1,7 +1,8 @@
 /*
  * Reads an optional Web.config next to the running assembly into an XML document, once, through a
  * lazily created single instance. GetSettings returns the value of an appSettings key
- * (<add key="..." value="..."/>), or null; MobileServiceUrl is the service address.
+ * (<add key="..." value="..."/>), or null; MobileServiceUrl is the service address, ConnectivityUrl the
+ * address the connectivity probe opens and FunctionsUrl the host of the reset functions.
  */
 using System.Xml;
 using System.Reflection;

@@ -33,7 +33,7 @@ namespace OMN2.Utils
                 {
                     using (var client = new WebClient())
                     {
-                        using (client.OpenRead("http://www.google.co.uk"))
+                        using (client.OpenRead(WebSettings.Instance.GetSettings("ConnectivityUrl") ?? "http://www.google.co.uk"))
                         {
                             return true;
                         }

@@ -1277,7 +1277,7 @@ namespace OMN2.ViewModels
 
 
 
-            string uri = "https://omn-functions.example/api/OMN2IconsReset?code=YOUR_FUNCTION_KEY&email=" + Uri.EscapeDataString(StaticSettings.Email ?? "") + "&password=" + Uri.EscapeDataString(StaticSettings.Password ?? "");
+            string uri = (WebSettings.Instance.GetSettings("FunctionsUrl") ?? "https://omn-functions.example/") + "api/OMN2IconsReset?code=YOUR_FUNCTION_KEY&email=" + Uri.EscapeDataString(StaticSettings.Email ?? "") + "&password=" + Uri.EscapeDataString(StaticSettings.Password ?? "");
 
             using (WebClient client = new WebClient())
             {
@@ -1302,7 +1302,7 @@ namespace OMN2.ViewModels
             await AzureCloud.SyncIcons(true);
 
 
-            string uri = "https://omn-functions.example/api/OMN2StyleReset?code=YOUR_FUNCTION_KEY&email=" + Uri.EscapeDataString(StaticSettings.Email ?? "") + "&password=" + Uri.EscapeDataString(StaticSettings.Password ?? "");
+            string uri = (WebSettings.Instance.GetSettings("FunctionsUrl") ?? "https://omn-functions.example/") + "api/OMN2StyleReset?code=YOUR_FUNCTION_KEY&email=" + Uri.EscapeDataString(StaticSettings.Email ?? "") + "&password=" + Uri.EscapeDataString(StaticSettings.Password ?? "");
 
             using (WebClient client = new WebClient())
             {
