@@ -1,7 +1,8 @@
 /*
  * The program from its start: MainClass.Main runs NSApplication.Main on a thread of its own, the
  * server replacement runs on a free loopback port, and the windows are driven as a user would.
- * The program starts once for these tests, which run in the order of their names; the last quits.
+ * The program starts once for these tests, and again after a reset has closed it; they run in the order of
+ * their names; the last quits.
  */
 using System;
 using System.Collections.Generic;
@@ -17,9 +18,11 @@ using AppKit;
 using CALROREX.Azure;
 using CALROREX.Mac;
 using CoreGraphics;
+using Newtonsoft.Json.Linq;
 using ObjCRuntime;
 using OMN2.Grids;
 using OMN2.Map;
+using OMN2.Models;
 using OMN2.Services;
 using OMN2.Utils;
 using OMN2.ViewModels;
@@ -58,6 +61,7 @@ namespace OMN2.Tests
             public const string Password = "Ben Nevis 1345";
             public readonly string Home;
             public Thread Thread;
+            public int Port;
             private readonly Process _server;
 
             public Program()
@@ -80,10 +84,10 @@ namespace OMN2.Tests
                 Directory.CreateDirectory(Path.Combine(data, "files", "Gazetteers"));
                 File.WriteAllBytes(Path.Combine(data, "files", "Gazetteers", "lakes.gazx"), ZlibBytes.Compress(new byte[4096]));
 
-                _server = ServerData.Start(data, out int port);
+                _server = ServerData.Start(data, out Port);
                 try
                 {
-                    Start(port);
+                    Start();
                 }
                 catch
                 {
@@ -92,10 +96,12 @@ namespace OMN2.Tests
                 }
             }
 
-            private void Start(int port)
+            public void Start()
             {
                 var config = Path.Combine(Home, "Web.config");
-                File.WriteAllText(config, "<configuration><appSettings><add key=\"MobileServiceUrl\" value=\"http://127.0.0.1:" + port + "/\"/></appSettings></configuration>");
+                var server = "http://127.0.0.1:" + Port + "/";
+                File.WriteAllText(config, "<configuration><appSettings><add key=\"MobileServiceUrl\" value=\"" + server + "\"/><add key=\"ConnectivityUrl\" value=\""
+                    + server + "\"/><add key=\"FunctionsUrl\" value=\"" + server + "\"/></appSettings></configuration>");
                 WebSettings.Instance.Load(config);
 
                 while (ModalAnswers.Queue.TryDequeue(out _)) { }
@@ -475,6 +481,35 @@ namespace OMN2.Tests
             WaitFor(() => Outlet<NSToolbarItem>(cloud, "TBtnSync").Enabled);
             Assert.Contains("Lakes walk", File.ReadAllText(rows));
             Assert.Equal(local, File.ReadAllText(lakes.FileName));
+        }
+
+        [Fact]
+        public void Step4e_ResetStylesRemovesAMadeLineStyleOnTheServerAndLocallyAndTheNextStartHasTheDefaults()
+        {
+            ModalAnswers.Enqueue("OK\nRidge Red");
+            OnMain(() => Outlet<NSMenuItem>(App, "LineStyleMenuItem").PerformClick());
+            var styles = Shown<LineStyleWindow>();
+            OnMain(() => Outlet<NSButton>(styles.WindowController, "BtnNew").PerformClick(null));
+            WaitFor(() => MelvatraStyleManager.LineStyles.ContainsKey("ridge red"));
+            OnMain(() => styles.Close());
+            WaitFor(() => !MelvatraStyleManager.LineStyles["ridge red"].Dirty);
+
+            // Reset styles: the sync sends the made style, the server's reset function deletes it, the local
+            // store goes and the program quits.
+            ModalAnswers.Enqueue("OK", "No");
+            OnMain(() => Outlet<NSMenuItem>(App, "SettingsMenuItem").PerformClick());
+            OnMain(() => Outlet<NSButton>(Shown<SettingsWindow>().WindowController, "BtnStylesReset").PerformClick(null));
+            Assert.True(_program.Thread.Join(30000));
+            var rows = JArray.Parse(File.ReadAllText(Path.Combine(_program.Home, "server", "tables", "StyleLineDb.json")));
+            Assert.Contains(rows, r => (string)r["Name"] == "Ridge Red");
+            Assert.DoesNotContain(rows, r => (int)r["UserId"] == 42 && !(bool)r["deleted"]);
+            Assert.False(File.Exists(AzureCloud.DatabaseFullPathName()));
+
+            // The next start (a new process saves its settings again) asks for the account and lists the default styles.
+            (StaticData.LeftMap as IDisposable)?.Dispose();
+            StaticData.DontSaveSettings = false;
+            _program.Start();
+            WaitFor(() => MelvatraStyleManager.LineStyles.ContainsKey("thin cyan") && !MelvatraStyleManager.LineStyles.ContainsKey("ridge red"));
         }
 
         [Fact]
