@@ -1,6 +1,6 @@
 /*
  * The program's start, between the splash window and the main window: the settings, the device
- * services, the local cloud store and the data kept in it, a login when no account is stored, and
+ * services, the local cloud store, a login when no account is stored, the data kept in the store and
  * the queued map tiles. Once the main window is up the cloud data is synced in the background.
  */
 using System.Threading.Tasks;
