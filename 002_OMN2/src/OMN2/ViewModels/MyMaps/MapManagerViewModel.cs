@@ -136,9 +136,7 @@ namespace OMN2.ViewModels.MyMaps
             foreach (var map in aMaps.Where(m => m.Map.DownloadStatus == aDownloadStatus && !NMDownloadService.PkgsDownloading()))
             {
                 // Nothing was queued: no subscription covers the map, or there was nothing to do.
-                map.Map.DownloadStatus = DownloadStatus.NoAction;
-                map.Map.Status = map.Map.GetMapStatus();
-                map.Refresh();
+                NoAction(map);
                 Message = "";
             }
             Changed();
@@ -148,13 +146,17 @@ namespace OMN2.ViewModels.MyMaps
         {
             await NMDownload.StopDownloads();
             foreach (var map in Products.SelectMany(p => p.MapViewModels))
-            {
-                map.Map.DownloadStatus = DownloadStatus.NoAction;
-                map.Map.Status = map.Map.GetMapStatus();
-                map.Refresh();
-            }
+                NoAction(map);
             Message = "";
             Changed();
+        }
+
+        // The map has no action queued: its row shows its status worked out again from the packages on disk.
+        private static void NoAction(MapViewModel aMap)
+        {
+            aMap.Map.DownloadStatus = DownloadStatus.NoAction;
+            aMap.Map.Status = aMap.Map.GetMapStatus();
+            aMap.Refresh();
         }
 
         /// <summary>
