@@ -6,7 +6,8 @@
 // BeginInvokeOnMainThread, until Terminate. A test may call Main on a thread of its own, queue UI work with
 // NSApplication.SharedApplication.BeginInvokeOnMainThread, and stop it with Terminate from any thread (Main then
 // returns). InvokeOnMainThread, called from another thread while Main runs, queues its action to that loop and
-// returns once it has run; on the main thread, or with no loop, it runs the action at once.
+// returns once it has run; on the main thread, or with no loop, it runs the action at once. Init gives the main thread
+// a SynchronizationContext that posts to that loop, so awaits and BackgroundWorker events there come back to it.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -51,7 +52,16 @@ namespace AppKit
             get { lock (windows) return windows.ToArray(); }
         }
 
-        public static void Init() { }
+        // As Xamarin.Mac's: the calling (main) thread gets a synchronization context whose posts run on the main
+        // run loop, and whose sends from another thread wait as InvokeOnMainThread does.
+        public static void Init() => SynchronizationContext.SetSynchronizationContext(new MainLoopContext());
+
+        sealed class MainLoopContext : SynchronizationContext
+        {
+            public override void Post(SendOrPostCallback d, object state) => NSApplication.Post(() => d(state));
+            public override void Send(SendOrPostCallback d, object state) => Invoke(() => d(state));
+            public override SynchronizationContext CreateCopy() => this;
+        }
 
         public static void Main(string[] args)
         {

@@ -445,6 +445,32 @@ namespace OMN2.Tests
         }
 
         [Fact]
+        public void Step4b_CALineStyleFromTheTreeMenuOnARouteWithSeveralFilesOpenFinishes()
+        {
+            Func<string, string> items = aName => "<rte><name>" + aName + "</name><rtept lat=\"54.5\" lon=\"-3.2\"/><rtept lat=\"54.5\" lon=\"-3.1\"/></rte>";
+            Open("east.gpx", items("East Pass"));
+            var gpx = Open("west.gpx", items("West Pass"));
+            var controller = Shown<DEWindow>().WindowController;
+            var tree = Outlet<NSOutlineView>(controller, "OutlineView");
+            foreach (var style in MelvatraStyleManager.LineStylesObs.Select(s => s.Name).Take(5).ToList())
+            {
+                OnMain(() =>
+                {
+                    for (int row = 0; row < tree.RowCount; row++)
+                        tree.ExpandItem(tree.ItemAtRow(row));
+                    tree.ClickRow(Enumerable.Range(0, (int)tree.RowCount).First(row => ((DataExplorerCellView)tree.GetView(0, row, true)).TextView.StringValue == "West Pass"));
+                    NSMenu.PopUpContextMenu(Outlet<NSMenu>(controller, "OutlineViewMenu"), null, tree);
+                    var menu = Outlet<NSMenuItem>(controller, "TreeViewLineStyleMenuItem").Submenu;
+                    Enumerable.Range(0, (int)menu.Count).Select(i => menu.ItemAt(i)).First(i => i.Title == style).PerformClick();
+                });
+                WaitFor(() => gpx.Routes.Single().LineStyle?.Name == style);
+            }
+            // The program answers, and the file is saved so that the next steps meet no unsaved edits but their own.
+            OnMain(() => NSApplication.SharedApplication.SendAction(new Selector("btnSaveAction:"), null, Outlet<NSToolbarItem>(controller, "ToolbarBtnSave")));
+            WaitFor(() => !gpx.IsDirty);
+        }
+
+        [Fact]
         public void Step4d_TheDataExplorersCloudSaveAsMakesACloudFileThatASyncSendsAskingNothing()
         {
             // The file of Step3 with Step4's waypoint and route, not saved.

@@ -6,6 +6,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using AppKit;
 using BRATAVIA.Shared.CoreWindows;
 using BRATAVIA.Shared.ViewModels;
@@ -71,7 +72,8 @@ namespace OMN2.ViewModels
         }
 
         /// <summary>
-        /// One item a name, ticked when the selection has it, that applies it to the selection.
+        /// One item a name, ticked when the selection has it, that applies it to the selection off the main
+        /// thread: the setters' parallel loops raise changes that the windows show through the main thread.
         /// </summary>
         static List<NSMenuItem> Items(IEnumerable<string> aNames, IEnumerable<string> aCurrent, Action<string> aApply)
         {
@@ -79,7 +81,7 @@ namespace OMN2.ViewModels
             return aNames.Distinct().Select(name =>
             {
                 var item = new NSMenuItem(name) { State = current.Contains(name.ToLowerInvariant()) ? NSCellStateValue.On : NSCellStateValue.Off };
-                item.Activated += (sender, e) => aApply(name);
+                item.Activated += (sender, e) => Task.Run(() => aApply(name));
                 return item;
             }).ToList();
         }
