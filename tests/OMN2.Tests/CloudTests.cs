@@ -1,7 +1,7 @@
 /*
  * Cloud jobs against the server replacement, started by each test on a free loopback port with a
  * data folder of its own in the test home: sign-in, GPX rows carried from one local store to a
- * fresh one, the subscription list of an account, and the travel-time profiles a second machine starts with.
+ * fresh one, the subscription list of an account, and the styles and travel-time profiles a second machine starts with.
  */
 using System;
 using System.Diagnostics;
@@ -17,6 +17,7 @@ using BRATAVIA.Shared.Models;
 using BRATAVIA.Shared.ViewModels;
 using CALROREX.Azure;
 using CALROREX.Mac;
+using OMN2.Models;
 using OMN2.Services;
 using OMN2.Utils;
 using OMN2Core.DataObject;
@@ -89,18 +90,27 @@ namespace OMN2.Tests
         }
 
         [Fact]
-        public void ASecondMachineStartsWithTheAccountsTravelTimeProfiles()
+        public void ASecondMachineStartsWithTheAccountsStylesAndTravelTimeProfilesAddingNone()
         {
-            // Machine A: signed in, Walking at 4.5 km/h, kept and synced.
-            Assert.True(AzureCloud.Login(Email, Password).GetAwaiter().GetResult());
+            // Machine A, a new account: Walking at 4.5 km/h in Settings, then the Sync menu item.
+            FirstStart();
             EstimatedTimeViewModel.GetEstimatedTime("Walking").Speed = 4.5;
-            StaticSettings.Save();
-            AzureCloud.SyncDbEstimatedTime().GetAwaiter().GetResult();
+            AzureCloud.FullSyncBackgroundTask().GetAwaiter().GetResult();
 
-            // Machine B: no settings and no local store; its start asks for the login.
+            // Machine B: the account's styles and profiles with A's edit, each once on the server.
+            FirstStart();
+            Assert.Equal(4.5, EstimatedTimeViewModel.GetEstimatedTime("Walking").Speed);
+            Func<string, int> rows = aTable => JArray.Parse(File.ReadAllText(Path.Combine(_data, "tables", aTable + ".json"))).Count;
+            Assert.Equal(new[] { 5, 18, 11 }, new[] { rows("EstimatedTimeDb"), rows("StyleLineDb"), rows("StyleWpDb") });
+        }
+
+        // A machine's first start: no settings, no local store, nothing loaded; it asks for the login, then syncs.
+        private void FirstStart()
+        {
             File.Delete(Path.Combine(StaticSettings.OMNDir, "Settings.xml"));
             AzureCloud.DeleteDatabase();
             EstimatedTimeViewModel.Clear();
+            MelvatraStyleManager.Clear();
             // The start refreshes the program's windows, which its delegate holds.
             ServiceLocator.Instance.AddService(typeof(IDispatchOnUIThread), new DispatchAdapter(new Foundation.NSObject()));
             NSApplication.SharedApplication.Delegate = NSApplication.SharedApplication.Delegate ?? new AppDelegate();
@@ -115,10 +125,6 @@ namespace OMN2.Tests
             ((NSButton)outlet("BtnLogin")).PerformClick(null);
             Assert.True(start.Wait(30000));
             StartupHelper.BackgroundTasksOnceStarted().GetAwaiter().GetResult();
-
-            Assert.Equal(4.5, EstimatedTimeViewModel.GetEstimatedTime("Walking").Speed);
-            var rows = JArray.Parse(File.ReadAllText(Path.Combine(_data, "tables", "EstimatedTimeDb.json")));
-            Assert.Single(rows, r => (string)r["Name"] == "Walking");
         }
 
         public new void Dispose()

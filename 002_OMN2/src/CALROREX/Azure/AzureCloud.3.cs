@@ -80,7 +80,7 @@ namespace CALROREX.Azure
                 Notify(aSilent, 0.65, "Synching GPX files. This may take a few moments depending on how many files you have.");
                 await GpxTable.PullAsync("Gpx" + StaticSettings.GUID, GpxTable.Where(u => (long)u.UserId == aUserid));
                 Notify(aSilent, 0.8, "Synching Estimated Time settings");
-                await EstimatedTimeTable.PullAsync("EstimatedTime" + StaticSettings.GUID, EstimatedTimeTable.Where(u => (long)u.UserId == aUserid));
+                await SyncAppState();
                 await SyncStyles(aSilent);
                 await SyncIcons(aSilent);
             } 
