@@ -445,6 +445,34 @@ namespace OMN2.Tests
         }
 
         [Fact]
+        public void Step4c_BASelectedWaypointDraggedByItsGrabHandleKeepsTheHandleUnderThePointerAndIsSaved()
+        {
+            OnMain(() => Outlet<NSMenuItem>(App, "SettingsMenuItem").PerformClick());
+            var setting = Outlet<NSButton>(Shown<SettingsWindow>().WindowController, "ChkEditGradHandle");
+            OnMain(() => setting.PerformClick(null));
+            var gpx = Open("handle.gpx", "<wpt lat=\"54.47\" lon=\"-3.18\"><name>Handle</name></wpt>");
+            var waypoint = gpx.Waypoints.Single();
+            // The handle is drawn three half-sizes right of and below the point, the sides the settings start with.
+            var offset = 3 * waypoint.WpStyle.ScaledSizeHalf(StaticData.LeftMap.Zoom);
+            var handle = new PointF(MapCentre.X + offset, MapCentre.Y + offset);
+            // Selected by a click, then dragged by its handle: it ends at the drop point less the handle's offset.
+            var target = StaticData.LeftMap.PointFToPixelPoint(new PointF(MapCentre.X + 60, MapCentre.Y));
+            var window = Shown<DEWindow>();
+            OnMain(() =>
+            {
+                Click(MapCentre);
+                Drag(handle, new PointF(handle.X + 60, handle.Y));
+                setting.PerformClick(null);
+                NSApplication.SharedApplication.SendAction(new Selector("btnSaveAction:"), null, Outlet<NSToolbarItem>(window.WindowController, "ToolbarBtnSave"));
+            });
+            WaitFor(() => !gpx.IsDirty);
+            var moved = waypoint.PixelPoint(target._MapTypeZoomID);
+            Assert.True(Math.Abs(moved.x - target.x) < 1 && Math.Abs(moved.y - target.y) < 1);
+            var saved = XDocument.Load(gpx.FileName).Descendants().Single(e => e.Name.LocalName == "wpt");
+            Assert.Equal(waypoint.lon, (decimal)saved.Attribute("lon"));
+        }
+
+        [Fact]
         public void Step4d_TheDataExplorersCloudSaveAsMakesACloudFileThatASyncSendsAskingNothing()
         {
             // The file of Step3 with Step4's waypoint and route, not saved.

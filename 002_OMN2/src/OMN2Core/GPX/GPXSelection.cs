@@ -4,7 +4,8 @@
  * within it, else nothing. The answer goes into StaticData's hover state (Above, AboveWaypoint,
  * AboveRoute, AboveTrack, AboveTrkSeg, AboveRouteArc1, WaypointList), which the mouse-down and
  * mouse-up handlers act on, and the item is marked MouseOver. Distances are map pixels of the
- * mouse position's map.
+ * mouse position's map. A selected point's grab handle, where the map draws it, stands for the point,
+ * and GrabHandleSelected says whether the handle is what the mouse is over.
  */
 using System;
 using System.Collections.Generic;
@@ -22,6 +23,7 @@ namespace OMN2Core.GPX
             int lMtzi = aPoint._MapTypeZoomID;
             double lBestPoint = aDistance, lBestArc = aDistance;
             Action lPoint = null, lArc = null;
+            bool lHandle = false;
 
             foreach (var lGpx in GPXManager.GPXS)
             {
@@ -31,7 +33,7 @@ namespace OMN2Core.GPX
 
                 if (lGpx.WaypointsNode != null && lGpx.WaypointsNode.Count > 0 && lGpx.WaypointsNode[0].ShowOnMap)
                     foreach (var lWp in Points(lGpx.Waypoints))
-                        if (Closer(Distance(aPoint, lWp.PixelPoint(lMtzi)), ref lBestPoint))
+                        if (Closer(aPoint, lWp, lMtzi, aDistance100, aZoom, ref lBestPoint, ref lHandle))
                             lPoint = () => StaticData.SetAboveWaypoint(lGpxFound, lWp);
 
                 foreach (var lRoute in lGpx.Routes)
@@ -42,7 +44,7 @@ namespace OMN2Core.GPX
                     for (int i = 0; i < lPoints.Count; i++)
                     {
                         var lWp = lPoints[i];
-                        if (Closer(Distance(aPoint, lWp.PixelPoint(lMtzi)), ref lBestPoint))
+                        if (Closer(aPoint, lWp, lMtzi, aDistance100, aZoom, ref lBestPoint, ref lHandle))
                             lPoint = () => AboveCollectionPoint(lGpxFound, lWp, StaticData.SetAbove.RouteWaypoint, lRoute.RoutePoints, () => StaticData.AboveRoute = lRoute);
                         if (i > 0 && Closer(Distance(aPoint, lPoints[i - 1].PixelPoint(lMtzi), lWp.PixelPoint(lMtzi)), ref lBestArc))
                         {
@@ -64,7 +66,7 @@ namespace OMN2Core.GPX
                         for (int i = 0; i < lPoints.Count; i++)
                         {
                             var lWp = lPoints[i];
-                            if (Closer(Distance(aPoint, lWp.PixelPoint(lMtzi)), ref lBestPoint))
+                            if (Closer(aPoint, lWp, lMtzi, aDistance100, aZoom, ref lBestPoint, ref lHandle))
                                 lPoint = () => AboveCollectionPoint(lGpxFound, lWp, StaticData.SetAbove.TrkSegWaypoint, lSeg.TrackPoints, () => { StaticData.AboveTrack = lTrack; StaticData.AboveTrkSeg = lSeg; });
                             if (i > 0 && Closer(Distance(aPoint, lPoints[i - 1].PixelPoint(lMtzi), lWp.PixelPoint(lMtzi)), ref lBestArc))
                                 lArc = () => AboveTrkSegArc(lTrack, lSeg, lWp);
@@ -79,6 +81,7 @@ namespace OMN2Core.GPX
                 lArc();
             else if (StaticData.Above != StaticData.SetAbove.Nothing || StaticData.AboveWaypoint != null || StaticData.AboveRoute != null || StaticData.AboveTrkSeg != null)
                 StaticData.SetClear();
+            StaticData.GrabHandleSelected = lHandle;
         }
 
         private static List<Waypoint> Points(OMN2Core.Utils.DirtyCollection<Waypoint> aPoints)
@@ -93,6 +96,24 @@ namespace OMN2Core.GPX
                 return false;
             aBest = aDistance;
             return true;
+        }
+
+        // Whether the point, or its grab handle where the map draws one (beside a selected point while editing with
+        // the handle: ScaledSizeHalf points times 3 away, on the sides the settings choose; the map's y runs up, the
+        // screen's down), is nearer than the best so far; aOnHandle tells whether the nearest is a handle.
+        private static bool Closer(PixelPoint aPoint, Waypoint aWp, int aMtzi, double aDistance100, double aZoom, ref double aBest, ref bool aOnHandle)
+        {
+            PixelPoint lAt = aWp.PixelPoint(aMtzi);
+            bool lCloser = Closer(Distance(aPoint, lAt), ref aBest);
+            if (lCloser)
+                aOnHandle = false;
+            if (!StaticSettings.GrabHandle || !StaticData.AllowEdit || !aWp.IsSelected)
+                return lCloser;
+            double lOffset = aWp.WpStyle.ScaledSizeHalf(aZoom) * 3 / 100.0 * aDistance100;
+            var lHandle = new PixelPoint(lAt.x + lOffset * (StaticSettings.GrabHandleOffSetX ? -1 : 1), lAt.y - lOffset * (StaticSettings.GrabHandleOffSetY ? -1 : 1), aMtzi);
+            if (!Closer(Distance(aPoint, lHandle), ref aBest))
+                return lCloser;
+            return aOnHandle = true;
         }
 
         private static void AboveCollectionPoint(OMN2.Map.GPX aGpx, Waypoint aWaypoint, StaticData.SetAbove aAbove, OMN2Core.Utils.DirtyCollection<Waypoint> aList, Action aSetParent)
