@@ -21,6 +21,7 @@ using CoreGraphics;
 using Newtonsoft.Json.Linq;
 using ObjCRuntime;
 using OMN2.Grids;
+using OMN2.Grids.GPs;
 using OMN2.Map;
 using OMN2.Models;
 using OMN2.Services;
@@ -442,6 +443,40 @@ namespace OMN2.Tests
             var window = Shown<DEWindow>();
             OnMain(() => NSApplication.SharedApplication.SendAction(new Selector("btnSaveAction:"), null, Outlet<NSToolbarItem>(window.WindowController, "ToolbarBtnSave")));
             WaitFor(() => !gpx.IsDirty);
+        }
+
+        [Fact]
+        public void Step4c_AFindPlacesGridPartTakesAUtmReferenceAsSouthernWhenItsBoxIsTicked()
+        {
+            OnMain(() => NSApplication.SharedApplication.SendAction(new Selector("performFindPanelAction:"), null, new NSMenuItem("Find Place…")));
+            var find = Shown<FindPlaceWindow>().WindowController;
+            OnMain(() =>
+            {
+                var options = Outlet<NSMatrix>(find, "searchOptions");
+                options.SelectCell(0, 3);
+                options.PerformClick(null);
+                // The tab view here has no tabs to click: the UTM tab's index goes to the view model as the window hands it.
+                ((GoToGridReferenceViewModel)find.GetType().GetField("gotoGridReferenceViewModel", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(find)).TabPositionEditSelectedIndex = 2;
+                var precision = Outlet<NSPopUpButton>(find, "CmbUTMPrecision");
+                precision.SelectItem("1 Metre");
+                precision.PerformClick(null);
+                Outlet<NSTextField>(find, "TxtUTMZone").TypeText("33");
+                // Easting 500000 as the window's example writes it, in as many digits as the northing.
+                Outlet<NSTextField>(find, "TxtUTMEasting").TypeText("0500000");
+                Outlet<NSTextField>(find, "TxtUTMNorthing").TypeText("5000000");
+            });
+            foreach (var latitude in new[] { -45.15, 45.15 })
+            {
+                OnMain(() =>
+                {
+                    Outlet<NSButton>(find, "ChkSouthern").PerformClick(null);
+                    Outlet<NSButton>(find, "BtnGo").PerformClick(null);
+                });
+                // The map centred within a kilometre (200 pixels of 5 m) of the place.
+                var centre = StaticData.FocusedMap.Centre;
+                var expected = new PixelPoint(new GP(new GPGrid_WGS84(latitude, 15.0)), centre._MapTypeZoomID);
+                Assert.True(Math.Abs(centre.x - expected.x) < 200 && Math.Abs(centre.y - expected.y) < 200);
+            }
         }
 
         [Fact]

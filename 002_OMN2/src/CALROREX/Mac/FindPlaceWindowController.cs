@@ -219,6 +219,9 @@ namespace CALROREX.Mac
 				ChkSouthern.State = NSCellStateValue.On;
 			else
 				ChkSouthern.State = NSCellStateValue.Off;
+			ChkSouthern.Activated += (sender, e) => {
+				gotoGridReferenceViewModel.IsSouth = ChkSouthern.State == NSCellStateValue.On;
+			};
 
 			LblUTMExample.StringValue = gotoGridReferenceViewModel.SampleUtm;
 			CmbUTMPrecision.RemoveAllItems ();
