@@ -21,6 +21,7 @@ using CoreGraphics;
 using Newtonsoft.Json.Linq;
 using ObjCRuntime;
 using OMN2.Grids;
+using OMN2.Grids.GPs;
 using OMN2.Map;
 using OMN2.Models;
 using OMN2.Services;
@@ -468,6 +469,68 @@ namespace OMN2.Tests
             // The program answers, and the file is saved so that the next steps meet no unsaved edits but their own.
             OnMain(() => NSApplication.SharedApplication.SendAction(new Selector("btnSaveAction:"), null, Outlet<NSToolbarItem>(controller, "ToolbarBtnSave")));
             WaitFor(() => !gpx.IsDirty);
+        }
+
+        [Fact]
+        public void Step4c_AFindPlacesGridPartTakesAUtmReferenceAsSouthernWhenItsBoxIsTicked()
+        {
+            OnMain(() => NSApplication.SharedApplication.SendAction(new Selector("performFindPanelAction:"), null, new NSMenuItem("Find Place…")));
+            var find = Shown<FindPlaceWindow>().WindowController;
+            OnMain(() =>
+            {
+                var options = Outlet<NSMatrix>(find, "searchOptions");
+                options.SelectCell(0, 3);
+                options.PerformClick(null);
+                // The tab view here has no tabs to click: the UTM tab's index goes to the view model as the window hands it.
+                ((GoToGridReferenceViewModel)find.GetType().GetField("gotoGridReferenceViewModel", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(find)).TabPositionEditSelectedIndex = 2;
+                var precision = Outlet<NSPopUpButton>(find, "CmbUTMPrecision");
+                precision.SelectItem("1 Metre");
+                precision.PerformClick(null);
+                Outlet<NSTextField>(find, "TxtUTMZone").TypeText("33");
+                // Easting 500000 as the window's example writes it, in as many digits as the northing.
+                Outlet<NSTextField>(find, "TxtUTMEasting").TypeText("0500000");
+                Outlet<NSTextField>(find, "TxtUTMNorthing").TypeText("5000000");
+            });
+            foreach (var latitude in new[] { -45.15, 45.15 })
+            {
+                OnMain(() =>
+                {
+                    Outlet<NSButton>(find, "ChkSouthern").PerformClick(null);
+                    Outlet<NSButton>(find, "BtnGo").PerformClick(null);
+                });
+                // The map centred within a kilometre (200 pixels of 5 m) of the place.
+                var centre = StaticData.FocusedMap.Centre;
+                var expected = new PixelPoint(new GP(new GPGrid_WGS84(latitude, 15.0)), centre._MapTypeZoomID);
+                Assert.True(Math.Abs(centre.x - expected.x) < 200 && Math.Abs(centre.y - expected.y) < 200);
+            }
+        }
+
+        [Fact]
+        public void Step4c_BASelectedWaypointDraggedByItsGrabHandleKeepsTheHandleUnderThePointerAndIsSaved()
+        {
+            OnMain(() => Outlet<NSMenuItem>(App, "SettingsMenuItem").PerformClick());
+            var setting = Outlet<NSButton>(Shown<SettingsWindow>().WindowController, "ChkEditGradHandle");
+            OnMain(() => setting.PerformClick(null));
+            var gpx = Open("handle.gpx", "<wpt lat=\"54.47\" lon=\"-3.18\"><name>Handle</name></wpt>");
+            var waypoint = gpx.Waypoints.Single();
+            // The handle is drawn three half-sizes right of and below the point, the sides the settings start with.
+            var offset = 3 * waypoint.WpStyle.ScaledSizeHalf(StaticData.LeftMap.Zoom);
+            var handle = new PointF(MapCentre.X + offset, MapCentre.Y + offset);
+            // Selected by a click, then dragged by its handle: it ends at the drop point less the handle's offset.
+            var target = StaticData.LeftMap.PointFToPixelPoint(new PointF(MapCentre.X + 60, MapCentre.Y));
+            var window = Shown<DEWindow>();
+            OnMain(() =>
+            {
+                Click(MapCentre);
+                Drag(handle, new PointF(handle.X + 60, handle.Y));
+                setting.PerformClick(null);
+                NSApplication.SharedApplication.SendAction(new Selector("btnSaveAction:"), null, Outlet<NSToolbarItem>(window.WindowController, "ToolbarBtnSave"));
+            });
+            WaitFor(() => !gpx.IsDirty);
+            var moved = waypoint.PixelPoint(target._MapTypeZoomID);
+            Assert.True(Math.Abs(moved.x - target.x) < 1 && Math.Abs(moved.y - target.y) < 1);
+            var saved = XDocument.Load(gpx.FileName).Descendants().Single(e => e.Name.LocalName == "wpt");
+            Assert.Equal(waypoint.lon, (decimal)saved.Attribute("lon"));
         }
 
         [Fact]
