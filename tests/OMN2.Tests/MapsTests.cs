@@ -279,7 +279,11 @@ namespace OMN2.Tests
                     Thread.Sleep(100);
                 var onDisk = Directory.GetFiles(Path.Combine(StaticSettings.PackagesFolder, "50K"), "*.pkg", SearchOption.AllDirectories).Length;
                 Assert.InRange(onDisk, 20, 399);
-                Assert.StartsWith("Lake District - Partially installed (" + onDisk + "/400)", mapViewModel.DisplayInformation);
+                // The row follows each package that was still on its way when downloads stopped.
+                var expected = "Lake District - Partially installed (" + onDisk + "/400)";
+                for (int i = 0; i < 100 && !mapViewModel.DisplayInformation.StartsWith(expected); i++)
+                    Thread.Sleep(100);
+                Assert.StartsWith(expected, mapViewModel.DisplayInformation);
             }
             finally
             {
