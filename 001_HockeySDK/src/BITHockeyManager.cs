@@ -16,7 +16,7 @@ namespace HockeySDK {
 		
 		// -(void)configureWithIdentifier:(NSString * _Nonnull)identifier delegate:(id /* <BITHockeyManagerDelegate> */ _Nullable)delegate;
 		[Export ("configureWithIdentifier:delegate:")]
-		void Configure (string identifier, NSObject aDelegate);
+		void Configure (string identifier, [NullAllowed] NSObject aDelegate);
 		
 		// -(void)startManager;
 		[Export ("startManager")]
