@@ -103,6 +103,8 @@ namespace OMN2
 					
 					///////Strip the prefix letter
 					string strprefixLetter;
+					if (string.IsNullOrEmpty(stringCoordinate))
+						return "";
 					strprefixLetter = stringCoordinate.Substring(0,1);
 					//Strip out the grid letter(s)
 					string originalValue = stringCoordinate.Substring(1,stringCoordinate.Length-1);
@@ -299,8 +301,11 @@ namespace OMN2
 			
 			public void AdjustCoordinateString()
 			{
-				string lprefixLetter = stringCoordinate.Substring(0, 2);
-				string originalValue = stringCoordinate.Substring(2, stringCoordinate.Length - 2);
+				int lprefixLength = 0;
+				while (lprefixLength < stringCoordinate.Length && char.IsLetter(stringCoordinate[lprefixLength]))
+					lprefixLength++;
+				string lprefixLetter = stringCoordinate.Substring(0, lprefixLength);
+				string originalValue = stringCoordinate.Substring(lprefixLength, stringCoordinate.Length - lprefixLength);
 				int iDecSplit = originalValue.Length % 2; // assumes there are no spaces
 				string sEasting = originalValue.Substring(0, originalValue.Length/2);
 				string sNorthing = originalValue.Substring(originalValue.Length/2, originalValue.Length/2);
