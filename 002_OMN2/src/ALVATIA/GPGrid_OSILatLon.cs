@@ -45,12 +45,12 @@ namespace OMN2
 				public GPGrid_OSILatLon(double latDegree, double latMin, double latSec, double longDegree, double longMin, double longSec)
 				{
 					latitude = latDegree + ((latMin * 60) + latSec) / 3600;
-					longitude = longDegree + ((longMin * 60) + longSec) / 3600;
+					longitude = longDegree < 0 ? longDegree - ((Math.Abs(longMin) * 60) + Math.Abs(longSec)) / 3600 : longDegree + ((longMin * 60) + longSec) / 3600;
 				}
 			    public GPGrid_OSILatLon(double latDegree, double latMin, double latSec, double longDegree, double longMin, double longSec, double heightValue)
 				{
 					latitude = latDegree + ((latMin * 60) + latSec) / 3600;
-					longitude = longDegree + ((longMin * 60) + longSec) / 3600;
+					longitude = longDegree < 0 ? longDegree - ((Math.Abs(longMin) * 60) + Math.Abs(longSec)) / 3600 : longDegree + ((longMin * 60) + longSec) / 3600;
 					height = heightValue;
 				}
 				
