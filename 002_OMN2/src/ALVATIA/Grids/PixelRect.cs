@@ -95,12 +95,12 @@ namespace OMN2.Grids
                 // cm per pixel to 100 gives a scale of 2, so a corner at x 50 moves to x 100.
                 float l_scale =  l_thisCMPerPixel / l_cmPerPixel;
 
-                BL().x = BL().x * l_scale;
-                BL().y = BL().y * l_scale;
-                TR().x = TR().x * l_scale;
-                TR().y = TR().y * l_scale;
+                bl.x = bl.x * l_scale;
+                bl.y = bl.y * l_scale;
+                tr.x = tr.x * l_scale;
+                tr.y = tr.y * l_scale;
 
-                BL()._MapTypeZoomID = TR()._MapTypeZoomID = mtzi;
+                bl._MapTypeZoomID = tr._MapTypeZoomID = mtzi;
                 return;
             }
             //For different mapDatums, more difficult, regrid via GPs
