@@ -460,7 +460,7 @@ namespace OMN2.Map
                     {
                         foreach (var wp in route.RoutePoints)
                         {
-                            if (wp.IsSelected)
+                            if (wp.IsSelected && wp.LineStyle != null)
                                 lineStyles.Add(wp.LineStyle.Name.ToLowerInvariant());
                         }
                     }
@@ -474,7 +474,7 @@ namespace OMN2.Map
                         {
                             foreach (var wp in trkSeg.TrackPoints)
                             {
-                                if (wp.IsSelected)
+                                if (wp.IsSelected && wp.LineStyle != null)
                                     lineStyles.Add(wp.LineStyle.Name.ToLowerInvariant());
                             }
                         }
