@@ -1029,9 +1029,7 @@ namespace OMN2.Models
         public override int GetHashCode()
         {
             return
-                Name.GetHashCode() ^
-                Lat.GetHashCode() ^
-                Lon.GetHashCode();
+                StringComparer.OrdinalIgnoreCase.GetHashCode(Name);
         }
 
         private bool AreEquals(double value1, double value2)
