@@ -103,7 +103,7 @@ namespace BRATAVIA.Shared
       {
         return StaticSettings.EditUse ? StaticSettings.EditColor : aWp2.LineStyle.LineColor();
       }
-      if (aTrkSeg.MouseOver || (StaticData.AboveTrack != null && StaticData.AboveTrack.MouseOver))
+      if (aTrkSeg.MouseOver || (StaticData.AboveTrack != null && ReferenceEquals(StaticData.AboveTrack, aTrack) && StaticData.AboveTrack.MouseOver))
       {
         if (aWp2 == StaticData.AboveRouteArc1)
         {
@@ -640,7 +640,7 @@ namespace BRATAVIA.Shared
         xScale = ((aScreenPixelRect.Size.Width)/StaticData.PrintablePaperSizeW)/100/pixels*cm;
       }
 
-      Vector2 scale = new Vector2((float) yScale, (float) xScale);
+      Vector2 scale = new Vector2((float) xScale, (float) yScale);
       return scale;
     }
 
