@@ -43,8 +43,8 @@ namespace BRATAVIA.Shared
                         continue;
                     _queue.RemoveFirst();
                     if (CurrentlyLoading.Count >= ConcurrentLoad) continue;
-                    if (CurrentlyLoading.ContainsKey(getQueue.MapTilePoint)) return;
-                    if (!CurrentlyLoading.TryAdd(getQueue.MapTilePoint,getQueue)) return;
+                    if (CurrentlyLoading.ContainsKey(getQueue.MapTilePoint)) { _queue.AddLast(getQueue); continue; }
+                    if (!CurrentlyLoading.TryAdd(getQueue.MapTilePoint,getQueue)) { _queue.AddLast(getQueue); continue; }
                     Task.Run(() => LoadTexture2D(getQueue)).LogExceptions();
                 }
             }
