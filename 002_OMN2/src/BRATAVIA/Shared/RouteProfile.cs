@@ -119,7 +119,7 @@ namespace BRATAVIA.Shared
                 {
                     if (i == 0)
                     {
-                        _CalcHeights[0] = 0;
+                        _CalcHeights[0] = _CalcProfileRect.Top + _CalcProfileRect.Height;
                     }
                     else
                     {
