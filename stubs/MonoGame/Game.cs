@@ -94,5 +94,6 @@ namespace Microsoft.Xna.Framework
     public class GameServiceContainer : IServiceProvider
     {
         public object GetService(Type serviceType) => null; // nothing is ever added
+        public void AddService(Type type, object provider) { } // the stand-in's ContentManager asks for no service
     }
 }

@@ -17,6 +17,8 @@ namespace Microsoft.Xna.Framework.Graphics
         public static readonly BlendState NonPremultiplied = new BlendState();
     }
 
+    public interface IGraphicsDeviceService { GraphicsDevice GraphicsDevice { get; } }
+
     public class SpriteFont
     {
         readonly float _size;
@@ -48,9 +50,10 @@ namespace Microsoft.Xna.Framework.Graphics
 
 namespace Microsoft.Xna.Framework.Content
 {
-    public class ContentManager
+    public class ContentManager : IDisposable
     {
         public ContentManager(IServiceProvider serviceProvider, string rootDirectory) { }
+        public void Dispose() { }
 
         // There are no content files: fonts are made from their names; nothing else is loaded.
         public T Load<T>(string assetName)

@@ -1,4 +1,5 @@
 using System;
+using System.Reflection;
 
 using Microsoft.Xna.Framework.Graphics;
 using BRATAVIA.Shared.ViewModels;
@@ -232,11 +233,16 @@ namespace BRATAVIA.Shared
 
                 _instantiated = true;
 
-                var presentationParameters = new PresentationParameters() { DeviceWindowHandle = IntPtr.Zero };
-                GraphicsDevice = new GraphicsDevice(GraphicsAdapter.DefaultAdapter, GraphicsProfile.HiDef, presentationParameters);
+                if (GraphicsDevice == null)
+                {
+                    var presentationParameters = new PresentationParameters() { DeviceWindowHandle = IntPtr.Zero };
+                    GraphicsDevice = new GraphicsDevice(GraphicsAdapter.DefaultAdapter, GraphicsProfile.HiDef, presentationParameters);
+                }
                 SpriteBatch = new SpriteBatch(GraphicsDevice);
                 DALTELIXHelper.Init(GraphicsDevice);
-                _content = new Microsoft.Xna.Framework.Content.ContentManager(new Microsoft.Xna.Framework.GameServiceContainer(), "Content");
+                var services = new Microsoft.Xna.Framework.GameServiceContainer();
+                services.AddService(typeof(IGraphicsDeviceService), new ContentGraphicsService(GraphicsDevice));
+                _content = new Microsoft.Xna.Framework.Content.ContentManager(services, "Content");
             }
         }
 
@@ -247,9 +253,25 @@ namespace BRATAVIA.Shared
             lock (GraphicsDeviceLock)
             {
                 SpriteBatch?.Dispose();
+                _content?.Dispose();
+                _content = null;
+                foreach (var field in typeof(StaticGraphics).GetFields(BindingFlags.NonPublic | BindingFlags.Static))
+                    if (field.FieldType == typeof(SpriteFont))
+                        field.SetValue(null, null);
                 GraphicsDevice.Dispose();
                 GraphicsDevice = null;
+                _instantiated = false;
             }
+        }
+
+        private sealed class ContentGraphicsService : IGraphicsDeviceService
+        {
+            public ContentGraphicsService(GraphicsDevice aGraphicsDevice) { GraphicsDevice = aGraphicsDevice; }
+            public GraphicsDevice GraphicsDevice { get; }
+            public event EventHandler<EventArgs> DeviceCreated;
+            public event EventHandler<EventArgs> DeviceDisposing;
+            public event EventHandler<EventArgs> DeviceReset;
+            public event EventHandler<EventArgs> DeviceResetting;
         }
 
         private static Microsoft.Xna.Framework.Content.ContentManager _content = null;
