@@ -121,7 +121,7 @@ namespace BRATAVIA.Shared.ViewModels
                 Task.Run(async () =>
                 {
                     tEstimatedTimeDbs = await AzureCloud.EstimatedTimeTable
-                        .Where(u => u.Name == Name)
+                        .Where(u => u.UserId == StaticSettings.UserId && u.Name == Name)
                         .ToCollectionAsync();
                 }).GetAwaiter().GetResult();
                 
