@@ -162,6 +162,7 @@ namespace BRATAVIA.Shared.ViewModels
 
 			if (i == 0 && EstimatedTimes.Count == 1)
 			{
+				est.DeleteFromDb();
 				DefaultValues(EstimatedTimes);
 				return;
 			} else if (i == 0)
