@@ -147,6 +147,10 @@ namespace BRATAVIA.ViewModels
             {
                 ProgressString = "Move cancelled.";
             }
+            else if (e.Error != null)
+            {
+                ProgressString = $"Move failed: {e.Error.Message}";
+            }
             else
             {
                 StaticSettings.PackagesFolder = DestinationDirectory; // Only on success
@@ -163,6 +167,9 @@ namespace BRATAVIA.ViewModels
             var result = await MessageBoxShared.ShowQuestionAsync("Depending on how much mapping you have, moving your map data could take a while. If you cancel the copy, we will move the copied data back to the original location. Are you sure you wish to move your map data? ", "Move Map Data ?");
             if (!result) return;
 
+            tBackgroundWorker.DoWork -= bw_DoWork;
+            tBackgroundWorker.ProgressChanged -= bw_ProgressChanged;
+            tBackgroundWorker.RunWorkerCompleted -= bw_RunWorkerCompleted;
             tBackgroundWorker.DoWork += bw_DoWork;
             tBackgroundWorker.ProgressChanged += bw_ProgressChanged;
             tBackgroundWorker.RunWorkerCompleted += bw_RunWorkerCompleted;
@@ -178,7 +185,7 @@ namespace BRATAVIA.ViewModels
         }
         private async void ExecuteCancelCopyCommand()
         {
-            if (Progress <= 0 || !tBackgroundWorker.WorkerSupportsCancellation)
+            if (Progress <= 0 || !tBackgroundWorker.WorkerSupportsCancellation || tBackgroundWorker.CancellationPending || tBackgroundWorker2.IsBusy)
             {
                 return;
             }
@@ -186,6 +193,8 @@ namespace BRATAVIA.ViewModels
             while (tBackgroundWorker.IsBusy) await System.Threading.Tasks.Task.Delay(20);
             if (_sourceDirectory == _destinationDirectory) return; // the move ended before the cancel: nothing to move back
 
+            tBackgroundWorker2.ProgressChanged -= bw_ProgressChanged;
+            tBackgroundWorker2.RunWorkerCompleted -= bw_RunWorkerCompleted;
             tBackgroundWorker2.ProgressChanged += bw_ProgressChanged;
             tBackgroundWorker2.RunWorkerCompleted += bw_RunWorkerCompleted;
 
@@ -193,6 +202,7 @@ namespace BRATAVIA.ViewModels
 
             ProgressString = "Reverting System." ;
 
+            tBackgroundWorker2.DoWork -= bw_DoWorkRepair;
             tBackgroundWorker2.DoWork += bw_DoWorkRepair;
             tBackgroundWorker2.WorkerSupportsCancellation = false;
 
