@@ -85,6 +85,8 @@ namespace Foundation
 
     public class NSCoder : NSObject { }
 
+    public class NSDictionary : NSObject { }
+
     public class NSString : NSObject
     {
         readonly string value;

@@ -25,6 +25,7 @@ namespace AppKit
         public NSView(CGRect frameRect) { Frame = frameRect; }
 
         public CGRect Frame { get; set; }
+        public CGRect Bounds => new CGRect(0, 0, Frame.Width, Frame.Height);
         public bool Hidden { get; set; }
         public bool WantsLayer { get; set; }
         public CALayer Layer { get => layer ?? (layer = new CALayer()); set => layer = value; }
@@ -44,6 +45,15 @@ namespace AppKit
         public CGPoint ConvertPointFromView(CGPoint aPoint, NSView aView) => aPoint;
 
         public nint AddTrackingRect(CGRect aRect, NSObject anObject, IntPtr data, bool assumeInside) => ++trackingTags;
+        public void AddTrackingArea(NSTrackingArea trackingArea) { }
+    }
+
+    [Flags]
+    public enum NSTrackingAreaOptions : ulong { MouseEnteredAndExited = 0x01, ActiveAlways = 0x80, InVisibleRect = 0x200 }
+
+    public class NSTrackingArea : NSObject
+    {
+        public NSTrackingArea(CGRect rect, NSTrackingAreaOptions options, NSObject owner, NSDictionary userInfo) { }
     }
 
     public enum NSCellStateValue : long { Mixed = -1, Off = 0, On = 1 }

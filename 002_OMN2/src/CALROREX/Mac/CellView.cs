@@ -69,6 +69,9 @@ namespace CALROREX.Mac
 			}
 			set
 			{
+				var oldObj = (_TreeViewItem as NSObjectWrapper)?.Object as OMN2Core.GPX.TreeViewItemBase;
+				if (oldObj != null)
+					oldObj.PropertyChanged -= ItemPropertyChanged;
 				_TreeViewItem = value;
                 var obj = (OMN2Core.GPX.TreeViewItemBase)((NSObjectWrapper)_TreeViewItem).Object;
 				obj.PropertyChanged -= ItemPropertyChanged;
@@ -419,14 +422,14 @@ namespace CALROREX.Mac
 		}
 
 		[Export ("windowWillClose:")]
-		public void WindowWillClose (NSNotification notification)
+		public async void WindowWillClose (NSNotification notification)
 		{
 			NSColorPanel.SharedColorPanel.OrderOut (null);
 
 			CwBackgroundColor.Deactivate();
 			CwFontColor.Deactivate();
 
-            _smvm.SaveWpStyle();
+            await _smvm.SaveWpStyle();
 
             OMN2.CoreWindows.CoreSMWpWindow.Close();
 		}
@@ -800,7 +803,7 @@ namespace CALROREX.Mac
 
             Window.AcceptsMouseMovedEvents = true;
             Window.MakeFirstResponder(this);
-            AddTrackingRect(Frame, this, IntPtr.Zero, false);
+            AddTrackingArea(new NSTrackingArea(Bounds, NSTrackingAreaOptions.MouseEnteredAndExited | NSTrackingAreaOptions.ActiveAlways | NSTrackingAreaOptions.InVisibleRect, this, null));
             MouseOverRow = -1;
         }
 
