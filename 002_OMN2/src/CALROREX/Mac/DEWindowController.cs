@@ -597,7 +597,9 @@ namespace CALROREX.Mac
             {
                 NSMutableIndexSet rows = new NSMutableIndexSet();
                 var wp = (Waypoint)sender;
-                rows.Add((nuint)GPXManager.Waypoints.IndexOf(wp));
+                var index = GPXManager.Waypoints.IndexOf(wp);
+                if (index >= 0)
+                    rows.Add((nuint)index);
 
                 NSMutableIndexSet columns = new NSMutableIndexSet();
                 for (nint i = 0; i < TableView.ColumnCount; i++)
@@ -809,7 +811,7 @@ namespace CALROREX.Mac
                 {
                     OMN2.Utils.StaticData.MouseOver(gpxofTreeViewItem.Id);
                 }
-                else
+                else if (v.MouseOverRow < 0)
                 {
                     OMN2.Utils.StaticData.SetClear();
                 }
@@ -1302,6 +1304,7 @@ namespace CALROREX.Mac
             }
             catch(Exception)
             {
+                MessageBoxShared.ShowNonAsync("File failed to load.", "Error");
             }
         }
 
