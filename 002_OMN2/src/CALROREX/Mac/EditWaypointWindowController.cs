@@ -27,11 +27,15 @@ namespace CALROREX.Mac
             }
             if (e.PropertyName == "Comment")
             {
-                TxtComments.Value = _editWaypointVM.Comment == null ? "" : _editWaypointVM.Comment;
+                var comment = _editWaypointVM.Comment == null ? "" : _editWaypointVM.Comment;
+                if (TxtComments.Value != comment)
+                    TxtComments.Value = comment;
             }
             if (e.PropertyName == "Description")
             {
-                TxtDescription.Value = _editWaypointVM.Description == null ? "" : _editWaypointVM.Description;
+                var description = _editWaypointVM.Description == null ? "" : _editWaypointVM.Description;
+                if (TxtDescription.Value != description)
+                    TxtDescription.Value = description;
             }
         }
 
