@@ -18,7 +18,6 @@ namespace AppKit
         internal NSWindow window;
         readonly List<NSView> subviews = new List<NSView>();
         CALayer layer;
-        nint trackingTags;
 
         public NSView() { }
         public NSView(IntPtr handle) : base(handle) { }
@@ -44,7 +43,6 @@ namespace AppKit
         // There is no screen: all views share the window's coordinates.
         public CGPoint ConvertPointFromView(CGPoint aPoint, NSView aView) => aPoint;
 
-        public nint AddTrackingRect(CGRect aRect, NSObject anObject, IntPtr data, bool assumeInside) => ++trackingTags;
         public void AddTrackingArea(NSTrackingArea trackingArea) { }
     }
 

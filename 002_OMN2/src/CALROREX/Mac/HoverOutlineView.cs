@@ -20,7 +20,7 @@ namespace CALROREX.Mac
             base.AwakeFromNib();
             this.Window.AcceptsMouseMovedEvents = true;
             this.Window.MakeFirstResponder(this);
-            this.AddTrackingRect(this.Frame, this, IntPtr.Zero, false);
+            this.AddTrackingArea(new NSTrackingArea(this.Bounds, NSTrackingAreaOptions.MouseEnteredAndExited | NSTrackingAreaOptions.ActiveAlways | NSTrackingAreaOptions.InVisibleRect, this, null));
             MouseOverRow = -1;
         }
 
@@ -62,6 +62,11 @@ namespace CALROREX.Mac
                     var rowSet = new NSIndexSet((nuint)oldRow);
                     var colSet = new NSIndexSet(0);
                     this.ReloadData(rowSet, colSet);
+                }
+
+                if (MouseOverRow != -1 && MouseOverRow != oldRow)
+                {
+                    this.ReloadData(new NSIndexSet((nuint)MouseOverRow), new NSIndexSet(0));
                 }
             }
         }
