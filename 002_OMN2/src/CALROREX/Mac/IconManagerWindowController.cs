@@ -316,7 +316,7 @@ namespace CALROREX.Mac
         [Action ("SelectAction:")]
         void BtnSelectClick (NSObject sender)
         {
-            if (TblIcons.SelectedRows.Count > -1)
+            if (TblIcons.SelectedRow > -1)
             {
                 _iconVM.SelectCommand.Execute(_iconVM.Icons.ToArray()[(int)TblIcons.SelectedRow].IconName);
             }
