@@ -679,14 +679,14 @@ namespace CALROREX.Mac
             uint modifier = ((uint)theEvent.ModifierFlags & 0xFFFF0000U);
             NSEventModifierMask eventFlags = (NSEventModifierMask)Enum.ToObject(typeof(NSEventModifierMask), modifier);
 
-            if (eventFlags == 0) //None
+            if ((eventFlags & NSEventModifierMask.ShiftKeyMask) == 0) //Shift not held
             {
                 StaticData.ShiftDown = false;
                 StaticData.ForceRepaint = true;
             }
             else
             {
-                if (eventFlags == NSEventModifierMask.ShiftKeyMask)
+                if ((eventFlags & NSEventModifierMask.ShiftKeyMask) != 0)
                 {
                     StaticData.ShiftDown = true;
                     StaticData.ForceRepaint = true;
@@ -733,10 +733,10 @@ namespace CALROREX.Mac
                     }
                 }
 
-                if (_mainViewModel.RelatedMapsSelected != null && GotoMapPopup.TitleOfSelectedItem != "")
+                if (_mainViewModel.RelatedMapsSelected != null)
                 {
                     int iSelectedItem = _mainViewModel.RelatedMaps.IndexOf(_mainViewModel.RelatedMapsSelected);
-                    GotoMapPopup.SelectItem(iSelectedItem);
+                    GotoMapPopup.SelectItem(iSelectedItem + 1);
                 }
             }
         }
