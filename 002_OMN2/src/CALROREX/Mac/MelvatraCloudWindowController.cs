@@ -264,7 +264,7 @@ namespace CALROREX.Mac
 				return false;
 			}
 
-			if (dropOperation == NSTableViewDropOperation.On)
+			if (dropOperation == NSTableViewDropOperation.On || row >= _openViewModel.Folders.Count)
 			{
 				return false;
 			}
