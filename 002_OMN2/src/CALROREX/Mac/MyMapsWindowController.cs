@@ -33,6 +33,7 @@ namespace CALROREX.Mac
     public class  MyMapsWindowController : NSWindowController
 	{
 		private MapManagerViewModel _MapManagerViewModel = new MapManagerViewModel();
+		private object _ObservedProducts;
         private static MyMapsWindowController _MyMapsWindowController;
 		public static event Action<MapViewModel> OnViewMap;
 
@@ -146,6 +147,7 @@ namespace CALROREX.Mac
 				});
 			};
 		
+			_ObservedProducts = _MapManagerViewModel.Products;
 			OutlineView.Activated += OutlineViewClicked;
 
 			OutlineView.DoubleClick += (sender, e) =>
@@ -206,9 +208,9 @@ namespace CALROREX.Mac
 			{
 
 				if (OutlineView.ItemAtRow (OutlineView.ClickedRow) is ProductViewModel) {
-					((ProductViewModel)OutlineView.ItemAtRow (OutlineView.SelectedRow)).IsSelected = true;
+					((ProductViewModel)OutlineView.ItemAtRow (OutlineView.ClickedRow)).IsSelected = true;
 				} else {
-					((MapViewModel)OutlineView.ItemAtRow (OutlineView.SelectedRow)).IsSelected = true;
+					((MapViewModel)OutlineView.ItemAtRow (OutlineView.ClickedRow)).IsSelected = true;
 				}
 
 			}
@@ -288,7 +290,9 @@ namespace CALROREX.Mac
 						RefreshTree ();
 					}
                 		
-					if (_MapManagerViewModel.Products != null)
+					var isNewProducts = !ReferenceEquals(_MapManagerViewModel.Products, _ObservedProducts);
+					_ObservedProducts = _MapManagerViewModel.Products;
+					if (_MapManagerViewModel.Products != null && isNewProducts)
 						_MapManagerViewModel.Products.CollectionChanged += (sender, e) => {
 							dispatcher.Invoke(() =>
 							                  {
