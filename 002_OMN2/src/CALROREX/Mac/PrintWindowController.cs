@@ -301,6 +301,7 @@ namespace CALROREX.Mac {
         {
             ShowProgressbar();
             Bitmap[] tBitmaps = new Bitmap[_printingViewModel.Pages()];
+            bool retrying = false;
             try
             {
                 for (int page = 0; page < _printingViewModel.Pages(); page++)
@@ -322,6 +323,7 @@ namespace CALROREX.Mac {
             {
                 if (aSize > 0.25)
                 {
+                    retrying = true;
                     PrintPages(aSize / 2);
                 }
                 else
@@ -337,8 +339,11 @@ namespace CALROREX.Mac {
                     item?.Dispose();
                 }
 
-                HideProgressbar();
-                ServiceLocator.Instance.GetService<IDispatchOnUIThread>().Invoke(() => CorePrintWindow.Close());
+                if (!retrying)
+                {
+                    HideProgressbar();
+                    ServiceLocator.Instance.GetService<IDispatchOnUIThread>().Invoke(() => CorePrintWindow.Close());
+                }
             }
         }
 
