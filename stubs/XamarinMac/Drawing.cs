@@ -32,6 +32,12 @@ namespace AppKit
         public nfloat BlueComponent { get; }
         public nfloat AlphaComponent { get; }
         public CGColor CGColor => new CGColor(RedComponent, GreenComponent, BlueComponent, AlphaComponent);
+        public NSColor UsingColorSpace(NSColorSpace space) => this; // every colour here is RGB already
+    }
+
+    public class NSColorSpace : NSObject
+    {
+        public static NSColorSpace GenericRGBColorSpace { get; } = new NSColorSpace();
     }
 
     public class NSColorPanel : NSWindow

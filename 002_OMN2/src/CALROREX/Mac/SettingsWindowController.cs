@@ -246,13 +246,13 @@ namespace CALROREX.Mac
             ChkScandaryColor.Activated += (sender, e) =>
             {
                 StaticSettings.SecondaryHoverUse = ChkScandaryColor.State == NSCellStateValue.On;
-                CwScandary.Enabled = StaticSettings.PrimaryHoverUse;
+                CwScandary.Enabled = StaticSettings.SecondaryHoverUse;
             };
             ChkEditColor.State = StaticSettings.EditUse ? NSCellStateValue.On : NSCellStateValue.Off;
             ChkEditColor.Activated += (sender, e) =>
             {
                 StaticSettings.EditUse = ChkEditColor.State == NSCellStateValue.On;
-                CwEdit.Enabled = StaticSettings.PrimaryHoverUse;
+                CwEdit.Enabled = StaticSettings.EditUse;
             };
 
             CwSelected.Color = ToNSColor(StaticSettings.SelectedColor);
@@ -269,14 +269,14 @@ namespace CALROREX.Mac
             };
 
             CwScandary.Color = ToNSColor(StaticSettings.SecondaryHoverColor);
-            CwScandary.Enabled = StaticSettings.PrimaryHoverUse;
+            CwScandary.Enabled = StaticSettings.SecondaryHoverUse;
             CwScandary.Activated += (sender, e) =>
             {
                 StaticSettings.SecondaryHoverColor = FromNSColor(CwScandary.Color);
             };
 
             CwEdit.Color = ToNSColor(StaticSettings.EditColor);
-            CwEdit.Enabled = StaticSettings.PrimaryHoverUse;
+            CwEdit.Enabled = StaticSettings.EditUse;
             CwEdit.Activated += (sender, e) =>
             {
                 StaticSettings.EditColor = FromNSColor(CwEdit.Color);
@@ -293,8 +293,8 @@ namespace CALROREX.Mac
                 CwEdit.Color = ToNSColor(StaticSettings.EditColor);
 
                 CwPrimary.Enabled = StaticSettings.PrimaryHoverUse;
-                CwScandary.Enabled = StaticSettings.PrimaryHoverUse;
-                CwEdit.Enabled = StaticSettings.PrimaryHoverUse;
+                CwScandary.Enabled = StaticSettings.SecondaryHoverUse;
+                CwEdit.Enabled = StaticSettings.EditUse;
 
                 ChkPrimaryColor.State = StaticSettings.PrimaryHoverUse ? NSCellStateValue.On : NSCellStateValue.Off;
                 ChkScandaryColor.State = StaticSettings.SecondaryHoverUse ? NSCellStateValue.On : NSCellStateValue.Off;
@@ -1088,6 +1088,7 @@ namespace CALROREX.Mac
 
         System.Drawing.Color FromNSColor(NSColor color)
         {
+            color = color.UsingColorSpace(NSColorSpace.GenericRGBColorSpace) ?? color;
             var red = (int)(color.RedComponent * 255);
             var green = (int)(color.GreenComponent * 255);
             var blue = (int)(color.BlueComponent * 255);
