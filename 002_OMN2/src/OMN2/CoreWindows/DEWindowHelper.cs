@@ -19,6 +19,7 @@ namespace OMN2.CoreWindows
 			if (_DEWindowController == null) {
 				_DEWindowController = new DEWindowController ();
 			}
+			NSNotificationCenter.DefaultCenter.RemoveObserver (_DEWindowController);
 			NSNotificationCenter.DefaultCenter.AddObserver (_DEWindowController, new Selector ("ResignAppNotification:"), 
 				new Foundation.NSString ("AppResignActiveNotification"), null);
 			NSNotificationCenter.DefaultCenter.AddObserver (_DEWindowController, new Selector ("ActiveAppNotification:"), 
