@@ -17,6 +17,7 @@ namespace OMN2.CoreWindows
             {
                 _findWindowController = new FindPlaceWindowController();
             }
+            Close();
             NSNotificationCenter.DefaultCenter.AddObserver(_findWindowController, new Selector("MainWindowActiveNotification:"),
                 new Foundation.NSString("MainWindowActiveNotification"), null);
             NSNotificationCenter.DefaultCenter.AddObserver(_findWindowController, new Selector("ResignAppNotification:"),
