@@ -20,6 +20,9 @@ namespace OMN2.CoreWindows
         public void Show()
         {
             CreateIfRequired();
+            NSNotificationCenter.DefaultCenter.RemoveObserver(_MelvatraCloudWindowController, "MainWindowActiveNotification", null);
+            NSNotificationCenter.DefaultCenter.RemoveObserver(_MelvatraCloudWindowController, "AppResignActiveNotification", null);
+            NSNotificationCenter.DefaultCenter.RemoveObserver(_MelvatraCloudWindowController, "AppBecomeActiveNotification", null);
             NSNotificationCenter.DefaultCenter.AddObserver(_MelvatraCloudWindowController, new Selector("MainWindowActiveNotification:"),
                 new Foundation.NSString("MainWindowActiveNotification"), null);
             NSNotificationCenter.DefaultCenter.AddObserver(_MelvatraCloudWindowController, new Selector("ResignAppNotification:"),
