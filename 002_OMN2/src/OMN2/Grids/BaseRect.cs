@@ -115,11 +115,11 @@ namespace OMN2.Grids
             // empty RectangleF, which becomes a zero-size rect at the origin.
             var lIntRect = System.Drawing.RectangleF.Intersect(rect1, rect2);
 
-            lRect.bl.x = (int)lIntRect.Left;
+            lRect.bl.x = lIntRect.Left;
             // RectangleF's Top is its smaller y, so it maps to bl.y, and its Bottom maps to tr.y.
-            lRect.bl.y = (int)lIntRect.Top;
-            lRect.tr.x = (int)lIntRect.Right;
-            lRect.tr.y = (int)lIntRect.Bottom;
+            lRect.bl.y = lIntRect.Top;
+            lRect.tr.x = lIntRect.Right;
+            lRect.tr.y = lIntRect.Bottom;
             lRect.bl._MapTypeZoomID = aRect.bl._MapTypeZoomID;
 
             return lRect;
@@ -179,8 +179,9 @@ namespace OMN2.Grids
         #region Overrides
         public static Boolean operator ==(BaseRect a, BaseRect b)
         {
-            // A null operand, including both being null, throws on member access and is caught, so
-            // the result is false.
+            // Two null operands are equal. A single null operand throws on member access and is
+            // caught, so the result is false.
+            if (ReferenceEquals(a, b)) return true;
             try
             {
                 if (a.tr.x != b.tr.x) return false;
