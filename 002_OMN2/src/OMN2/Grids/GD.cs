@@ -299,7 +299,7 @@ namespace OMN2.Grids
 		/// <summary>
 		/// Builds a local plane around the line start. The start sits at the origin and the end
 		/// lies at angle 0, at its Vincenty distance. The user point lies at its own Vincenty
-		/// distance from the start, at an angle equal to its final bearing minus the line's final
+		/// distance from the start, at an angle equal to its initial bearing minus the line's initial
 		/// bearing. The planar point-to-line routine is then reused on these rectangular points.
 		/// Clones are converted, so the caller's points keep their datum. Vincenty is given each
 		/// point's yValue before its xValue.
@@ -331,7 +331,7 @@ namespace OMN2.Grids
 			//How far from the start of the line is the User position.
 			double anotherFlatDistance = Vincenty.vincentyFormula(converted_start.yValue, converted_start.xValue, converted_gp0.yValue, converted_gp0.xValue, ref junkBearing1, ref junkBearing2);
 			//This distance from the line start needs to have a bearing of the difference relative to the line.
-			double bearing = junkBearing2 - finalBearing;
+			double bearing = junkBearing1 - initialBearing;
 			PolarPoint polarPointUserPosition = new PolarPoint(anotherFlatDistance,bearing, PolarPoint.PointRepresentation.Polar);
 
 
