@@ -134,7 +134,7 @@ namespace OMN2.Grids.GPs
         /// <param name="filename"></param>
         public void SaveToFile(string filename)
         {
-            using (FileStream fs = File.Open(filename, FileMode.OpenOrCreate, FileAccess.Write))
+            using (FileStream fs = File.Open(filename, FileMode.Create, FileAccess.Write))
             {
                 BinaryWriter aWriter = new BinaryWriter(fs);
                 SaveToStream(aWriter);
