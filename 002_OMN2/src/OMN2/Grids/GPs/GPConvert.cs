@@ -123,7 +123,7 @@ namespace OMN2.Grids.GPs
             TransformOS.WGS84ToNatGridUK(out x, out y, out height, sourceLat, sourceLon, sourceHeight);
             targetCoordinate.xValue = x;
             targetCoordinate.yValue = y;
-            targetCoordinate.heightValue = sourceHeight;
+            targetCoordinate.heightValue = height;
         }
 
         internal static void ConvertToSpecific(GPGrid_WGS84 sourceCoordinate, ref GPGrid_OSGB targetCoordinate)
