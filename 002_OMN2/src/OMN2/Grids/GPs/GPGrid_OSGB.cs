@@ -343,17 +343,20 @@ namespace OMN2.Grids.GPs
             }
             foreach (char c in iEast)
             {
-                if (!char.IsDigit(c)) return false;
+                if (c < '0' || c > '9') return false;
             }
             foreach (char c in iNorth)
             {
-                if (!char.IsDigit(c)) return false;
+                if (c < '0' || c > '9') return false;
             }
             if (iEast == "") iEast = "0";
             if (iNorth == "") iNorth = "0";
-            long result1 = long.Parse(iEast) * precisionMultiplier;
+            long eastValue, northValue;
+            if (!long.TryParse(iEast, NumberStyles.None, CultureInfo.InvariantCulture, out eastValue)) return false;
+            if (!long.TryParse(iNorth, NumberStyles.None, CultureInfo.InvariantCulture, out northValue)) return false;
+            long result1 = eastValue * precisionMultiplier;
             if (result1 < 0 || result1 > 99999) return false;
-            long result2 = long.Parse(iNorth) * precisionMultiplier;
+            long result2 = northValue * precisionMultiplier;
             if (result2 < 0 || result2 > 99999) return false;
             return true;
         }
