@@ -114,8 +114,8 @@ namespace OMN2.Grids.GPs
                 string strCoord1 = Regex.Replace(easting, @"\s+", "");
                 string strCoord2 = Regex.Replace(northing, @"\s+", "");
 
-                //Both coordinates must have the same number of digits
-                if (strCoord1.Length != strCoord2.Length)
+                //Both coordinates must contain digits
+                if (strCoord1.Length == 0 || strCoord2.Length == 0)
                     return false;
 
                 //not a valid number, exception handled as a return false
@@ -123,7 +123,7 @@ namespace OMN2.Grids.GPs
                 double utmnorth = double.Parse(strCoord2);
                 int utmzone = int.Parse(zoneS);
 
-                if (utmzone >= 0 && utmzone <= 60)
+                if (utmzone >= 1 && utmzone <= 60)
                     return true; //valid input
                 else
                     return false; //invalid input
