@@ -139,8 +139,8 @@ namespace OMN2.Grids.GPs
         /// <param name="Dummy"></param>
         public GPGrid_WGS84(double latDegree, double latMin, double latSec, double longDegree, double longMin, double longSec, double heightValue, bool Dummy)
         {
-            latitude = Math.Sign(latDegree) * (Math.Abs(latDegree) + ((latMin * 60 + latSec) / 3600));
-            longitude = Math.Sign(longDegree) * (Math.Abs(longDegree) + ((longMin * 60 + longSec) / 3600));
+            latitude = Math.Sign(1 / latDegree) * (Math.Abs(latDegree) + ((latMin * 60 + latSec) / 3600));
+            longitude = Math.Sign(1 / longDegree) * (Math.Abs(longDegree) + ((longMin * 60 + longSec) / 3600));
             height = heightValue;
         }
 
