@@ -41,7 +41,9 @@ namespace OMN2.Grids.GPs
 			double x_WGS84;
 			double y_WGS84;
 			double z_WGS84;
-            convertLatLonto3D(out x_WGS84, out y_WGS84, out z_WGS84, ref Lat, ref Lon, ref Z, GRS80_A, GRS80_B);
+            double latRad = Lat * Math.PI / 180.0;
+            double lonRad = Lon * Math.PI / 180.0;
+            convertLatLonto3D(out x_WGS84, out y_WGS84, out z_WGS84, ref latRad, ref lonRad, ref Z, GRS80_A, GRS80_B);
         
             // 2. Perform a 7-parameter translation from WGS84 to OSGB36 in Cartesian coords
 			double x_OSGB;
