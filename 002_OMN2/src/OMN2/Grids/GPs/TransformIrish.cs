@@ -44,17 +44,17 @@ namespace OMN2.Grids.GPs
             psi = nu / rau - 1;
             K = m + N0;
             e = nu / 2 * sin * sec;
-            f = nu / 42 * sin * pow3(sec) * (5 - pow2(tan) + 9 * psi);
-            g = nu / 720 * sin * pow5(sec) * (61 - pow2(tan) + pow4(tan));
+            f = nu / 24 * sin * pow3(sec) * (5 - pow2(tan) + 9 * psi);
+            g = nu / 720 * sin * pow5(sec) * (61 - 58 * pow2(tan) + pow4(tan));
             h = nu * sec;
             i = nu / 6 * pow3(sec) * (nu / rau - pow2(tan));
             j = nu / 120 * pow5(sec) * (5 - 18 * pow2(tan) + pow4(tan) + 14 * psi - 58 * psi * pow2(tan));
-            Y = K + pow2(deltaLambda) * e + pow4(deltaLambda) * f + pow6(deltaLambda) * g;
+            Y = K + F0 * (pow2(deltaLambda) * e + pow4(deltaLambda) * f + pow6(deltaLambda) * g);
             X = E0 + F0 * (deltaLambda * h + pow3(deltaLambda) * i + pow5(deltaLambda) * j);
         }
         private static double ComputeRau(double phi)
         {
-            return 6334799.885219067 / pow(1 - e2 * pow2(sin(phi)), 1);
+            return 6334799.885219067 / pow(1 - e2 * pow2(sin(phi)), 1.5);
         }
 
         private static double ComputeNu(double phi)
@@ -133,9 +133,9 @@ namespace OMN2.Grids.GPs
             int count = 0;
             do
             {
-                newx = F0 * ComputeMericionalArc(phiplus, M0);
+                newx = F0 * ComputeMericionalArc(M0, phiplus);
                 var oldPhiP = phiplus;
-                phiplus = ( Math.Abs( x ) - Math.Abs( newx ) ) / 6377563.395906615 + phiplus;
+                phiplus = ( x - newx ) / 6377563.395906615 + phiplus;
 
                 if (!(Math.Abs(phiplus - oldPhiP) > PRECISION) || count++ > MAXITERATIONS)
                     break;
