@@ -703,12 +703,22 @@ namespace OMN2.Grids.GPs
 				Mi++;
 				fsec = 0.0;
 			}
+			else if (fsec == -60.0)
+			{
+				Mi--;
+				fsec = 0.0;
+			}
 
 			// check whether minutes now equals 60
 
 			if (Mi == 60)
 			{
 				Deg++;
+				Mi = 0;
+			}
+			else if (Mi == -60)
+			{
+				Deg--;
 				Mi = 0;
 			}
 
