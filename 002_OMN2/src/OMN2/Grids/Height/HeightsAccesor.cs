@@ -104,6 +104,7 @@ namespace OMN2.Grids.Height
                 });
                 task.GetAwaiter().GetResult();
 
+                if (System.IO.File.Exists(packagename)) return GetNasaBytesFromCache(packagename, aPkgPoint);
                 return null;
             }
 
