@@ -20,8 +20,8 @@ namespace OMN2.Grids.Height
 
             int noticeEffetEscalier = intFromNasaData - 1;
 
-            var indexLat = (int)Math.Floor(noticeEffetEscalier * latOffset);
-            var indexLong = (int)Math.Floor(noticeEffetEscalier * longOffset);
+            var indexLat = Math.Min((int)Math.Floor(noticeEffetEscalier * latOffset), noticeEffetEscalier - 1);
+            var indexLong = Math.Min((int)Math.Floor(noticeEffetEscalier * longOffset), noticeEffetEscalier - 1);
 
             var fOffLat = noticeEffetEscalier * latOffset - indexLat;
             var fOffLong = noticeEffetEscalier * longOffset - indexLong;
