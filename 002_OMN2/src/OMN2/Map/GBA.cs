@@ -246,7 +246,8 @@ namespace OMN2.Map
         {
             // One pixel per package cell, black for covered and white for not. Image row k1 shows
             // array row Height - k1 - 1, so the array's last y row becomes the image's top row.
-            Bitmap _bitmap = new Bitmap(pkgRect.ArraySizeX(), pkgRect.ArraySizeY());
+            using (Bitmap _bitmap = new Bitmap(pkgRect.ArraySizeX(), pkgRect.ArraySizeY()))
+            {
 
             for (int k0 = 0; k0 < _bitmap.Width; ++k0)
             {
@@ -256,6 +257,7 @@ namespace OMN2.Map
                 }
             }
             _bitmap.Save(aFileName);
+            }
         }
 
         /// <summary>
@@ -509,7 +511,7 @@ namespace OMN2.Map
 
         public override int GetHashCode()
         {
-            return gba.GetHashCode();
+            return GetCount();
         }
 
         public void SavePlain(String fileName)
