@@ -371,9 +371,9 @@ namespace OMN2.Map
             {
                 foreach (var trkseg in track.trkseg)
                 {
-                    trkseg.IsSelected = false;
                     if (trkseg.Id != aId)
                     {
+                        trkseg.IsSelected = false;
                         lock (trkseg.TrackPoints)
                         {
                             UnSelectWaypointIdCollection(trkseg.TrackPoints);
@@ -513,9 +513,12 @@ namespace OMN2.Map
                 {
                     if (route.Id == aId)
                     {
-                        foreach (var rtePt in route.RoutePoints)
+                        lock (route.RoutePoints)
                         {
-                            Waypoints.Add(rtePt);
+                            foreach (var rtePt in route.RoutePoints)
+                            {
+                                Waypoints.Add(rtePt);
+                            }
                         }
                     }
                 }
