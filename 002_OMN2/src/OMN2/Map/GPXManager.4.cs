@@ -420,6 +420,7 @@ namespace OMN2.Map
             }
             catch (Exception e1)
             {
+                MessageBoxShared.ShowNonAsync(String.Format("Failed to close file: {0}", aName), "Error");
             }
 
             StaticData.ForceRepaint = true;
@@ -502,9 +503,11 @@ namespace OMN2.Map
             if (aGpx == null)
                 return false;
 
-            aGpx.DatabaseID = await CloudSave(aGpx);
+            var tDatabaseId = await CloudSave(aGpx);
+            if (tDatabaseId != "")
+                aGpx.DatabaseID = tDatabaseId;
 
-            return aGpx.DatabaseID != "" ? true : false;
+            return tDatabaseId != "" ? true : false;
         }
 
 
@@ -523,10 +526,12 @@ namespace OMN2.Map
             if (String.IsNullOrEmpty(tFileName))
                 return false;
 
-            aGpx.DatabaseID = await CloudSave(aGpx, "", tFileName, true);
+            var tDatabaseId = await CloudSave(aGpx, "", tFileName, true);
 
-            if (aGpx.DatabaseID == "")
+            if (tDatabaseId == "")
                 return false;
+
+            aGpx.DatabaseID = tDatabaseId;
 
             aGpx.name = tFileName;
             aGpx.Cloud = true;
