@@ -37,13 +37,16 @@ namespace OMN2.Map
                 tGPX.metadata.bounds = tbounds;
             }
 
-            if (!string.IsNullOrEmpty(objGPX1_0.email))
+            if (!string.IsNullOrEmpty(objGPX1_0.email) || !string.IsNullOrEmpty(objGPX1_0.author))
             {
                 tGPX.metadata.author = new person();
                 tGPX.metadata.author.name = objGPX1_0.author;
-                tGPX.metadata.author.email = new email();
-                tGPX.metadata.author.email.id = objGPX1_0.email;
-                tGPX.metadata.author.email.domain = ExtractDomainname(objGPX1_0.email);
+                if (!string.IsNullOrEmpty(objGPX1_0.email))
+                {
+                    tGPX.metadata.author.email = new email();
+                    tGPX.metadata.author.email.id = objGPX1_0.email;
+                    tGPX.metadata.author.email.domain = ExtractDomainname(objGPX1_0.email);
+                }
             }
 
             tGPX.metadata.keywords = objGPX1_0.keywords;
@@ -211,7 +214,7 @@ namespace OMN2.Map
             tWaypoint.time = wp.time;
             tWaypoint.timeSpecified = wp.timeSpecified;
             tWaypoint.type = wp.type;
-            if (!string.IsNullOrEmpty(wp.url) && !string.IsNullOrEmpty(wp.urlname))
+            if (!string.IsNullOrEmpty(wp.url))
             {
                 var tlinks = new DirtyCollection<link>();
                 tlinks.Add(new link());
@@ -582,10 +585,16 @@ namespace OMN2.Map
 
                 if (tAnswer.Value)
                 {
+                    bool tSaved = true;
                     foreach (var gpx in GPXS.Where(gpx => gpx.IsDirty))
                     {
-                        await Save(gpx);
+                        if (!await Save(gpx))
+                        {
+                            tSaved = false;
+                        }
                     }
+
+                    return tSaved;
                 }
             }
             else
@@ -731,7 +740,7 @@ namespace OMN2.Map
             if (tTargetWaypoint != null)
             {
                 tInsertAtIndex = tWaypoints.IndexOf(tTargetWaypoint);
-                if (tTargetWaypoint.Id == aWaypoint.Id && aAbove == false)
+                if (tTargetWaypoint.Id != aWaypoint.Id || aAbove == false)
                 {
                     ++tInsertAtIndex;
                 }
