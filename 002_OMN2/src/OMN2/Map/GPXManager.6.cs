@@ -48,7 +48,7 @@ namespace OMN2.Map
             if (StaticData.TracklogGpx != null)
             {
                 tTracklogGpxDbId = StaticData.TracklogGpx?.DatabaseID;
-                if (StaticData.TracklogGpx?.Tracks != null)
+                if (StaticData.TracklogGpx?.Tracks != null && StaticData.TracklogTrk != null)
                 {
                     foreach (var t1 in StaticData.TracklogGpx?.Tracks)
                     {
@@ -99,8 +99,14 @@ namespace OMN2.Map
                     {
                         // Found it, reload tracklog
                         StaticData.TracklogGpx = gpx1;
-                        StaticData.TracklogTrk = StaticData.TracklogGpx.Tracks[tTrackCount];
-                        StaticData.TracklogTrkseg = StaticData.TracklogGpx.Tracks[tTrackCount].trkseg[tTrackSegCount];
+                        if (tTrackCount >= 0)
+                        {
+                            StaticData.TracklogTrk = StaticData.TracklogGpx.Tracks[tTrackCount];
+                            if (tTrackSegCount >= 0)
+                            {
+                                StaticData.TracklogTrkseg = StaticData.TracklogGpx.Tracks[tTrackCount].trkseg[tTrackSegCount];
+                            }
+                        }
                     }
                 }
             }
