@@ -128,6 +128,7 @@ namespace OMN2Core.Maps
 						tSuccess = true;
 					}
 				}
+				tOMNFile?.Dispose();
 
 				if (!tSuccess & aDownloadFromServerNotEnabled)
 				{

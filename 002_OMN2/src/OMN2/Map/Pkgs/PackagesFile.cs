@@ -18,7 +18,7 @@ using Microsoft.Xml.Serialization.GeneratedAssembly;
 #endif
 namespace OMN2.Map.Pkgs
 {
-	public class PackagesFile
+	public class PackagesFile : IDisposable
 	{
 		static readonly Object extractFileLock = new Object();
 
@@ -50,8 +50,11 @@ namespace OMN2.Map.Pkgs
             var tokens = fileBase.Split(new char[] { '_' });
             mapType = tokens[0];
 
+            Dispose();
             fs = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.Read);
             r = new BinaryReader(fs);
+            try
+            {
             format = r.ReadInt32();
             version = r.ReadInt32();
             packageSize = r.ReadSingle();
@@ -71,6 +74,13 @@ namespace OMN2.Map.Pkgs
                 gbo.Load(r);
                 gbos.Add(gbo);
             }
+            }
+            catch
+            {
+                Dispose();
+                throw;
+            }
+            result = true;
             return result;
         }
         public void SaveHeader(string fileName)
@@ -162,7 +172,7 @@ namespace OMN2.Map.Pkgs
                 }
             return result;
         }
-        protected void Dispose()
+        public void Dispose()
         {
             if (fs != null)
                fs.Close();
