@@ -141,6 +141,7 @@ namespace OMN2.Map
 
 				this._lockCalculation = true;
 
+				aTimer.Elapsed -= new ElapsedEventHandler(OnTimedEvent);
 				aTimer.Elapsed += new ElapsedEventHandler(OnTimedEvent);
 				aTimer.Interval = 100;
 				aTimer.Enabled = true;
@@ -244,6 +245,7 @@ namespace OMN2.Map
 			set
 			{
 				this.timeField = value;
+				this._adjustedTime = DateTime.MinValue;
 				OnPropertyChanged("time");
 			}
 		}
@@ -676,9 +678,9 @@ namespace OMN2.Map
 		}
 
 		[XmlIgnore]
-		public List<string> WpStyles { get { List<string> tmp = new List<string>(); tmp.Add(this.wpStyle.Name); return tmp; } }
+		public List<string> WpStyles { get { List<string> tmp = new List<string>(); tmp.Add(this.WpStyleName); return tmp; } }
 		[XmlIgnore]
-		public List<string> LineStyles { get { List<string> tmp = new List<string>(); tmp.Add(this.LineStyle.Name); return tmp; } }
+		public List<string> LineStyles { get { List<string> tmp = new List<string>(); tmp.Add(this.LineStyleName); return tmp; } }
 
 		public string LineStyleName
 		{
