@@ -41,6 +41,8 @@ namespace OMN2.Services
 				networkStream.Close ();
 			} catch (Exception ex) { 
 				Console.WriteLine (" >> " + ex.ToString ()); 
+			} finally {
+				clientSocket.Close ();
 			}
 		}
 
