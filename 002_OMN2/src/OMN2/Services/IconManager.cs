@@ -39,8 +39,8 @@ namespace OMN2.Services
 
         public static Icon LoadIconFromBytes(byte[] aBytes)
         {
-            var image = Image.FromStream(new MemoryStream(aBytes));
             Icon icon = null;
+            using (var image = Image.FromStream(new MemoryStream(aBytes)))
             using (Bitmap bitmap = new Bitmap(image))
             {
                 bitmap.MakeTransparent(Color.White);
@@ -63,8 +63,9 @@ namespace OMN2.Services
 
             Bitmap bmp = null;
             using (var ms = new MemoryStream(bytes))
+            using (var tmp = new Bitmap(ms))
             {
-                bmp = new Bitmap(ms);
+                bmp = new Bitmap(tmp);
             }
 
             return bmp;
@@ -239,7 +240,7 @@ namespace OMN2.Services
             AddIcon(new MelvatraIcon("Civil##FALSE##Civil",
                 new Bitmap(Foundation.NSBundle.MainBundle.PathForResource("Icons/Civil", "png"))));
             AddIcon(new MelvatraIcon("Civil##FALSE##Crossing",
-                new Bitmap(Foundation.NSBundle.MainBundle.PathForResource("Icons/Museum", "png"))));
+                new Bitmap(Foundation.NSBundle.MainBundle.PathForResource("Icons/Crossing", "png"))));
             AddIcon(new MelvatraIcon("Civil##FALSE##Large City",
                 new Bitmap(Foundation.NSBundle.MainBundle.PathForResource("Icons/Crossing", "png"))));
             AddIcon(new MelvatraIcon("Civil##FALSE##Medical Facility",
@@ -293,7 +294,7 @@ namespace OMN2.Services
             AddIcon(new MelvatraIcon("Marine##FALSE##Man Overboard",
                 new Bitmap(Foundation.NSBundle.MainBundle.PathForResource("Icons/RestrictedArea", "png"))));
             AddIcon(new MelvatraIcon("Marine##FALSE##Restricted Area",
-                new Bitmap(Foundation.NSBundle.MainBundle.PathForResource("Icons/Lighthouse", "png"))));
+                new Bitmap(Foundation.NSBundle.MainBundle.PathForResource("Icons/RestrictedArea", "png"))));
             AddIcon(new MelvatraIcon("Marine##FALSE##Shipwreck",
                 new Bitmap(Foundation.NSBundle.MainBundle.PathForResource("Icons/Shipwreck", "png"))));
             AddIcon(new MelvatraIcon("Marine##FALSE##Skull and Crossbones",
@@ -561,6 +562,8 @@ namespace OMN2.Services
                 {
                     bitmap.MakeTransparent(Color.White);
                     icon = BitmapToIcon(bitmap);
+                    if (icon == null)
+                        throw new InvalidOperationException();
                 }
             }
             catch (Exception)
@@ -570,6 +573,8 @@ namespace OMN2.Services
                     using (Bitmap bitmap = new Bitmap(aFileName))
                     {
                         icon = BitmapToIcon(bitmap);
+                        if (icon == null)
+                            throw new InvalidOperationException();
                     }
                 }
 
@@ -1226,6 +1231,8 @@ namespace OMN2.Services
                 bitmap.Save(ms, System.Drawing.Imaging.ImageFormat.Png);
                 result = ms.ToArray();
             }
+
+            bitmap.Dispose();
 
             using (MemoryStream ms = new MemoryStream(result))
             {
