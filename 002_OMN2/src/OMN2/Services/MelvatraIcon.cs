@@ -53,9 +53,13 @@ namespace OMN2.Services
 			//Create new dispose-able memorystream..
 			using (System.IO.MemoryStream lMS = new System.IO.MemoryStream (aBytes)) {
 				lBitmap = new System.Drawing.Bitmap (lMS);
+				try {
+					//Convert Bitmap back to icon.
+					return IconManager.BitmapToIcon (lBitmap);
+				} finally {
+					lBitmap.Dispose ();
+				}
 			}
-			//Convert Bitmap back to icon.
-			return IconManager.BitmapToIcon (lBitmap);
 		}
 
 		public byte[] SaveIconToBytes ()
@@ -66,7 +70,9 @@ namespace OMN2.Services
 			// Convert icon to Bitmap and then convert his bitmap to bytes..
 			using (System.IO.MemoryStream lMS = new System.IO.MemoryStream ()) {
 				//Create new dispose-able memorystream..
-				IconManager.IconToBitmap (Icon).Save (lMS, System.Drawing.Imaging.ImageFormat.Png);
+				using (System.Drawing.Bitmap lBitmap = IconManager.IconToBitmap (Icon)) {
+					lBitmap.Save (lMS, System.Drawing.Imaging.ImageFormat.Png);
+				}
 				return lMS.ToArray ();
 			}
 		}
@@ -166,6 +172,8 @@ namespace OMN2.Services
 				_favourite = value;
 				NotifyPropertyChanged ("Favourite");
 				SetIconName ();
+				//Load the picture before its stored record is removed.
+				var lIcon = Icon;
 				DeleteFromDatabase ();
 				SaveToDatabase ();
 			}
