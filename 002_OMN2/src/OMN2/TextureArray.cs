@@ -71,6 +71,7 @@ namespace OMN2
             _Shade?.Dispose();
             dRect = new Rectangle(0, 0, 200, 200);
             _Shade = TileCache.CreateWordTexture(StaticGraphics.GraphicsDevice, "", new Color(0,0,0,15), StaticGraphics.Arial20);
+            _logoRectangle?.Dispose();
             _logoRectangle = new Texture2D(StaticGraphics.GraphicsDevice,1,1);
             _logoRectangle.SetData(new[] {Color.MelvatraBlue});
 
