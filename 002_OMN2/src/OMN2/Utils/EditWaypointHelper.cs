@@ -35,6 +35,8 @@ namespace OMN2.Utils
                 _editWaypointWindowController = new EditWaypointWindowController();
             }
 
+            Close();
+
             NSNotificationCenter.DefaultCenter.AddObserver(_editWaypointWindowController,
                 new Selector("ResignAppNotification:"),
                 new NSString("AppResignActiveNotification"), null);
