@@ -90,10 +90,10 @@ namespace OMN2.Utils
 			FileStream stream = null;
 			try
 			{
-				// Opening for read-write with no sharing fails with IOException while another
-				// handle is open, and that counts as locked. Other exceptions, such as
-				// UnauthorizedAccessException on a read-only file, propagate to the caller.
-				stream = file.Open(FileMode.Open, FileAccess.ReadWrite, FileShare.None);
+				// Opening for reading with no sharing fails with IOException while another
+				// handle is open, and that counts as locked. Other exceptions propagate to
+				// the caller.
+				stream = file.Open(FileMode.Open, FileAccess.Read, FileShare.None);
 			}
 			catch (IOException)
 			{
