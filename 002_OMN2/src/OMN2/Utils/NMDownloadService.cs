@@ -243,7 +243,11 @@ namespace OMN2.Utils
                                 newLinkedList.AddLast(tNMDPkgpoint);
                             }
                         }
-                        _pkgQueue = newLinkedList;
+                        _pkgQueue.Clear();
+                        foreach (var tNMDPkgpoint in newLinkedList)
+                        {
+                            _pkgQueue.AddLast(tNMDPkgpoint);
+                        }
                     }
                 }
             }
