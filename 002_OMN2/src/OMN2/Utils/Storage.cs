@@ -342,8 +342,8 @@ namespace OMN2.Utils
 			string verb = "GET";
 			string resource = "";
 			if (prefix != "") {
-				// The container name and prefix go into the query string as given, and the same
-				// text forms the signed resource; e.g. "backups" and "user1" give
+				// The container name and prefix go into the query string as given; e.g.
+				// "backups" and "user1" give
 				// "backups?restype=container&comp=list&prefix=user1".
 				resource = string.Format ("{0}?restype=container&comp=list&prefix={1}", containerName, prefix);
 			} else {
@@ -355,7 +355,7 @@ namespace OMN2.Utils
 			int blobLength = 0;
 
 			//this is the raw representation of the message which is used when creating the signature
-			string message = String.Format("{0}\n\n\n{1}\n\n\n\n\n\n\n\n\n{2}\n{3}", verb, blobLength, "x-ms-blob-type:" + BlobType + "\nx-ms-date:" + msDate + "\nx-ms-version:" + msVersion, string.Format("/{0}/{1}", Account, resource));
+			string message = String.Format("{0}\n\n\n{1}\n\n\n\n\n\n\n\n\n{2}\n{3}", verb, blobLength, "x-ms-blob-type:" + BlobType + "\nx-ms-date:" + msDate + "\nx-ms-version:" + msVersion, string.Format("/{0}/{1}\ncomp:list\nprefix:{2}\nrestype:container", Account, containerName, prefix));
 
 			//authorization header
 			string authorizationHeader = CreateAuthorizationHeader(message);
