@@ -35,7 +35,8 @@ namespace OMN2.Utils
 
         public void Close()
         {
-            NSNotificationCenter.DefaultCenter.RemoveObserver(_missingFilesWindowController);
+            if (_missingFilesWindowController != null)
+                NSNotificationCenter.DefaultCenter.RemoveObserver(_missingFilesWindowController);
 
             ServiceLocator.Instance.GetService<IDispatchOnUIThread>().Invoke(() =>
             {
