@@ -100,13 +100,15 @@ namespace OMN2.ViewModels
                         }
                         else
                         {
-                            cloudBlobs.Add(blob.Url.ToString().Substring(blob.Url.ToString().LastIndexOf(prefix) + prefix.Length + 1));
+                            var name = blob.Url.ToString().Substring(blob.Url.ToString().LastIndexOf(prefix) + prefix.Length);
+                            cloudBlobs.Add(name.StartsWith("/") ? name.Substring(1) : name);
                         }
                     }
                 }
             }
             catch (Exception e)
             {
+                Console.WriteLine(e.StackTrace);
             }
 
             return cloudBlobs;
@@ -143,6 +145,7 @@ namespace OMN2.ViewModels
             }
             catch (Exception e)
             {
+                Console.WriteLine(e.StackTrace);
             }
 
             return null;
@@ -169,7 +172,7 @@ namespace OMN2.ViewModels
                 Blob blob;
                 if (isUserDataServer)
                 {
-                    blob = await cloudClientAccountUserData.GetBlob(containerName, blobName);
+                    blob = await cloudClientAccountUserData.GetBlobReference(containerName, blobName);
                 }
                 else
                 {
@@ -322,6 +325,7 @@ namespace OMN2.ViewModels
             }
             catch (Exception e)
             {
+                Console.WriteLine(e.StackTrace);
             }
 
             return uploaded;
@@ -384,6 +388,7 @@ namespace OMN2.ViewModels
             }
             catch (Exception e)
             {
+                Console.WriteLine(e.StackTrace);
             }
 
             return deleted;
