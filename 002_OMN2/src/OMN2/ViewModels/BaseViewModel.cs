@@ -116,7 +116,17 @@ namespace OMN2.ViewModels
                 return;
             }
 
-            action.Invoke();
+            dataLoadedEvent.Reset();
+            try
+            {
+                action.Invoke();
+            }
+            catch
+            {
+                dataLoadedEvent.Set();
+                Interlocked.Exchange(ref busyLoading, 0);
+                throw;
+            }
             dataLoadedEvent.Set();
         }
 
