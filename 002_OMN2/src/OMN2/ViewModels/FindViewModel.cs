@@ -135,6 +135,10 @@ namespace OMN2.ViewModels
             {
                 Progress = "Canceled!";
             }
+            else if (e.Error != null)
+            {
+                Progress = "Download failed: " + e.Error.Message;
+            }
 
             Download = false;
         }
@@ -279,6 +283,7 @@ namespace OMN2.ViewModels
         }
 
         BackgroundWorker _backgroundWorker;
+        private readonly object _searchLock = new object();
         public void ExecuteSearchCommand()
         {
             if (SearchText == null || SearchText.Length < MIN_SEARCH_STRING)
@@ -292,6 +297,8 @@ namespace OMN2.ViewModels
 
         private void backgroundWorker_DoWork(object sender, DoWorkEventArgs e)
         {
+            lock (_searchLock)
+            {
             Searching = true;
 
             Places.Clear();
@@ -407,6 +414,7 @@ namespace OMN2.ViewModels
                };
 
             Searching = false;
+            }
         }
 
         public event EventHandler<EventArgs> RequestClose;
