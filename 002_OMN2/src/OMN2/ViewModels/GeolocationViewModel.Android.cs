@@ -76,7 +76,6 @@ namespace OMN2.ViewModels
             get { return _status; }
             set
             {
-                _status = value;
                 SetProperty(ref _status, value, "Status");
                 NotifyPropertyChanged("IconName");
             }
