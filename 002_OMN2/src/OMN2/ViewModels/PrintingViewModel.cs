@@ -320,7 +320,7 @@ namespace OMN2.ViewModels
                     for (var x = tNumPapers * -0.5; x < tNumPapers * 0.5; x++)
                         for (var y = tNumPapers * -0.5; y < tNumPapers * 0.5; y++)
                         {
-                            var tTile = new PixelPoint(tCentre.x + (x * tDesiredWidth * (1.0 - _selectedOverlap)) + tDesiredWidth / 2.0, tCentre.y + (y * tDesiredHeight * (1.0 - _selectedOverlap)) + tDesiredHeight / 2.0, tMtzId);
+                            var tTile = new PixelPoint(tCentre.x + (x * tDesiredWidth * (1.0 - _selectedOverlap)) + tDesiredWidth * (1.0 - _selectedOverlap) / 2.0, tCentre.y + (y * tDesiredHeight * (1.0 - _selectedOverlap)) + tDesiredHeight * (1.0 - _selectedOverlap) / 2.0, tMtzId);
                             _printablePixelRects.Add(new PixelRect(tTile, tDesiredWidth, tDesiredHeight));
                         }
                     StaticData.ForceRepaint = true;
