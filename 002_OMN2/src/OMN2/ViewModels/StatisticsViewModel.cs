@@ -53,6 +53,8 @@ namespace OMN2.ViewModels
                     return TrackSegStatsCols(_trkseg);
                 if (_track != null)
                     return TrackStatsCols(_track);
+                if (_waypoint1 != null)
+                    return WaypointStatsCols(_waypoint1);
 
                 GPX gpx = GPXManager.LastSelectionWasAGpx();
                 if (gpx != null)
@@ -545,7 +547,7 @@ namespace OMN2.ViewModels
                         DisplayStrings.Height(_trkseg.TotalAscent),
                         DisplayStrings.Height(_trkseg.TotalDescent));
                 }
-                if (_track != null) // display selected track stats in the title
+                else if (_track != null) // display selected track stats in the title
                 {
                     s = string.Format(
                         "Track: {0}, Ascent: {1}, Descent: {2}.",
