@@ -33,6 +33,15 @@ namespace OMN2Core.Utils
         }
 
 
+        protected override void ClearItems()
+        {
+            foreach (T item in this)
+            {
+                item.PropertyChanged -= ItemPropertyChanged;
+            }
+            base.ClearItems();
+        }
+
         private void FullObservableCollectionCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
             // NewItems holds added items and the new item of a replace; OldItems holds removed
@@ -67,12 +76,16 @@ namespace OMN2Core.Utils
             }
         }
 
-        public event PropertyChangedEventHandler PropertyChanged;
+        public new event PropertyChangedEventHandler PropertyChanged
+        {
+            add { base.PropertyChanged += value; }
+            remove { base.PropertyChanged -= value; }
+        }
 
 
         private void OnPropertyChanged([CallerMemberName] string propertyName = null)
         {
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+            base.OnPropertyChanged(new PropertyChangedEventArgs(propertyName));
         }
 
         private void ItemPropertyChanged(object sender, PropertyChangedEventArgs e)
