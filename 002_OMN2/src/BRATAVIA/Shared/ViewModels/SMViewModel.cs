@@ -20,6 +20,7 @@ namespace BRATAVIA.Shared.ViewModels
             }
             set
             {
+                value = value.UsingColorSpace(NSColorSpace.GenericRGBColorSpace) ?? value;
                 CurrentLineStyle.LineAlpha = (byte)(value.AlphaComponent * 255);
                 CurrentLineStyle.LineRed = (byte)(value.RedComponent * 255);
                 CurrentLineStyle.LineGreen = (byte)(value.GreenComponent * 255);
@@ -39,6 +40,7 @@ namespace BRATAVIA.Shared.ViewModels
             }
             set
             {
+                value = value.UsingColorSpace(NSColorSpace.GenericRGBColorSpace) ?? value;
                 CurrentWpStyle.TextAlpha = (byte)(value.AlphaComponent * 255);
                 CurrentWpStyle.TextRed = (byte)(value.RedComponent * 255);
                 CurrentWpStyle.TextGreen = (byte)(value.GreenComponent * 255);
@@ -57,6 +59,7 @@ namespace BRATAVIA.Shared.ViewModels
             }
             set
             {
+                value = value.UsingColorSpace(NSColorSpace.GenericRGBColorSpace) ?? value;
                 CurrentWpStyle.BackgroundAlpha = (byte)(value.AlphaComponent * 255);
                 CurrentWpStyle.BackgroundRed = (byte)(value.RedComponent * 255);
                 CurrentWpStyle.BackgroundGreen = (byte)(value.GreenComponent * 255);
