@@ -1188,7 +1188,7 @@ namespace CALROREX.Mac
         {
             base.FlagsChanged(theEvent);
             System.UInt32 res;
-            res = (uint)((int)theEvent.ModifierFlags) & 0xFFFF0000;
+            res = (uint)((int)theEvent.ModifierFlags) & 0xFFFF0000 & ~(uint)NSEventModifierMask.AlphaShiftKeyMask;
             var result = (NSEventModifierMask)(System.Enum.ToObject(typeof(NSEventModifierMask), res));
 
 
