@@ -25,7 +25,6 @@ namespace BRATAVIA.Shared
             lock (_queue)
             {
                 if (_queue.Contains(aMapTilePoint)) return;
-                if (CurrentlyLoading.ContainsKey(aMapTilePoint.MapTilePoint)) return;
                 _queue.AddLast(aMapTilePoint);
             }
             StartLoads();
