@@ -75,11 +75,17 @@ namespace OMN2
             _logoRectangle = new Texture2D(StaticGraphics.GraphicsDevice,1,1);
             _logoRectangle.SetData(new[] {Color.MelvatraBlue});
 
+            _waitIcon1?.Dispose();
             _waitIcon1 = IconManager.GetTexture(StaticGraphics.GraphicsDevice, NSImage.ImageNamed("loading1.png"));
+            _waitIcon2?.Dispose();
             _waitIcon2 = IconManager.GetTexture(StaticGraphics.GraphicsDevice, NSImage.ImageNamed("loading2.png"));
+            _waitIcon3?.Dispose();
             _waitIcon3 = IconManager.GetTexture(StaticGraphics.GraphicsDevice, NSImage.ImageNamed("loading3.png"));
+            _waitIcon4?.Dispose();
             _waitIcon4 = IconManager.GetTexture(StaticGraphics.GraphicsDevice, NSImage.ImageNamed("loading4.png"));
+            _waitIcon5?.Dispose();
             _waitIcon5 = IconManager.GetTexture(StaticGraphics.GraphicsDevice, NSImage.ImageNamed("loading5.png"));
+            _waitIcon6?.Dispose();
             _waitIcon6 = IconManager.GetTexture(StaticGraphics.GraphicsDevice, NSImage.ImageNamed("loading6.png"));
         }
 
