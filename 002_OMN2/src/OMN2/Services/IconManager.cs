@@ -831,6 +831,8 @@ namespace OMN2.Services
             {
                 if (melvatraIconFolder.FolderName == aNewFolderName)
                 {
+                    //Load the picture before its stored record is removed.
+                    var lIcon = melvatraIcon.Icon;
                     melvatraIcon.DeleteFromDatabase();
                     melvatraIcon.FolderName = aNewFolderName;
                     melvatraIconFolder.Icons.Add(melvatraIcon);
@@ -861,6 +863,8 @@ namespace OMN2.Services
                 iconFolder.Icons.Remove(melvatraIcon);
                 if (melvatraIcon != null)
                 {
+                    //Load the picture before its stored record is removed.
+                    var lIcon = melvatraIcon.Icon;
                     melvatraIcon.DeleteFromDatabase();
                     melvatraIcon.DisplayName = tNewIconName;
                     iconFolder.Icons.Add(melvatraIcon);
@@ -888,6 +892,8 @@ namespace OMN2.Services
             AddFolder(aNewFolderName);
             foreach (var icon in iconFolder.Icons)
             {
+                //Load the picture before its stored record is removed.
+                var lIcon = icon.Icon;
                 icon.DeleteFromDatabase();
                 icon.FolderName = aNewFolderName;
                 icon.SaveToDatabase();
