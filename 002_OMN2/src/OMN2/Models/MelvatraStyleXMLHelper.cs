@@ -204,7 +204,7 @@ namespace OMN2.Models
             {
                     MobileServiceCollection < StyleLineDb, StyleLineDb> results = await
                         AzureCloud.StyleLineTable.Where(
-                            u => u.Name == aLineStyle.Name).ToCollectionAsync();
+                            u => u.UserId == StaticSettings.UserId && u.Name == aLineStyle.Name).ToCollectionAsync();
                     await AzureCloud.StyleLineTable.DeleteAsync(results?.FirstOrDefault());
             }
             catch (Exception ex)
@@ -218,7 +218,7 @@ namespace OMN2.Models
             {
                     MobileServiceCollection<StyleWpDb, StyleWpDb> results = await
                         AzureCloud.StyleWpTable.Where(
-                            u => u.Name == aWpStyle.Name).ToCollectionAsync();
+                            u => u.UserId == StaticSettings.UserId && u.Name == aWpStyle.Name).ToCollectionAsync();
                     StyleWpDb db = results?.FirstOrDefault();
                     await AzureCloud.StyleWpTable.DeleteAsync(db);
             }
