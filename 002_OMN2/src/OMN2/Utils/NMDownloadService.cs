@@ -261,7 +261,7 @@ namespace OMN2.Utils
         {
             lock (_pkgQueue)
             {
-                _pkgQueue = new LinkedList<NMDPkgpoint>();
+                _pkgQueue.Clear();
             }
         }
 
