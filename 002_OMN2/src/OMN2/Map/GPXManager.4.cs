@@ -452,8 +452,7 @@ namespace OMN2.Map
 
             if (StaticSettings.AutoSave)
             {
-                await Save(aGpx);
-                return true;
+                return await Save(aGpx);
             }
 
             bool? tSave = await MessageBoxShared.ShowQuestionCancelAsync(String.Format("Save changes to file {0}?", aGpx.name), "Save Changes?");
@@ -461,7 +460,7 @@ namespace OMN2.Map
                 return false;
 
             if (tSave.Value)
-                await Save(aGpx);
+                return await Save(aGpx);
 
             return true;
         }
