@@ -81,10 +81,10 @@ namespace BRATAVIA.Shared.Utils
           {
             StaticData.TracklogGpx = gpx;
 
-            if (gpx.Tracks.Count <= TrackCount) return;
+            if (TrackCount < 0 || gpx.Tracks.Count <= TrackCount) return;
             StaticData.TracklogTrk = gpx.Tracks[TrackCount];
 
-            if (gpx.Tracks[TrackCount].trkseg.Count <= TrackSegCount) return;
+            if (TrackSegCount < 0 || gpx.Tracks[TrackCount].trkseg.Count <= TrackSegCount) return;
             StaticData.TracklogTrkseg = gpx.Tracks[TrackCount].trkseg[TrackSegCount];
           }
         }
@@ -124,7 +124,7 @@ namespace BRATAVIA.Shared.Utils
         {
           TracklogGpxDbId = StaticData.TracklogGpx?.DatabaseID;
           
-          if (StaticData.TracklogGpx?.Tracks != null)
+          if (StaticData.TracklogGpx?.Tracks != null && StaticData.TracklogTrk != null)
           {
             foreach (var track in StaticData.TracklogGpx?.Tracks)
             {
