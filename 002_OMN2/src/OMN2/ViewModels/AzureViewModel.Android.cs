@@ -182,6 +182,7 @@ namespace OMN2.ViewModels
             }
             catch (Exception e)
             {
+                Console.WriteLine(e.StackTrace);
             }
 
             return null;
@@ -288,6 +289,7 @@ namespace OMN2.ViewModels
             }
             catch (Exception e)
             {
+                Console.WriteLine(e.StackTrace);
             }
 
             return uploaded;
