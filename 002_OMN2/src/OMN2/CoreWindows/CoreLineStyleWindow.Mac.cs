@@ -24,6 +24,7 @@ namespace OMN2.CoreWindows
 				_LineStyleWindowController = new CALROREX.Mac.LineStyleWindowController ();
 			}
 
+			NSNotificationCenter.DefaultCenter.RemoveObserver (_LineStyleWindowController);
 			NSNotificationCenter.DefaultCenter.AddObserver (_LineStyleWindowController, new Selector ("MainWindowActiveNotification:"), (NSString)"MainWindowActiveNotification", null);
 			NSNotificationCenter.DefaultCenter.AddObserver (_LineStyleWindowController, new Selector ("ResignAppNotification:"), (NSString)"AppResignActiveNotification", null);
 			NSNotificationCenter.DefaultCenter.AddObserver (_LineStyleWindowController, new Selector ("ActiveAppNotification:"), (NSString)"AppBecomeActiveNotification", null);	

@@ -24,6 +24,7 @@ namespace OMN2.CoreWindows
 				_WaypointStyleWindowController = new CALROREX.Mac.WaypointStyleWindowController (); 
 			}
 
+			NSNotificationCenter.DefaultCenter.RemoveObserver (_WaypointStyleWindowController);
 			NSNotificationCenter.DefaultCenter.AddObserver (_WaypointStyleWindowController, new Selector ("MainWindowActiveNotification:"), (NSString)"MainWindowActiveNotification", null);
 			NSNotificationCenter.DefaultCenter.AddObserver (_WaypointStyleWindowController, new Selector ("ResignAppNotification:"), (NSString)"AppResignActiveNotification", null);
 			NSNotificationCenter.DefaultCenter.AddObserver (_WaypointStyleWindowController, new Selector ("ActiveAppNotification:"), (NSString)"AppBecomeActiveNotification", null);	

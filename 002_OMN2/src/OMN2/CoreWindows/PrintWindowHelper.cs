@@ -21,6 +21,9 @@ namespace OMN2.CoreWindows
 			if (_printWindowController == null) {
 				_printWindowController = new PrintWindowController ();
 			}
+			NSNotificationCenter.DefaultCenter.RemoveObserver (_printWindowController, "MainWindowActiveNotification", null);
+			NSNotificationCenter.DefaultCenter.RemoveObserver (_printWindowController, "AppResignActiveNotification", null);
+			NSNotificationCenter.DefaultCenter.RemoveObserver (_printWindowController, "AppBecomeActiveNotification", null);
 			NSNotificationCenter.DefaultCenter.AddObserver (_printWindowController, new Selector ("MainWindowActiveNotification:"), 
 				new Foundation.NSString ("MainWindowActiveNotification"), null);
 			NSNotificationCenter.DefaultCenter.AddObserver (_printWindowController, new Selector ("ResignAppNotification:"), 

@@ -32,6 +32,7 @@ namespace OMN2.Utils
         {
             MyMapsWindowController.Instance.ShowWindow(NSApplication.SharedApplication);
 
+            Close();
             NSNotificationCenter.DefaultCenter.AddObserver(MyMapsWindowController.Instance,
                 new Selector("MainWindowActiveNotification:"),
                 new NSString("MainWindowActiveNotification"), null);
