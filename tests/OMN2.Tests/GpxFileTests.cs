@@ -2,6 +2,7 @@ using System.Threading.Tasks;
 using System.IO;
 using System.Linq;
 using OMN2.Map;
+using OMN2.Utils;
 using Xunit;
 
 namespace OMN2.Tests
@@ -27,6 +28,8 @@ namespace OMN2.Tests
         private const string Gpx10 = @"<?xml version=""1.0""?>
 <gpx version=""1.0"" creator=""test"" xmlns=""http://www.topografix.com/GPX/1/0"">
   <name>Old file</name>
+  <author>Ann Walker</author>
+  <wpt lat=""54.2"" lon=""-3.0""><name>Cairn</name><url>http://example.com/cairn</url></wpt>
   <trk><name>Old walk</name>
     <trkseg><trkpt lat=""54.0"" lon=""-3.0""><ele>100</ele></trkpt><trkpt lat=""54.01"" lon=""-3.0""/></trkseg>
     <trkseg><trkpt lat=""54.1"" lon=""-3.0""/></trkseg>
@@ -66,6 +69,8 @@ namespace OMN2.Tests
 
             Assert.Equal("1.1", gpx.version);
             Assert.Equal("Old file", gpx.metadata.name);
+            Assert.Equal("Ann Walker", gpx.metadata.author.name);
+            Assert.Equal("http://example.com/cairn", gpx.Waypoints.Single().link.Single().href);
             var segments = gpx.Tracks.Single().trkseg;
             Assert.Equal(new[] { 2, 1 }, segments.Select(s => s.TrackPoints.Count));
             Assert.Equal(100m, segments[0].TrackPoints[0].ele);
@@ -106,6 +111,29 @@ namespace OMN2.Tests
 
             Assert.Equal("Large Icon", saved.Routes.Single().RoutePoints[0].WpStyleName);
             Assert.NotEqual("Large Icon", saved.Routes.Single().RoutePoints[1].WpStyleName);
+        }
+
+        [Fact]
+        public async Task SelectedWaypointsDroppedBelowTheLastOfThemKeepTheirPlace()
+        {
+            var gpx = await GPXManager.LoadGPXFile(WriteFile("walk.gpx", Gpx11));
+            gpx.Waypoints[1].IsSelected = true;
+            gpx.Waypoints[2].IsSelected = true;
+
+            GPXManager.ReorderWaypoints(gpx.Waypoints[2], false);
+
+            Assert.Equal(new[] { "Alpha", "Beta", "Gamma" }, gpx.Waypoints.Select(w => w.name));
+        }
+
+        [Fact]
+        public async Task ExitWithAutoSaveIsRefusedWhenAChangedFileCannotBeSaved()
+        {
+            var gpx = await GPXManager.LoadGPXFile(WriteFile("walk.gpx", Gpx11));
+            gpx.FileName = Path.Combine(Home, "gone", "walk.gpx");
+            gpx.IsDirty = true;
+            StaticSettings.AutoSave = true;
+
+            Assert.False(await GPXManager.AllowExit("Save changes?", "Exit"));
         }
     }
 }

@@ -26,6 +26,12 @@ namespace OMN2.Tests
             var west = new GP(new GPGrid_OSGBLatLon(51, 28, 40, -0.0, 0, 5.31));
             west.ConvertTo(GPDatum.NatGridUK);
             Assert.Equal(538770.94, west.xValue, 0.01);
+
+            // A height keeps its value through the datum change and back.
+            var high = new GP(new GPGrid_WGS84(52.657977, 1.716038, 100.0));
+            high.ConvertTo(GPDatum.NatGridUK);
+            high.ConvertTo(GPDatum.WGS84);
+            Assert.Equal(100, high.heightValue, 0.05);
         }
 
         [Fact]
@@ -76,6 +82,10 @@ namespace OMN2.Tests
 
             var square = new GD(new GP(GPDatum.NatGridUK, 400000, 100000), new GP(GPDatum.NatGridUK, 403000, 104000));
             Assert.Equal(5000, square.GetFlatDistance, 0.000001);
+
+            // A point on the line between two others lies no distance from it.
+            var onLine = new GD(new GP(GPDatum.WGS84, 5.0, 60.0946573), new GP(GPDatum.WGS84, 0.0, 60.0), new GP(GPDatum.WGS84, 10.0, 60.0));
+            Assert.InRange(onLine.GetFlatDistance, 0, 5);
         }
     }
 }

@@ -145,6 +145,7 @@ namespace OMN2.Tests
             go.Zone = "30";
             go.UtmX = "699293";
             go.UtmY = "5710230";
+            Assert.True(go.IsGoEnabled);
             go.GoCommand.Execute(null);
             AssertCentre(Pixel(new GP(new GPGrid_WGS84(51.5080, -0.1281))), 10);
 
@@ -266,6 +267,69 @@ namespace OMN2.Tests
             map.Dispose();
             // The window's view model lives as long as the program; the next tests have no map.
             GPXManager.GPXSelectionEventUpdate -= (GPXManager.GPXSelectionUpdate)Delegate.CreateDelegate(typeof(GPXManager.GPXSelectionUpdate), print, "GpxManagerOnGpxSelectionEventUpdate");
+        }
+
+        [Fact]
+        public void AStoredIconKeepsItsPictureWhenMadeAFavouriteOrMoved()
+        {
+            IconManager.ReLoad();
+            IconManager.Load();
+            var png = Path.Combine(Home, "Tent.png");
+            using (var picture = new System.Drawing.Bitmap(16, 16))
+                picture.Save(png, System.Drawing.Imaging.ImageFormat.Png);
+            var icons = new IconManagerViewModel();
+            ModalAnswers.Enqueue(png);
+            icons.ImportCommand.Execute(null);
+
+            var steps = new Action[]
+            {
+                () => { IconManager.GetMelvatraIconfromDisplayName("Tent").IsSelected = true; icons.FavouriteCommand.Execute(null); },
+                () => { IconManager.AddFolder("Camps"); icons.MoveFolder(IconManager.GetMelvatraIconfromDisplayName("Tent"), "Camps"); },
+            };
+            foreach (var step in steps)
+            {
+                // As after a restart: the pictures are read from the store when first drawn.
+                IconManager.ReLoad();
+                IconManager.Load();
+                step();
+                IconManager.ReLoad();
+                IconManager.Load();
+                var tent = IconManager.GetMelvatraIconfromDisplayName("Tent");
+                Assert.Equal("Tent", tent.DisplayName);
+                Assert.NotNull(tent.Icon);
+            }
+        }
+
+        [Fact]
+        public void TiledPagesWithAnOverlapAreCentredOnTheMap()
+        {
+            ServiceLocator.Instance.AddService(typeof(IDispatchOnUIThread), new CALROREX.Mac.DispatchAdapter(new Foundation.NSObject()));
+            ShowMap();
+            var print = new PrintingViewModel();
+            print.SelectedOverlap = "20%";
+            print.SelectedPageLayout = "Tiled 4 pages";
+
+            Assert.Equal(4, print.Pages());
+            Assert.InRange(print.PrintBoxes().Average(b => b.Centre().x), 13670 - 1, 13670 + 1);
+            Assert.InRange(print.PrintBoxes().Average(b => b.Centre().y), 20795 - 1, 20795 + 1);
+            GPXManager.GPXSelectionEventUpdate -= (GPXManager.GPXSelectionUpdate)Delegate.CreateDelegate(typeof(GPXManager.GPXSelectionUpdate), print, "GpxManagerOnGpxSelectionEventUpdate");
+        }
+
+        [Fact]
+        public async Task DeletingTheOnlyTravelTimeProfileRemovesItFromTheStore()
+        {
+            EstimatedTimeViewModel.EstimatedTimes.Clear();
+            var hiking = new EstimatedTime { Name = "Hiking", Ascent = 500, Descent = 0, Speed = 4 };
+            EstimatedTimeViewModel.EstimatedTimes.Add(hiking);
+            EstimatedTimeViewModel.SelectedEstimatedTimeProfile = hiking;
+            EstimatedTimeViewModel.Save();
+
+            ModalAnswers.Enqueue("Yes");
+            await EstimatedTimeViewModel.DeleteEsimatedTimeProfile();
+            EstimatedTimeViewModel.Clear();
+            await EstimatedTimeViewModel.Load();
+
+            Assert.DoesNotContain(EstimatedTimeViewModel.EstimatedTimes, e => e.Name == "Hiking");
         }
 
         [Fact]
