@@ -135,7 +135,7 @@ namespace OMN2.Tests
                 foreach (var y in new[] { 0, 10 })
                     WritePackage(new PkgPoint(x, y, 1010), 10, 10, DateTime.MinValue, (tx, ty) => Tile(x + tx, y + ty));
             StaticData.StartupComplete = true;
-            var map = StaticData.LeftMap = new DALTELIX();
+            var map = StaticData.LeftMap = new MapView();
             map.OnSizeChanged(new Size(400, 300));
             map.Centre = new PixelPoint(2000, 2000, 1010);
             Assert.Equal(2000, map.Centre.x, 3);

@@ -37,12 +37,12 @@ namespace OMN2.Tests
             while (ModalAnswers.Queue.TryDequeue(out _)) { }
         }
 
-        private static DALTELIX ShowMap()
+        private static MapView ShowMap()
         {
             // As the start leaves them.
             StaticData.DeviceServices = new CoreDeviceServices(new DeviceServices());
             StaticData.StartupComplete = true;
-            StaticData.LeftMap = new DALTELIX { Centre = new PixelPoint(13670, 20795, 1010) };
+            StaticData.LeftMap = new MapView { Centre = new PixelPoint(13670, 20795, 1010) };
             return StaticData.LeftMap;
         }
 

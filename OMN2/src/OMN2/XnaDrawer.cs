@@ -26,7 +26,7 @@ namespace OMN2
             double length = Math.Sqrt((aX2 - aX1) * (aX2 - aX1) + (aY2 - aY1) * (aY2 - aY1));
             float angle = (float)Math.Atan2(aY2 - aY1, aX2 - aX1);
             var dest = new Microsoft.Xna.Framework.Rectangle((int)aX1, (int)aY1, (int)Math.Ceiling(length), aWidth);
-            aSpriteBatch.Draw(BRATAVIA.Shared.DALTELIXHelper.Pixel, dest, null, MakeColor(aColor), angle, new Microsoft.Xna.Framework.Vector2(0, 0.5f), SpriteEffects.None, aDepth);
+            aSpriteBatch.Draw(BRATAVIA.Shared.MapViewHelper.Pixel, dest, null, MakeColor(aColor), angle, new Microsoft.Xna.Framework.Vector2(0, 0.5f), SpriteEffects.None, aDepth);
         }
     }
 }

@@ -397,20 +397,20 @@ namespace BRATAVIA.Shared
                         double tCircleImageRadius;
                         if (tPixelPoint.Y < tFullRect.Top)
                         {
-                            tCircleImageWidth = DALTELIXHelper.CircleFilledTexture2D.Width * aZoom / 2;
+                            tCircleImageWidth = MapViewHelper.CircleFilledTexture2D.Width * aZoom / 2;
                             if (tCircleImageWidth < 8) tCircleImageWidth = 8;
                             tCircleImageRadius = tCircleImageWidth / 2;
                             Microsoft.Xna.Framework.Rectangle tDest = new Microsoft.Xna.Framework.Rectangle((int)(tPixelPoint.X - tCircleImageRadius), (int)(tPixelPoint.Y - tCircleImageRadius), (int)tCircleImageWidth, (int)tCircleImageWidth);
-                            Microsoft.Xna.Framework.Rectangle tSourceRect = new Microsoft.Xna.Framework.Rectangle(0, 0, DALTELIXHelper.CircleFilledTexture2D.Width, DALTELIXHelper.CircleFilledTexture2D.Height);
-                            aSpriteBatch.Draw(DALTELIXHelper.CircleFilledTexture2D, tDest, tSourceRect, Microsoft.Xna.Framework.Color.Red);
+                            Microsoft.Xna.Framework.Rectangle tSourceRect = new Microsoft.Xna.Framework.Rectangle(0, 0, MapViewHelper.CircleFilledTexture2D.Width, MapViewHelper.CircleFilledTexture2D.Height);
+                            aSpriteBatch.Draw(MapViewHelper.CircleFilledTexture2D, tDest, tSourceRect, Microsoft.Xna.Framework.Color.Red);
                         }
 
-                        tCircleImageWidth = DALTELIXHelper.CircleFilledTexture2D.Width / 2.0;
+                        tCircleImageWidth = MapViewHelper.CircleFilledTexture2D.Width / 2.0;
                         if (tCircleImageWidth < 8) tCircleImageWidth = 8;
                         tCircleImageRadius = tCircleImageWidth / 2;
                         Microsoft.Xna.Framework.Rectangle _Dest = new Microsoft.Xna.Framework.Rectangle((int)(tXCoord + _ProfileRect.X - tCircleImageRadius), (int)(_Heights[tXCoord] - tCircleImageRadius), (int)tCircleImageWidth, (int)tCircleImageWidth);
-                        Microsoft.Xna.Framework.Rectangle _SourceRect = new Microsoft.Xna.Framework.Rectangle(0, 0, DALTELIXHelper.CircleFilledTexture2D.Width, DALTELIXHelper.CircleFilledTexture2D.Height);
-                        aSpriteBatch.Draw(DALTELIXHelper.CircleFilledTexture2D, _Dest, _SourceRect, Microsoft.Xna.Framework.Color.Red);
+                        Microsoft.Xna.Framework.Rectangle _SourceRect = new Microsoft.Xna.Framework.Rectangle(0, 0, MapViewHelper.CircleFilledTexture2D.Width, MapViewHelper.CircleFilledTexture2D.Height);
+                        aSpriteBatch.Draw(MapViewHelper.CircleFilledTexture2D, _Dest, _SourceRect, Microsoft.Xna.Framework.Color.Red);
 
                         XnaDrawer.DrawLine(aSpriteBatch, aGraphicsDevice, System.Drawing.Color.Red, 2, tXCoord + _ProfileRect.X, _Heights[tXCoord], tXCoord + _ProfileRect.X, ProfileY(0), 0.5f); //draw line to x axis
                     }

@@ -239,7 +239,7 @@ namespace BRATAVIA.Shared
                     GraphicsDevice = new GraphicsDevice(GraphicsAdapter.DefaultAdapter, GraphicsProfile.HiDef, presentationParameters);
                 }
                 SpriteBatch = new SpriteBatch(GraphicsDevice);
-                DALTELIXHelper.Init(GraphicsDevice);
+                MapViewHelper.Init(GraphicsDevice);
                 var services = new Microsoft.Xna.Framework.GameServiceContainer();
                 services.AddService(typeof(IGraphicsDeviceService), new ContentGraphicsService(GraphicsDevice));
                 _content = new Microsoft.Xna.Framework.Content.ContentManager(services, "Content");

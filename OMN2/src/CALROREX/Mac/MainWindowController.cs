@@ -21,7 +21,7 @@ namespace CALROREX.Mac
     [Register("MainWindowController")]
     public class MainWindowController : NSWindowController
     {
-        private DALTELIX _daltelix;
+        private MapView _mapView;
 
         [DllImport("/usr/lib/libobjc.dylib", EntryPoint = "objc_msgSend")]
         private extern static IntPtr void_objc_msgSend_IntPtr(IntPtr receiver, IntPtr selector, IntPtr obj);
@@ -77,18 +77,18 @@ namespace CALROREX.Mac
         [Export("zoomOutAction:")]
         private void ZoomOutAction(NSButton obj)
         {
-            if (_daltelix != null)
+            if (_mapView != null)
             {
-                _daltelix.Zoom -= 0.05;
+                _mapView.Zoom -= 0.05;
             }
         }
 
         [Export("zoomInAction:")]
         private void ZoomInAction(NSButton obj)
         {
-            if (_daltelix != null)
+            if (_mapView != null)
             {
-                _daltelix.Zoom += 0.05;
+                _mapView.Zoom += 0.05;
             }
         }
 
@@ -144,30 +144,30 @@ namespace CALROREX.Mac
         {
             get
             {
-                if (_daltelix == null)
+                if (_mapView == null)
                 {
                     return null;
                 }
 
-                return _daltelix.Centre;
+                return _mapView.Centre;
             }
             set
             {
-                if (_daltelix != null)
+                if (_mapView != null)
                 {
-                    _daltelix.Centre = value;
+                    _mapView.Centre = value;
                 }
             }
         }
 
         public int GetMapTypeZoomID()
         {
-            if (_daltelix == null)
+            if (_mapView == null)
             {
                 return 0;
             }
 
-            return _daltelix.MapTypeZoomID;
+            return _mapView.MapTypeZoomID;
         }
 
         #endregion
@@ -237,39 +237,39 @@ namespace CALROREX.Mac
 
             //Setup context menu
             ContextMenu.AutoEnablesItems = false;
-            AddWaypointMenuItem.Activated += (sender, e) => _daltelix.AddWaypoint();
+            AddWaypointMenuItem.Activated += (sender, e) => _mapView.AddWaypoint();
             EditWaypointMenuItem.Activated += (sender, e) => CoreEditWaypoint.Show();
-            StartRouteMenuItem.Activated += (sender, e) => _daltelix.StartRoute();
-            EndRouteMenuItem.Activated += (sender, e) => _daltelix.EndRoute(_daltelix.Zoom);
-            ContinueRouteMenuItem.Activated += (sender, e) => _daltelix.ContinueRoute();
+            StartRouteMenuItem.Activated += (sender, e) => _mapView.StartRoute();
+            EndRouteMenuItem.Activated += (sender, e) => _mapView.EndRoute(_mapView.Zoom);
+            ContinueRouteMenuItem.Activated += (sender, e) => _mapView.ContinueRoute();
             DeleteRouteMenuItem.Activated += (sender, e) => GPXManager.DeleteCollection();
             DeleteMenuItem.Activated += (sender, e) => GPXManager.DeleteSelections();
             CloseProfileMenuItem.Activated += (sender, e) => StaticData.ShowProfile = false;
             ShowProfileMenuItem.Activated += (sender, e) => StaticData.ShowProfile = !StaticData.ShowProfile;
 
-            //Initialize DALTELIX
-            _daltelix = new DALTELIX();
-            _daltelix.Centre = StaticSettings.LeftMapCenterPoint;
-            _daltelix.Zoom = StaticSettings.Zoom;
+            //Initialize MapView
+            _mapView = new MapView();
+            _mapView.Centre = StaticSettings.LeftMapCenterPoint;
+            _mapView.Zoom = StaticSettings.Zoom;
 
-            _daltelix.Run();
-            OMN2.Utils.StaticData.LeftMap = _daltelix;
+            _mapView.Run();
+            OMN2.Utils.StaticData.LeftMap = _mapView;
 
-            CoreGraphics.CGRect bounds = _daltelix.Window.Frame;
+            CoreGraphics.CGRect bounds = _mapView.Window.Frame;
             CoreGraphics.CGRect r = Window.ContentView.Frame;
 
-            _daltelix.GraphicsDevice.PresentationParameters.BackBufferWidth = (int)r.Width;
-            _daltelix.GraphicsDevice.PresentationParameters.BackBufferHeight = (int)r.Height;
+            _mapView.GraphicsDevice.PresentationParameters.BackBufferWidth = (int)r.Width;
+            _mapView.GraphicsDevice.PresentationParameters.BackBufferHeight = (int)r.Height;
 
             var viewport = new Microsoft.Xna.Framework.Graphics.Viewport();
             viewport.X = (int)r.X;
             viewport.Y = (int)r.Y;
             viewport.Width = (int)r.Width;
             viewport.Height = (int)r.Height;
-            _daltelix.GraphicsDevice.Viewport = viewport;
+            _mapView.GraphicsDevice.Viewport = viewport;
 
-            Window.ContentView = _daltelix.Window;
-            _daltelix.Window.NextResponder = this;
+            Window.ContentView = _mapView.Window;
+            _mapView.Window.NextResponder = this;
 
             Window.MakeFirstResponder(Window.ContentView);
 
@@ -306,7 +306,7 @@ namespace CALROREX.Mac
                 //Already on the UI thread...
                 if (args.PropertyName.Equals("Centre"))
                 {
-                    _daltelix.Centre = (PixelPoint)obj;
+                    _mapView.Centre = (PixelPoint)obj;
                 }
                 else if (args.PropertyName.Equals("RelatedMaps"))
                 {
@@ -420,7 +420,7 @@ namespace CALROREX.Mac
         {
             NSNotificationCenter.DefaultCenter.PostNotificationName("MainWindowActiveNotification", this);
 
-            _daltelix.MenuOpen = false;
+            _mapView.MenuOpen = false;
             //Don't use NSEvent.CurrentMouseLocation view is interpolated by 2 for zoom amount, use AppKit controller location in window
             CoreGraphics.CGPoint mouseLoc = theEvent.LocationInWindow;
             mouseLoc.Y = Window.ContentView.Frame.Height - mouseLoc.Y;
@@ -454,20 +454,20 @@ namespace CALROREX.Mac
                 if (StaticData.MouseDownOverProfile)
                 {
                     _MenuViewModel.Update();
-                    _daltelix.prevPointRight = aPointF;
+                    _mapView.prevPointRight = aPointF;
                     NSMenu.PopUpContextMenu(ContextMenu, theEvent, Window.ContentView);
                 }
                 else
                 {
                     if (!StaticData.CtrlKeyDown && !GPXManager.MoreThanOneItemSelected() && !StaticData.PlottingRoute) //No others selected so right mouse click make this only selected
                     {
-                        _daltelix.OnMouseMove(aPointF, false, _daltelix.Zoom);
-                        _daltelix.OnLeftMouseDown(aPointF);
-                        _daltelix.OnLeftMouseUp();
+                        _mapView.OnMouseMove(aPointF, false, _mapView.Zoom);
+                        _mapView.OnLeftMouseDown(aPointF);
+                        _mapView.OnLeftMouseUp();
                         _MenuViewModel.Update();
                     }
 
-                    _daltelix.prevPointRight = aPointF;
+                    _mapView.prevPointRight = aPointF;
                     NSMenu.PopUpContextMenu(ContextMenu, theEvent, Window.ContentView);
                 }
             }
@@ -478,8 +478,8 @@ namespace CALROREX.Mac
             else
             {
                 StaticData.RightMouseDown = false;
-                _daltelix.OnMouseMove(aPointF, false, _daltelix.Zoom);
-                _daltelix.OnLeftMouseDown(aPointF);
+                _mapView.OnMouseMove(aPointF, false, _mapView.Zoom);
+                _mapView.OnLeftMouseDown(aPointF);
             }
         }
         public override void RightMouseDown(NSEvent theEvent)
@@ -506,20 +506,20 @@ namespace CALROREX.Mac
                 StaticData.RightMouseDown = true;
 
                 _MenuViewModel.Update();
-                _daltelix.prevPointRight = aPointF;
+                _mapView.prevPointRight = aPointF;
                 NSMenu.PopUpContextMenu(ContextMenu, theEvent, Window.ContentView);
             }
             else
             {
                 if (!StaticData.CtrlKeyDown && !GPXManager.MoreThanOneItemSelected() && !StaticData.PlottingRoute) //No others selected so right mouse click make this only selected
                 {
-                    _daltelix.OnMouseMove(aPointF, false, _daltelix.Zoom);
-                    _daltelix.OnLeftMouseDown(aPointF);
-                    _daltelix.OnLeftMouseUp();
+                    _mapView.OnMouseMove(aPointF, false, _mapView.Zoom);
+                    _mapView.OnLeftMouseDown(aPointF);
+                    _mapView.OnLeftMouseUp();
                     _MenuViewModel.Update();
                 }
 
-                _daltelix.prevPointRight = aPointF;
+                _mapView.prevPointRight = aPointF;
                 NSMenu.PopUpContextMenu(ContextMenu, theEvent, Window.ContentView);
             }
         }
@@ -553,15 +553,15 @@ namespace CALROREX.Mac
                 }
                 else
                 {
-                    _daltelix.OnMouseMove(aPointF, false, _daltelix.Zoom);
-                    _mainViewModel.MousePositionChanged(_daltelix.PointFToPixelPoint(aPointF));
+                    _mapView.OnMouseMove(aPointF, false, _mapView.Zoom);
+                    _mainViewModel.MousePositionChanged(_mapView.PointFToPixelPoint(aPointF));
                 }
             }
         }
 
         public override void MouseDragged(NSEvent theEvent)
         {
-            if (_daltelix == null)
+            if (_mapView == null)
             {
                 return;
             }
@@ -581,7 +581,7 @@ namespace CALROREX.Mac
             }
             else
             {
-                _daltelix.OnMouseMove(aPointF, true, _daltelix.Zoom);
+                _mapView.OnMouseMove(aPointF, true, _mapView.Zoom);
             }
         }
 
@@ -590,21 +590,21 @@ namespace CALROREX.Mac
             base.MouseUp(theEvent);
             _resizingProfile = false;
             StaticData.RightMouseDown = null;
-            _daltelix.OnLeftMouseUp();
+            _mapView.OnLeftMouseUp();
         }
 
         public override void MagnifyWithEvent(NSEvent theEvent)
         {
-            if (_daltelix != null)
+            if (_mapView != null)
             {
-                _daltelix.Zoom += theEvent.Magnification;
+                _mapView.Zoom += theEvent.Magnification;
             }
         }
 
         public override void ScrollWheel(NSEvent theEvent)
         {
             base.ScrollWheel(theEvent);
-            if (_daltelix == null)
+            if (_mapView == null)
             {
                 return;
             }
@@ -614,11 +614,11 @@ namespace CALROREX.Mac
                 //Shift Key is pressed
                 if (theEvent.DeltaY > 0)
                 {
-                    _daltelix.Zoom -= 0.05;
+                    _mapView.Zoom -= 0.05;
                 }
                 else if (theEvent.DeltaY < 0)
                 {
-                    _daltelix.Zoom += 0.05;
+                    _mapView.Zoom += 0.05;
                 }
             }
             else
@@ -626,18 +626,18 @@ namespace CALROREX.Mac
                 if (theEvent.MomentumPhase != NSEventPhase.None || theEvent.Phase != NSEventPhase.None)
                 {
                     // use delta x and y to move map (Phase indicates gesture)
-                    _daltelix.Move(theEvent.DeltaX * _scrollMultiplier, theEvent.DeltaY * _scrollMultiplier);
+                    _mapView.Move(theEvent.DeltaX * _scrollMultiplier, theEvent.DeltaY * _scrollMultiplier);
                 }
                 else
                 {
                     //Ordinary mouse
                     if (theEvent.DeltaY > 0)
                     {
-                        _daltelix.Zoom += 0.05;
+                        _mapView.Zoom += 0.05;
                     }
                     else if (theEvent.DeltaY < 0)
                     {
-                        _daltelix.Zoom -= 0.05;
+                        _mapView.Zoom -= 0.05;
                     }
                 }
             }
@@ -645,7 +645,7 @@ namespace CALROREX.Mac
 
         public override void KeyDown(NSEvent theEvent)
         {
-            if (_daltelix == null)
+            if (_mapView == null)
             {
                 return;
             }
@@ -653,19 +653,19 @@ namespace CALROREX.Mac
             switch (theEvent.KeyCode)
             {
                 case 126: //up arrow
-                    _daltelix.Move(0, _mapPointsToMove);
+                    _mapView.Move(0, _mapPointsToMove);
                     break;
                 case 125: // down arrow
-                    _daltelix.Move(0, -_mapPointsToMove);
+                    _mapView.Move(0, -_mapPointsToMove);
                     break;
                 case 124: //right arrow
-                    _daltelix.Move(-_mapPointsToMove, 0);
+                    _mapView.Move(-_mapPointsToMove, 0);
                     break;
                 case 123: //left arrow
-                    _daltelix.Move(_mapPointsToMove, 0);
+                    _mapView.Move(_mapPointsToMove, 0);
                     break;
                 case 51:  //Delete key
-                    _daltelix.DeleteKey(_daltelix.Zoom);
+                    _mapView.DeleteKey(_mapView.Zoom);
                     break;
                 default:
                     break;
@@ -704,10 +704,10 @@ namespace CALROREX.Mac
 
         private void ShowMap(MapViewModel selectedMap)
         {
-            _daltelix.SelectedMap = selectedMap;
-            _daltelix.Reload();
+            _mapView.SelectedMap = selectedMap;
+            _mapView.Reload();
             var newScreenSize = new System.Drawing.Size((int)Window.ContentView.Frame.Size.Width, (int)Window.ContentView.Frame.Size.Height);
-            _daltelix.OnSizeChanged(newScreenSize);
+            _mapView.OnSizeChanged(newScreenSize);
             UpdateGotoMapList();
         }
 
@@ -744,7 +744,7 @@ namespace CALROREX.Mac
         public void LoadRelated(string longMapTypeZoomName)
         {
             int mapTypeID = MapTypes.MapTypeZoomID(longMapTypeZoomName, 1f, true);
-            _daltelix.ChangeMap(mapTypeID);
+            _mapView.ChangeMap(mapTypeID);
         }
 
         /// <summary>
@@ -752,7 +752,7 @@ namespace CALROREX.Mac
         /// </summary>
         private void UpdateGotoMapList()
         {
-            if (_daltelix == null)
+            if (_mapView == null)
             {
                 return;
             }
@@ -913,10 +913,10 @@ namespace CALROREX.Mac
         [Export("windowDidResize:")]
         public void WindowDidResize(Foundation.NSNotification notification)
         {
-            if (_daltelix != null)
+            if (_mapView != null)
             {
                 var newScreenSize = new System.Drawing.Size((int)Window.ContentView.Frame.Size.Width, (int)Window.ContentView.Frame.Size.Height);
-                _daltelix.OnSizeChanged(newScreenSize);
+                _mapView.OnSizeChanged(newScreenSize);
             }
         }
 

@@ -57,10 +57,10 @@ namespace OMN2.Services
         /// </summary>
         public virtual MapMovementControl GetNewMap()
         {
-            var daltelix = new MapMovementControl();
-            MapsList.Add(daltelix);
+            var mapView = new MapMovementControl();
+            MapsList.Add(mapView);
 
-            return daltelix;
+            return mapView;
         }
 
 

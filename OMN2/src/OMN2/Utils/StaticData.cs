@@ -99,13 +99,13 @@ namespace OMN2.Utils
 
         public static bool ForceTileReload { get; set; }
 
-        public static DALTELIX LeftMap { get; set; }
+        public static MapView LeftMap { get; set; }
 
-        public static DALTELIX RightMap { get; set; }
+        public static MapView RightMap { get; set; }
 
         public static bool LeftMapFocused { get; set; } = true;
 
-        public static DALTELIX FocusedMap => LeftMapFocused || RightMap == null ? LeftMap : RightMap;
+        public static MapView FocusedMap => LeftMapFocused || RightMap == null ? LeftMap : RightMap;
 
         public static GPDatum CurrentDatum { get; set; } = GPDatum.OSGB;
 

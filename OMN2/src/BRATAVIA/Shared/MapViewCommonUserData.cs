@@ -20,7 +20,7 @@ using Rectangle = Microsoft.Xna.Framework.Rectangle;
 
 namespace BRATAVIA.Shared
 {
-  public static class DALTELIXCommonUserData
+  public static class MapViewCommonUserData
   {
     static double tTrackDistanceBreak = 0;
 
@@ -483,7 +483,7 @@ namespace BRATAVIA.Shared
 
           if (wp.WpStyle.BackgroundUse)
           {
-            aSpriteBatch.Draw(DALTELIXHelper.Pixel, p3Name, new Rectangle(0, 0, (int)stringSizeName.X, (int)stringSizeName.Y), wp.WpStyle.BackgroundColor());
+            aSpriteBatch.Draw(MapViewHelper.Pixel, p3Name, new Rectangle(0, 0, (int)stringSizeName.X, (int)stringSizeName.Y), wp.WpStyle.BackgroundColor());
           }
 
           aSpriteBatch.DrawString(_font, wp.name, p3Name, wp.WpStyle.TextColor(), 0.0f, Vector2.Zero, lScale, SpriteEffects.None, 0.0f);
@@ -503,7 +503,7 @@ namespace BRATAVIA.Shared
 
           if (wp.WpStyle.BackgroundUse)
           {
-            aSpriteBatch.Draw(DALTELIXHelper.Pixel, p3Cmt, new Rectangle(0, 0, (int)stringSizeCmt.X, (int)stringSizeCmt.Y), wp.WpStyle.BackgroundColor());
+            aSpriteBatch.Draw(MapViewHelper.Pixel, p3Cmt, new Rectangle(0, 0, (int)stringSizeCmt.X, (int)stringSizeCmt.Y), wp.WpStyle.BackgroundColor());
           }
 
           aSpriteBatch.DrawString(_font, wp.cmt, p3Cmt, wp.WpStyle.TextColor(), 0.0f, Vector2.Zero, lScale, SpriteEffects.None, 0.0f);
@@ -522,7 +522,7 @@ namespace BRATAVIA.Shared
 
           if (wp.WpStyle.BackgroundUse)
           {
-            aSpriteBatch.Draw(DALTELIXHelper.Pixel, p3Cmt, new Rectangle(0, 0, (int)stringSizeCmt.X, (int)stringSizeCmt.Y), wp.WpStyle.BackgroundColor());
+            aSpriteBatch.Draw(MapViewHelper.Pixel, p3Cmt, new Rectangle(0, 0, (int)stringSizeCmt.X, (int)stringSizeCmt.Y), wp.WpStyle.BackgroundColor());
           }
           aSpriteBatch.DrawString(_font, wp.desc, p3Cmt, wp.WpStyle.TextColor(), 0.0f, Vector2.Zero, lScale, SpriteEffects.None, 0.0f);
         }
@@ -711,7 +711,7 @@ namespace BRATAVIA.Shared
         Vector2 p3Logo = new Vector2(xScaledLogo, aScreenPixelRect.Size.Height - stringSizeLogo.Y);
 
         //Draw Background
-        aSpriteBatch.Draw(DALTELIXHelper.Pixel, p3Logo, new Rectangle(0, 0, (int)stringSizeLogo.X, (int)stringSizeLogo.Y), Color.White);
+        aSpriteBatch.Draw(MapViewHelper.Pixel, p3Logo, new Rectangle(0, 0, (int)stringSizeLogo.X, (int)stringSizeLogo.Y), Color.White);
         //Draw Text
         aSpriteBatch.DrawString(StaticGraphics.ArialP12, tStrBuilderLogo, p3Logo, Color.Black, 0.0f, Vector2.Zero, scaleLogo, SpriteEffects.None, 0.0f);
 
@@ -724,7 +724,7 @@ namespace BRATAVIA.Shared
         stringSize.Y = (int)(stringSize.Y * scaleLogo.Y);
 
         //Draw Background
-        aSpriteBatch.Draw(DALTELIXHelper.Pixel, Vector2.Zero, new Rectangle(0, 0, (int)stringSize.X, (int)stringSize.Y), Color.White);
+        aSpriteBatch.Draw(MapViewHelper.Pixel, Vector2.Zero, new Rectangle(0, 0, (int)stringSize.X, (int)stringSize.Y), Color.White);
 
         //Draw Text
         aSpriteBatch.DrawString(StaticGraphics.ArialP16, tStrBuilder, Vector2.Zero, Color.Black, 0.0f, Vector2.Zero, scaleLogo, SpriteEffects.None, 0.0f);
@@ -740,7 +740,7 @@ namespace BRATAVIA.Shared
       Microsoft.Xna.Framework.Color lFill = XnaDrawer.MakeColor(StaticSettings.GpsIconC);   
       Microsoft.Xna.Framework.Color ring= XnaDrawer.MakeColor(StaticSettings.GpsIconR);
 
-      Texture2D tRing = DALTELIXHelper.GpsMarker(StaticGraphics.GraphicsDevice,StaticSettings.GpsIconSize, StaticSettings.GpsIconRThickness, lFill, ring);
+      Texture2D tRing = MapViewHelper.GpsMarker(StaticGraphics.GraphicsDevice,StaticSettings.GpsIconSize, StaticSettings.GpsIconRThickness, lFill, ring);
       int lDotSize = StaticSettings.GpsIconSize / 2;
       aSpriteBatch.Draw(tRing, new Vector2(aPt.X - lDotSize, aPt.Y - lDotSize));
     }
@@ -754,7 +754,7 @@ namespace BRATAVIA.Shared
 
       PointF p1=aScreenPixelRect.GpToPointF(StaticData.FindPlaceResult);
 
-      aSpriteBatch.Draw(DALTELIXHelper.CircleTexture2D, new Vector2(p1.X, p1.Y), Color.Red);
+      aSpriteBatch.Draw(MapViewHelper.CircleTexture2D, new Vector2(p1.X, p1.Y), Color.Red);
     }
     
     public static void DrawGPSLocationCircle(GraphicsDevice aGraphicsDevice, SpriteBatch aSpriteBatch, ScreenPixelRect aScreenPixelRect, double aZoom)
@@ -800,7 +800,7 @@ namespace BRATAVIA.Shared
         }
         else
         {
-          aSpriteBatch.Draw(DALTELIXHelper.CircleFilledTexture2D, new Vector2(p1.X, p1.Y), Color.Red);
+          aSpriteBatch.Draw(MapViewHelper.CircleFilledTexture2D, new Vector2(p1.X, p1.Y), Color.Red);
         }
       }
       else
@@ -808,7 +808,7 @@ namespace BRATAVIA.Shared
         Microsoft.Xna.Framework.Color lFill = XnaDrawer.MakeColor(StaticSettings.GpsIconC);
         Microsoft.Xna.Framework.Color ring = XnaDrawer.MakeColor(StaticSettings.GpsIconR);
 
-        Texture2D tRing = DALTELIXHelper.GpsMarker(StaticGraphics.GraphicsDevice, StaticSettings.GpsIconSize, StaticSettings.GpsIconRThickness, lFill, ring);
+        Texture2D tRing = MapViewHelper.GpsMarker(StaticGraphics.GraphicsDevice, StaticSettings.GpsIconSize, StaticSettings.GpsIconRThickness, lFill, ring);
         Rectangle iconRectangle = new Rectangle(0, 0, tRing.Width, tRing.Height);
         float z = 0.1f;
         aSpriteBatch.Draw(tRing, lR, iconRectangle, Color.White, 0.0f, Vector2.Zero, SpriteEffects.None, z);

@@ -22,8 +22,8 @@ using Timer = System.Timers.Timer;
 
 namespace OMN2
 {
-    // MonoGame DALTELIX part
-    public class DALTELIX : Game, IDisposable
+    // MonoGame MapView part
+    public class MapView : Game, IDisposable
     {
         private GraphicsDeviceManager graphics;
         private int _drawcount = 2;
@@ -34,7 +34,7 @@ namespace OMN2
         private TextureArray _textureArray = null;
         private BRATAVIA.Shared.RouteProfile _routeProfile = new BRATAVIA.Shared.RouteProfile();
 
-        public DALTELIX()
+        public MapView()
         {
             IsFixedTimeStep = false;
             TargetElapsedTime = TimeSpan.FromSeconds(1.0f / 60);
@@ -57,7 +57,7 @@ namespace OMN2
             BRATAVIA.Shared.StaticGraphics.GraphicsDevice = localGraphicsDevice;
             BRATAVIA.Shared.StaticGraphics.Content = Content;
             BRATAVIA.Shared.StaticGraphics.SpriteBatch = new SpriteBatch(localGraphicsDevice);
-            DALTELIXHelper.Init(GraphicsDevice);
+            MapViewHelper.Init(GraphicsDevice);
             LoadContentCommon(BRATAVIA.Shared.StaticGraphics.GraphicsDevice);
         }
 
@@ -108,7 +108,7 @@ namespace OMN2
         }
         public Texture2D GetImage(GraphicsDevice aGraphicsDevice, OMN2.Grids.PixelRect aRect, bool aGridLines, bool aGridNumbers, double aZoom, CancellationToken token)
         {
-            // for a DALTELIX print image, we want to override the DALTELIX background and the screen background and print the image at the resolution
+            // for a MapView print image, we want to override the MapView background and the screen background and print the image at the resolution
             // of the screen.  
 
             // Resolution is size/pixels last time we checked.  The new image will be bigger by the zoom
@@ -224,7 +224,7 @@ namespace OMN2
                 return _screenPixelRect.pixelRect;
             }
         }
-        #region Common (and some iOS/Android) DALTELIX Code
+        #region Common (and some iOS/Android) MapView Code
         private void ConstructorCommon()
         {
             _textureArray = new TextureArray();
@@ -252,7 +252,7 @@ namespace OMN2
         #endregion
 
         #region BRATAVIA Code (both ios and android)
-        /// Dispose of child resources (such as the DALTELIX's texture list)
+        /// Dispose of child resources (such as the MapView's texture list)
         public void Dispose()
         {
             base.Dispose();
@@ -302,7 +302,7 @@ namespace OMN2
             set
             {
                 _screenPixelRect.Zoom = value; // causes the screen pixel rect to recalculate
-                DrawDALTELIX();
+                DrawMapView();
             }
         }
         public Size size
@@ -319,7 +319,7 @@ namespace OMN2
             set
             {
                 _screenPixelRect.Centre = value; // causes the screen pixel rect to recalculate
-                DrawDALTELIX();
+                DrawMapView();
             }
         }
         public OMN2.Grids.GPs.GP CentreGP
@@ -336,7 +336,7 @@ namespace OMN2
                 {
                     OMN2.Grids.PixelPoint pp = new OMN2.Grids.PixelPoint(value, _screenPixelRect.Centre._MapTypeZoomID);
                     _screenPixelRect.Centre = pp; // causes the screen pixel rect to recalculate                
-                    DrawDALTELIX();
+                    DrawMapView();
                 }
                 catch (Exception)
                 {
@@ -350,7 +350,7 @@ namespace OMN2
             {
                 OMN2.Grids.PixelPoint pp = value.PixelPoint(_screenPixelRect.Centre._MapTypeZoomID);
                 _screenPixelRect.Centre = pp; // causes the screen pixel rect to recalculate                
-                DrawDALTELIX();
+                DrawMapView();
             }
         }
 
@@ -403,15 +403,15 @@ namespace OMN2
                 _routeProfile = value;
             }
         }
-        // This method redefines the screen pixel rect, centres on the top left of the current map and causes DALTELIX to redefine the texture list
+        // This method redefines the screen pixel rect, centres on the top left of the current map and causes MapView to redefine the texture list
         public void ChangeMap(int aMTZI)
         {
             Console.WriteLine("**** ChangeMap {0}", aMTZI);
             _screenPixelRect.Zoom = 1;
             _screenPixelRect.MTZI(aMTZI);
-            DrawDALTELIX();
+            DrawMapView();
         }
-        public void DrawDALTELIX()
+        public void DrawMapView()
         {
             StaticData.ForceRepaint = true;
         }
@@ -423,13 +423,13 @@ namespace OMN2
             if (CorePrintWindow.Instantiated())
                 CorePrintWindow.Refresh();
 
-            DrawDALTELIX();
+            DrawMapView();
         }
         // This method causes the screen pixel rect to be redefined and a new texture list allocated.
         public void OnSizeChanged(System.Drawing.Size aSize)
         {
             _screenPixelRect.Size = aSize;
-            DrawDALTELIX();
+            DrawMapView();
         }
 
         #region Pixel rect methods
@@ -464,20 +464,20 @@ namespace OMN2
 
             try
             {
-                DALTELIXCommonUserData.DrawGPXData(BRATAVIA.Shared.StaticGraphics.GraphicsDevice, _screenPixelRect, BRATAVIA.Shared.StaticGraphics.SpriteBatch, Zoom);
+                MapViewCommonUserData.DrawGPXData(BRATAVIA.Shared.StaticGraphics.GraphicsDevice, _screenPixelRect, BRATAVIA.Shared.StaticGraphics.SpriteBatch, Zoom);
             }
             catch (Exception e)
             {
                 Console.WriteLine(e);
             }
 
-            DALTELIXCommonUserData.GridLinesNumbers(BRATAVIA.Shared.StaticGraphics.GraphicsDevice, _screenPixelRect, BRATAVIA.Shared.StaticGraphics.SpriteBatch, BRATAVIA.Shared.StaticGraphics.Arial20);
+            MapViewCommonUserData.GridLinesNumbers(BRATAVIA.Shared.StaticGraphics.GraphicsDevice, _screenPixelRect, BRATAVIA.Shared.StaticGraphics.SpriteBatch, BRATAVIA.Shared.StaticGraphics.Arial20);
 
-            DALTELIXCommonUserData.DrawPrintBoxes(BRATAVIA.Shared.StaticGraphics.GraphicsDevice, _ShowPrintBoxes, _screenPixelRect, BRATAVIA.Shared.StaticGraphics.SpriteBatch, BRATAVIA.Shared.StaticGraphics.Arial20);
+            MapViewCommonUserData.DrawPrintBoxes(BRATAVIA.Shared.StaticGraphics.GraphicsDevice, _ShowPrintBoxes, _screenPixelRect, BRATAVIA.Shared.StaticGraphics.SpriteBatch, BRATAVIA.Shared.StaticGraphics.Arial20);
 
             try
             {
-                DALTELIXCommonUserData.DrawGPSLocationCircle(BRATAVIA.Shared.StaticGraphics.GraphicsDevice, BRATAVIA.Shared.StaticGraphics.SpriteBatch, _screenPixelRect, Zoom);
+                MapViewCommonUserData.DrawGPSLocationCircle(BRATAVIA.Shared.StaticGraphics.GraphicsDevice, BRATAVIA.Shared.StaticGraphics.SpriteBatch, _screenPixelRect, Zoom);
             }
             catch (Exception e)
             {
@@ -495,12 +495,12 @@ namespace OMN2
             {
                 // To write the license text
                 BRATAVIA.Shared.StaticGraphics.SpriteBatch.Begin(SpriteSortMode.Immediate, BlendState.AlphaBlend);
-                DALTELIXCommonUserData.AddLicenseText(BRATAVIA.Shared.StaticGraphics.GraphicsDevice, BRATAVIA.Shared.StaticGraphics.SpriteBatch, _screenPixelRect);
+                MapViewCommonUserData.AddLicenseText(BRATAVIA.Shared.StaticGraphics.GraphicsDevice, BRATAVIA.Shared.StaticGraphics.SpriteBatch, _screenPixelRect);
                 BRATAVIA.Shared.StaticGraphics.SpriteBatch.End();
             }
         }
 
-        /// Android/ios specific method returning a list of DALTELIX tiles which are currently in use (used for selective memory deallocation on android)
+        /// Android/ios specific method returning a list of MapView tiles which are currently in use (used for selective memory deallocation on android)
         public List<string> TilesInUse()
         {
             return _textureArray.TilesInUse();

@@ -10,7 +10,7 @@ using Microsoft.Xna.Framework.Graphics;
 
 namespace BRATAVIA.Shared
 {
-    public static class DALTELIXHelper
+    public static class MapViewHelper
     {
         const int CircleSize = 24;
 
