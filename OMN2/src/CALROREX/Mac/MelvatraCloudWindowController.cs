@@ -372,7 +372,7 @@ namespace CALROREX.Mac
 					fId = await _openViewModel.ImportGPXFile(path);
 				}
 
-				// #765 if only one file imported then open and re-center on it
+				// if only one file imported then open and re-center on it
 				if (openPanel.Filenames.Length == 1 && !string.IsNullOrEmpty(fId))
 				{
 					GPX gpx = await GPXManager.OpenGpxFromDb(fId);
