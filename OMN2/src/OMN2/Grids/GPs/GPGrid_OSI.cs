@@ -97,9 +97,6 @@ namespace OMN2
 				public string ToString(int aPrecision, bool aSpaces = true)
 				{
 					//Printer Friendly String Format- A 123 123
-					int intPrecision = aPrecision;
-					bool useSpaces = aSpaces;
-					bool usePrefixLetter = OMN2.Utils.StaticSettings.IngUsePrefixLetter;
 					
 					///////Strip the prefix letter
 					string strprefixLetter;
@@ -113,12 +110,12 @@ namespace OMN2
 					string strEast;
 					string strNorth;
 					strEast = originalValue.Substring(0, originalValue.Length/2);
-					strEast = strEast.Substring(0, (intPrecision - 2) / 2);
+					strEast = strEast.Substring(0, (aPrecision - 2) / 2);
 					strNorth = originalValue.Substring(originalValue.Length/2, originalValue.Length/2);
-					strNorth = strNorth.Substring(0, (intPrecision - 2) / 2);
+					strNorth = strNorth.Substring(0, (aPrecision - 2) / 2);
 					//Build return string
 					string strgridRef;
-					if(useSpaces)
+					if(aSpaces)
 					{
 						strgridRef = strprefixLetter + " " + strEast + " " + strNorth;
 					}

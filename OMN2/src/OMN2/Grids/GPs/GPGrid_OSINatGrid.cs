@@ -161,8 +161,6 @@ namespace OMN2
 					double dNorth = y;
 					
 					string returnString;
-					int intPrecision = aPrecision;
-					bool useSpaces = aSpaces;
 					
 					//Convert to integer values of the double
 					string East = Math.Truncate(dEast).ToString();
@@ -176,13 +174,13 @@ namespace OMN2
 					try
 					{
 						//Build return string
-						if(useSpaces)
+						if(aSpaces)
 						{
-							returnString = East.Substring(0, intPrecision / 2)+ " " + North.Substring(0, intPrecision / 2 + North.Length - 6);
+							returnString = East.Substring(0, aPrecision / 2)+ " " + North.Substring(0, aPrecision / 2 + North.Length - 6);
 						}
 						else
 						{
-							returnString = East.Substring(0, intPrecision / 2)+ North.Substring(0, intPrecision / 2 + North.Length - 6);
+							returnString = East.Substring(0, aPrecision / 2)+ North.Substring(0, aPrecision / 2 + North.Length - 6);
 						}
 						
 					}
