@@ -312,7 +312,6 @@ namespace OMN2.Tests
             Assert.Equal(4, print.Pages());
             Assert.InRange(print.PrintBoxes().Average(b => b.Centre().x), 13670 - 1, 13670 + 1);
             Assert.InRange(print.PrintBoxes().Average(b => b.Centre().y), 20795 - 1, 20795 + 1);
-            GPXManager.GPXSelectionEventUpdate -= (GPXManager.GPXSelectionUpdate)Delegate.CreateDelegate(typeof(GPXManager.GPXSelectionUpdate), print, "GpxManagerOnGpxSelectionEventUpdate");
         }
 
         [Fact]
