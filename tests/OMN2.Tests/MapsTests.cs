@@ -103,6 +103,14 @@ namespace OMN2.Tests
             var expired = new PkgPoint(110, 200, 1010);
             path = WritePackage(expired, 1, 1, DateTime.UtcNow.AddDays(-1), Tile);
             Assert.Null(PackagesViewModel.PackageIndex(path, 0, 0, expired));
+
+            // A file whose header is some other serialised object is refused before it is built.
+            using (var package = File.Create(path))
+            {
+                package.Write(new byte[16], 0, 16);
+                new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter().Serialize(package, new System.Collections.ArrayList { 1 });
+            }
+            Assert.Throws<System.Runtime.Serialization.SerializationException>(() => PackagesViewModel.PackageIndex(path, 0, 0, expired));
         }
 
         private static List<MapTileTexture> LoadedTiles()

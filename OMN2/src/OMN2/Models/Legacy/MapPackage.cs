@@ -184,7 +184,11 @@ namespace OMN2.Models.Legacy
         {
             public override Type BindToType(string assemblyName, string typeName)
             {
-                return Type.GetType(typeName);
+                // A package holds only its header and index types; any other type is refused.
+                var type = Type.GetType(typeName);
+                if (type == null || type.Namespace != typeof(MapPackageHeader).Namespace)
+                    throw new SerializationException("Unexpected type in map package: " + typeName);
+                return type;
             }
         }
 
