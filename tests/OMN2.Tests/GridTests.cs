@@ -26,6 +26,9 @@ namespace OMN2.Tests
             var west = new GP(new GPGrid_OSGBLatLon(51, 28, 40, -0.0, 0, 5.31));
             west.ConvertTo(GPDatum.NatGridUK);
             Assert.Equal(538770.94, west.xValue, 0.01);
+            var westHigh = new GP(new GPGrid_OSGBLatLon(51, 28, 40, -0.0, 0, 5.31, 10));
+            westHigh.ConvertTo(GPDatum.NatGridUK);
+            Assert.Equal(538770.94, westHigh.xValue, 0.01);
 
             // A height keeps its value through the datum change and back.
             var high = new GP(new GPGrid_WGS84(52.657977, 1.716038, 100.0));

@@ -49,8 +49,8 @@ namespace OMN2
 				}
 			    public GPGrid_OSGBLatLon(double latDegree, double latMin, double latSec, double longDegree, double longMin, double longSec, double heightValue)
 				{
-					latitude = latDegree + ((latMin * 60) + latSec) / 3600;
-					longitude = longDegree + ((longMin * 60) + longSec) / 3600;
+					latitude = Math.Sign(latDegree) * (Math.Abs(latDegree) + ((latMin * 60) + latSec) / 3600);
+					longitude = Math.Sign(1 / longDegree) * (Math.Abs(longDegree) + ((longMin * 60) + longSec) / 3600);
 					height = heightValue;
 				}
 
