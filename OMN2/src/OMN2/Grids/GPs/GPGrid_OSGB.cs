@@ -306,7 +306,9 @@ namespace OMN2.Grids.GPs
                 return targetCoordinate;
             }
 
-            return targetPoint;
+            GPGrid_WGS84 wgs84Coordinate = new GPGrid_WGS84();
+            GPConvert.ConvertToSpecific(this, ref wgs84Coordinate);
+            return wgs84Coordinate.ConvertToGeneric(ref targetPoint);
         }
 
         public void BuildCoordinateString()

@@ -303,7 +303,9 @@ namespace OMN2
 					GPConvert.ConvertToSpecific(this, ref wgs84Grid);
 					return wgs84Grid;
 				}		
-				return targetPoint;
+				GPGrid_WGS84 wgs84Coordinate = new GPGrid_WGS84();
+				GPConvert.ConvertToSpecific(this, ref wgs84Coordinate);
+				return wgs84Coordinate.ConvertToGeneric(ref targetPoint);
 			}
        }
     }
