@@ -30,13 +30,18 @@ namespace OMN2.Tests
             westHigh.ConvertTo(GPDatum.NatGridUK);
             Assert.Equal(538770.94, westHigh.xValue, 0.01);
 
-            // A grid reference converts to the grids that go through WGS84.
+            // A grid reference converts to the grids that go through WGS84, and a saved Mercator point converts back.
             var utm = new GP(new GPGrid_OSGB("TG5140913177"));
             utm.ConvertTo(GPDatum.UTM);
             var wgs84Utm = new GP(new GPGrid_WGS84(52.657977, 1.716038, 0));
             wgs84Utm.ConvertTo(GPDatum.UTM);
             Assert.Equal(wgs84Utm.xValue, utm.xValue, 0.1);
             Assert.Equal(wgs84Utm.yValue, utm.yValue, 0.1);
+            var merc = new GP(new GPGrid_WGS84(52.657977, 1.716038, 0));
+            merc.ConvertTo(GPDatum.SpherMerc);
+            var savedMerc = new GP(((GPBase)merc.coordinatePoint).Save());
+            savedMerc.ConvertTo(GPDatum.WGS84);
+            Assert.Equal(52.657977, savedMerc.yValue, 0.001);
 
             // A height keeps its value through the datum change and back.
             var high = new GP(new GPGrid_WGS84(52.657977, 1.716038, 100.0));

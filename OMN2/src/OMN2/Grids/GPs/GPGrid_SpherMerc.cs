@@ -35,6 +35,7 @@ namespace OMN2.Grids.GPs
         public GPGrid_SpherMerc(IGPElement igpElement)
             : base(igpElement)
         {
+            this.DetailLevel = 11;
         }
 
         #endregion Constructors.
