@@ -176,6 +176,15 @@ namespace OMN2.Tests
             Assert.Equal(2, loaded.GetCount());
             Assert.True(loaded.ContainsPkgPoint(new PkgPoint(50, 10, 1010)));
             Assert.False(loaded.ContainsPkgPoint(new PkgPoint(40, 30, 1010)));
+
+            // Of the user's chosen packages only those missing from the disk are to download; a package on disk that was not chosen is not.
+            var chosen = new GBA(new PkgPoint(20, 30, 1010));
+            chosen.gba[0, 0] = true;
+            MasterPkgsManager.LoadedGBAInstances["DownloadFolder50K.gbaz"] = chosen;
+            var area = new PkgRect(new PkgPoint(20, 10, 1010), new PkgPoint(60, 40, 1010));
+            MasterPkgsManager.LoadedGBSInstances["DownloadFolder50K_1.gbsz"] = new GBS(area);
+            GBADSHelpers.CheckDownload(area, out _, out _, out var toDownload, out _, out _);
+            Assert.Equal(0, toDownload);
         }
 
         // The server: map 7 of product user 500 covers aSide x aSide packages from (30, 30); their coverage, dates,

@@ -398,7 +398,7 @@ namespace OMN2.Map
                 if (gbaDisk[c] == null) {
                     gbaToDownload[c] = aUserChoice;
                 } else {
-                    gbaToDownload[c] = GBADSHelpers.Difference(aUserChoice, gbaDisk[c]);
+                    gbaToDownload[c] = GBADSHelpers.Subtract(aUserChoice, gbaDisk[c]);
                 }
 
                 aPkgsToDownload += gbaToDownload[c].GetCount();
