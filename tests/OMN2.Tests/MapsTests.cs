@@ -185,6 +185,7 @@ namespace OMN2.Tests
             MasterPkgsManager.LoadedGBSInstances["DownloadFolder50K_1.gbsz"] = new GBS(area);
             GBADSHelpers.CheckDownload(area, out _, out _, out var toDownload, out _, out _);
             Assert.Equal(0, toDownload);
+            Assert.Equal(TileFormat.TileStdImg, MapTypes.TileFormat(2020));
         }
 
         // The server: map 7 of product user 500 covers aSide x aSide packages from (30, 30); their coverage, dates,

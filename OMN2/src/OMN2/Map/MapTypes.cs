@@ -295,6 +295,9 @@ namespace OMN2.Map
 			var mtzData =   mapTypeZoomslist.
 				            FirstOrDefault(t => t.MapTypeZoomID == aMapTypeZoomID.ToString(CultureInfo.InvariantCulture));
 
+			if (mtzData == null)
+				return OMN2.Map.TileFormat.TileStdImg;
+
 			return (TileFormat) Enum.Parse(typeof(TileFormat), mtzData.TileFormat);
 		}
 
