@@ -47,6 +47,7 @@ namespace OMN2.Tests
         public async Task Gpx11FileKeepsPointsNamesAndSegmentsThroughSave()
         {
             var gpx = await GPXManager.LoadGPXFile(WriteFile("walk.gpx", Gpx11));
+            Assert.Null(GPXManager.GetGpxID(Path.Combine(Home, "not-open.gpx")));
 
             var saved = SaveAndReadBack(gpx);
 

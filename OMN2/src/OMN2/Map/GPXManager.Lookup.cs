@@ -144,7 +144,7 @@ namespace OMN2.Map
 
 		public static ID GetGpxID(string aFileName)
 		{
-			return GPXS.FirstOrDefault(x => x.FileName == aFileName).Id;
+			return GPXS.FirstOrDefault(x => x.FileName == aFileName)?.Id;
 		}
 
 		public static TreeNodeType GetTreeNodeType(ID aId)
