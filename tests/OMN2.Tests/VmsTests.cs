@@ -181,6 +181,12 @@ namespace OMN2.Tests
             Assert.Equal(GDDistanceUnit.Miles, StaticSettings.DistanceUnit);
             Assert.Equal(8, StaticSettings.OsgbPrecision);
             Assert.False(StaticSettings.PrimaryHoverUse);
+
+            // Settings that list fewer columns still let a column be hidden; the others stay shown.
+            StaticSettings.ColVisible = new bool[1];
+            settings.DeDistance = false;
+            Assert.False(settings.DeDistance);
+            Assert.True(settings.DeGridPosition);
         }
 
         [Fact]

@@ -1397,6 +1397,10 @@ namespace OMN2.ViewModels
 
         private void SetVis(int i, bool aValue)
         {
+            if (i >= StaticSettings.ColVisible.Length)
+            {
+                StaticSettings.ColVisible = StaticSettings.ColVisible.Concat(Enumerable.Repeat(true, i + 1 - StaticSettings.ColVisible.Length)).ToArray();
+            }
             StaticSettings.ColVisible[i] = aValue;
             CoreDEWindow.RefreshColumns();
         }
