@@ -310,18 +310,28 @@ namespace OMN2.Tests
         }
 
         [Fact]
-        public async Task SideLoadServesThePackagesToTheNetworkUntilStopped()
+        public void SideLoadServesThePackagesToTheNetworkUntilStopped()
         {
             var pkg = new PkgPoint(60, 60, 1010);
             var path = WritePackage(pkg, 1, 1, DateTime.MinValue, Tile);
             var listener = new TcpListener(IPAddress.Any, 0);
             listener.Start();
             int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
             var sideLoad = new SideLoadViewModel { PortNo = port };
-            Assert.True(await sideLoad.StartServer());
+            var previous = SynchronizationContext.Current;
+            var mainThread = new MainThread();
+            SynchronizationContext.SetSynchronizationContext(mainThread);
             try
             {
+                // Started while the port is taken, the view shows the error; started again once it is free, the server runs.
+                sideLoad.StartCommand.Execute(null);
+                mainThread.RunUntil(() => sideLoad.CmbDrivesIsEnabled);
+                Assert.StartsWith("Error: ", sideLoad.Message);
+                listener.Stop();
+                sideLoad.StartCommand.Execute(null);
+                mainThread.RunUntil(() => sideLoad.CmbDrivesIsEnabled);
+                Assert.EndsWith(" " + sideLoad.IP + ":" + port, sideLoad.Message);
+
                 // A client on the network asks at the address the side-load view shows.
                 byte[] Ask(string aLine, int aLength)
                 {
@@ -344,6 +354,7 @@ namespace OMN2.Tests
             }
             finally
             {
+                SynchronizationContext.SetSynchronizationContext(previous);
                 sideLoad.StopServer();
             }
         }

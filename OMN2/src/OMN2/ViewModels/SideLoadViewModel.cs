@@ -57,6 +57,7 @@ namespace OMN2.ViewModels
         public async Task<bool> StartServer()
         {
             bool success = false;
+            Error = null;
             try
             {
                 success = await WebService.SendIPPort(StaticSettings.Credentials, ipAddress + ":" + port_number);
@@ -96,8 +97,8 @@ namespace OMN2.ViewModels
 
             if (Error != null && !String.IsNullOrEmpty(Error.Error))
             {
-                Message = "Error: " + Error.Error;
                 StopServer();
+                Message = "Error: " + Error.Error;
             }
             else
             {
