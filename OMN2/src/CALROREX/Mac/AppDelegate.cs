@@ -173,7 +173,7 @@ namespace CALROREX.Mac
 
             var OSVersion = NSProcessInfo.ProcessInfo.OperatingSystemVersion;
 
-			if (OSVersion.Major >= 10 && OSVersion.Minor >= 12)
+			if (OSVersion.Major > 10 || (OSVersion.Major == 10 && OSVersion.Minor >= 12))
 			{
 				// magic required to ensure native tabbing is turned off - makes no sense, the flag is in the deprecated region.
 				NSWindow.AllowsAutomaticWindowTabbing = false;
