@@ -186,6 +186,8 @@ namespace OMN2.Tests
             GBADSHelpers.CheckDownload(area, out _, out _, out var toDownload, out _, out _);
             Assert.Equal(0, toDownload);
             Assert.Equal(TileFormat.TileStdImg, MapTypes.TileFormat(2020));
+            Assert.Equal(-1, MapTypes.MapTypeCountryID(2020));
+            Assert.Equal("", MapTypes.MapTypeLongName(2020));
         }
 
         // The server: map 7 of product user 500 covers aSide x aSide packages from (30, 30); their coverage, dates,

@@ -331,6 +331,9 @@ namespace OMN2.Map
 			var mtzData =	mapTypeZoomslist.
 							FirstOrDefault(t => t.MapTypeZoomID == aMapTypeZoomID.ToString(CultureInfo.InvariantCulture));
 
+			if (mtzData == null)
+				return -1;
+
 			return Convert.ToInt32(mtzData.countryID, CultureInfo.InvariantCulture);
 		}
 
@@ -339,6 +342,9 @@ namespace OMN2.Map
 		{
 			var mtzData =   mapTypeZoomslist.
 							FirstOrDefault(t => t.MapTypeZoomID == aMapTypeZoomID.ToString(CultureInfo.InvariantCulture));
+
+			if (mtzData == null)
+				return "";
 
 			return mtzData.Name;
 		}
