@@ -187,6 +187,11 @@ namespace OMN2.Tests
             settings.DeDistance = false;
             Assert.False(settings.DeDistance);
             Assert.True(settings.DeGridPosition);
+
+            // With no travel time profile chosen the fields show 0 and take no value.
+            EstimatedTimeViewModel.EstimatedTimes.Clear();
+            settings.EstimatedTimeSpeed = 5;
+            Assert.Equal(0, settings.EstimatedTimeSpeed);
         }
 
         [Fact]

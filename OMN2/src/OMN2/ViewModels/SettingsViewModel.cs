@@ -1880,6 +1880,8 @@ namespace OMN2.ViewModels
             }
             set
             {
+                if (EstimatedTimeViewModel.SelectedEstimatedTimeProfile == null)
+                    return;
                 EstimatedTimeViewModel.SelectedEstimatedTimeProfile.Speed = value;
                 GPXManager.ResetAllStats();
             }
@@ -1918,6 +1920,8 @@ namespace OMN2.ViewModels
             }
             set
             {
+                if (EstimatedTimeViewModel.SelectedEstimatedTimeProfile == null)
+                    return;
                 EstimatedTimeViewModel.SelectedEstimatedTimeProfile.Ascent = value;
                 GPXManager.ResetAllStats();
             }
@@ -1937,6 +1941,8 @@ namespace OMN2.ViewModels
             }
             set
             {
+                if (EstimatedTimeViewModel.SelectedEstimatedTimeProfile == null)
+                    return;
                 EstimatedTimeViewModel.SelectedEstimatedTimeProfile.Descent = value;
                 GPXManager.ResetAllStats();
             }
