@@ -433,6 +433,13 @@ namespace OMN2.Tests
             await files.Sync();
             FreshStore();
             Assert.Empty(await CALROREX.Azure.AzureCloud.GpxTable.Where(g => g.Id == id).ToListAsync());
+
+            // A sync that cannot reach the server says so.
+            _server.Kill();
+            _server.WaitForExit();
+            ModalAnswers.Enqueue("OK");
+            await files.Sync();
+            Assert.Empty(ModalAnswers.Queue);
         }
 
         [Fact]

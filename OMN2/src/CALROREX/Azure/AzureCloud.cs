@@ -639,6 +639,7 @@ namespace CALROREX.Azure
             }
             catch(Exception tE)
             {
+                await MessageBoxShared.ShowAsync("Sync failed: " + tE.Message, "Sync Failed.");
             }
            
             
