@@ -69,6 +69,8 @@ namespace OMN2.ViewModels
                     sideLoadService.Init(ipAddress, port_number, CurrentPath);
                     sideLoadService.StartServer();
                 }
+                else
+                    Error = new CustomError("Melvatra Cloud did not accept " + ipAddress + ":" + port_number);
             }
             catch (Exception ex)
             {
