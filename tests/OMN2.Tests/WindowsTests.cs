@@ -464,7 +464,7 @@ namespace OMN2.Tests
                     var menu = Outlet<NSMenuItem>(controller, "TreeViewLineStyleMenuItem").Submenu;
                     Enumerable.Range(0, (int)menu.Count).Select(i => menu.ItemAt(i)).First(i => i.Title == style).PerformClick();
                 });
-                WaitFor(() => gpx.Routes.Single().LineStyle?.Name == style);
+                WaitFor(() => gpx.Routes.Single().RoutePoints.All(p => p.LineStyle?.Name == style));
             }
             // The program answers, and the file is saved so that the next steps meet no unsaved edits but their own.
             OnMain(() => NSApplication.SharedApplication.SendAction(new Selector("btnSaveAction:"), null, Outlet<NSToolbarItem>(controller, "ToolbarBtnSave")));
