@@ -68,15 +68,19 @@ namespace OMN2.Models.MyMaps
         /// </summary>
         public MapStatus GetMapStatus()
         {
-            if (!string.IsNullOrEmpty(GazUrl))
+            // One count at a time, so that an earlier count (downloads stopping) cannot overwrite a later one (a package landing meanwhile).
+            lock (this)
             {
-                status = GetGazItemStatus();
+                if (!string.IsNullOrEmpty(GazUrl))
+                {
+                    status = GetGazItemStatus();
+                }
+                else
+                {
+                    status = GetMapItemStatus();
+                }
+                return status;
             }
-            else
-            {
-                status = GetMapItemStatus();
-            }
-            return status;
         }
 
         public bool IsGaz()
